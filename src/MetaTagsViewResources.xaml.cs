@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Navigation;
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using Application = TELTATRO.AppKit.Application;
 
 namespace TELTATRO.CatapultWpfKit
 {

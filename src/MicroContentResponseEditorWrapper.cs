@@ -10,7 +10,7 @@ using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
-    public class MicroContentResponseEditorWrapper : PaneView, IUIUpdateConsumer
+    public class MicroContentResponseEditorWrapper : TELTATRO.AppKit.WinForms.PaneView, IUIUpdateConsumer
     {
         private const string HelpId = "Micro_Content_Editor";
         private MicroContentEditor _parentEditor;

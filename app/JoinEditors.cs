@@ -1,0 +1,18 @@
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultWpfKit;
+
+namespace TELTATRO.App
+{
+    internal static partial class Program
+    {
+        /// <summary>
+        /// The stylesheet, branding and micro content editors come from CatapultWpfEditor; the
+        /// meta tag set editor, which it does not make, opens by its file type.
+        /// </summary>
+        static partial void JoinEditors(TELTATRO.AppKit.Application application)
+        {
+            application.EditorFactory = url => CatapultWpfEditor.CreateEditor(url)
+                ?? (url.HasExtensionIn(CatapultFileTagSetFile.ExtensionList) ? new MetaTagsEditor() : null);
+        }
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Windows.Forms.Integration;
+
+using TELTATRO.AppKit;
+using TELTATRO.WpfKit;
+
+namespace TELTATRO.App
+{
+    /// <summary>
+    /// The main window: the menus, the open editors in tabs and the side panes by name.
+    /// WPF views are hosted in an ElementHost, WinForms views directly.
+    /// </summary>
+    internal class MainWindow : Form
+    {
+        private readonly TELTATRO.AppKit.Application _application;
+        private readonly TabControl _editorTabs = new TabControl { Dock = DockStyle.Fill };
+        private readonly TabControl _paneTabs = new TabControl { Dock = DockStyle.Fill };
+
+        public MainWindow(TELTATRO.AppKit.Application application)
+        {
+            _application = application;
+            Text = "TELTATRO";
+            Width = 1280;
+            Height = 800;
+
+            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 900 };
+            split.Panel1.Controls.Add(_editorTabs);
+            split.Panel2.Controls.Add(_paneTabs);
+            Controls.Add(split);
+            Controls.Add(NewMenu());
+
+            _application.EditorOpened += (sender, e) => AddEditorTab(e.Editor);
+            _application.EditorActivated += (sender, e) => SelectEditorTab(e.Editor);
+            _application.EditorClosed += (sender, e) => RemoveEditorTab(e.Editor);
+            _editorTabs.SelectedIndexChanged += (sender, e) => (_editorTabs.SelectedTab?.Tag as Editor)?.BringEditorToFront(false);
+            System.Windows.Forms.Application.Idle += OnIdle;
+        }
+
+        /// <summary>
+        /// Gives the context menu of each pane tab (CatapultWpfPaneController, once joined).
+        /// </summary>
+        public WpfPaneController PaneController { get; set; }
+
+        /// <summary>
+        /// Shows <paramref name="view"/> as the side pane <paramref name="pane"/>.
+        /// </summary>
+        public void ShowPane(Pane pane, IPaneView view)
+        {
+            pane.View = view;
+            var page = new TabPage(pane.Title ?? pane.Name) { Tag = view, Name = pane.Name };
+            page.Controls.Add(Host(view));
+            if (PaneController != null)
+            {
+                page.ContextMenuStrip = PaneController.NewContextMenuStrip(pane);
+            }
+            _paneTabs.TabPages.Add(page);
+        }
+
+        private MenuStrip NewMenu()
+        {
+            var menu = new MenuStrip();
+            var file = new ToolStripMenuItem("&File");
+            new FileSaveCommand().AddTo(_application, file.DropDown);
+            var edit = new ToolStripMenuItem("&Edit");
+            new EditUndoCommand().AddTo(_application, edit.DropDown);
+            new EditRedoCommand().AddTo(_application, edit.DropDown);
+            menu.Items.Add(file);
+            menu.Items.Add(edit);
+            MainMenuStrip = menu;
+            return menu;
+        }
+
+        private static Control Host(IPaneView view)
+        {
+            if (view is Control control)
+            {
+                control.Dock = DockStyle.Fill;
+                return control;
+            }
+            return new ElementHost { Dock = DockStyle.Fill, Child = view as System.Windows.UIElement };
+        }
+
+        private void AddEditorTab(Editor editor)
+        {
+            var page = new TabPage(editor.CurrentUrl?.GetFileNameAndExtension() ?? editor.TypeLabel) { Tag = editor };
+            page.Controls.Add(Host(editor.PaneView));
+            _editorTabs.TabPages.Add(page);
+            _editorTabs.SelectedTab = page;
+        }
+
+        private void SelectEditorTab(Editor editor)
+        {
+            var page = _editorTabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
+            if (page != null)
+            {
+                _editorTabs.SelectedTab = page;
+            }
+        }
+
+        private void RemoveEditorTab(Editor editor)
+        {
+            var page = _editorTabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
+            if (page != null)
+            {
+                _editorTabs.TabPages.Remove(page);
+            }
+        }
+
+        /// <summary>
+        /// The idle update: the command states, then the visible views.
+        /// </summary>
+        private void OnIdle(object sender, EventArgs e)
+        {
+            CommandRouter.UpdateUI();
+            ((_editorTabs.SelectedTab?.Tag as Editor)?.PaneView as IUIUpdateConsumer)?.InitiateUpdate();
+            (_paneTabs.SelectedTab?.Tag as IUIUpdateConsumer)?.InitiateUpdate();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            System.Windows.Forms.Application.Idle -= OnIdle;
+            foreach (var editor in _application.Editors.Skip(1).ToList())
+            {
+                editor.PerformClose();
+            }
+            _application.CloseProject();
+            base.OnFormClosed(e);
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using TELTATRO.AppKit.WebBrowser;
+
+namespace TELTATRO.WpfKit
+{
+    /// <summary>
+    /// A panel that shows HTML (the style previews) in a web browser control, driven through
+    /// <see cref="WebBrowser"/>.
+    /// </summary>
+    public class WebBrowserPanel : UserControl
+    {
+        private readonly BrowserAdapter _browser;
+
+        public WebBrowserPanel()
+        {
+            System.Windows.Controls.WebBrowser control = new System.Windows.Controls.WebBrowser();
+            _browser = new BrowserAdapter(control);
+            Content = control;
+        }
+
+        public IWebBrowser WebBrowser
+        {
+            get { return _browser; }
+        }
+
+        // the IWebBrowser of a WPF WebBrowser control
+        private sealed class BrowserAdapter : IWebBrowser, IDisposable
+        {
+            private readonly System.Windows.Controls.WebBrowser _control;
+
+            public BrowserAdapter(System.Windows.Controls.WebBrowser control)
+            {
+                _control = control;
+                _control.LoadCompleted += Control_LoadCompleted;
+            }
+
+            public Func<object, object, Task> DocumentCompleted { get; set; }
+
+            public Stream DocumentStream
+            {
+                set
+                {
+                    if (value != null)
+                    {
+                        value.Position = 0;
+                        _control.NavigateToStream(value);
+                    }
+                }
+            }
+
+            public object ObjectForScripting
+            {
+                get { return _control.ObjectForScripting; }
+                set { _control.ObjectForScripting = value; }
+            }
+
+            public void Navigate(string url)
+            {
+                _control.Navigate(new Uri(url, UriKind.RelativeOrAbsolute));
+            }
+
+            /// <summary>
+            /// Runs the script in the page once the dispatcher is free; its result is not waited for.
+            /// </summary>
+            public void ExecuteScriptAsync(string script)
+            {
+                _control.Dispatcher.BeginInvoke(new Action(() => Eval(script)));
+            }
+
+            /// <summary>
+            /// Runs the script in the page; the task ends with its result.
+            /// </summary>
+            public Task<object> EvaluateScriptAsync(string script)
+            {
+                return _control.Dispatcher.InvokeAsync(() => Eval(script)).Task;
+            }
+
+            /// <summary>
+            /// Shows the page as for the medium: "print" turns off the style sheets that are only for
+            /// other media and turns on those for print; an empty medium restores the page's own setting.
+            /// </summary>
+            public void SetMedium(string medium)
+            {
+                string script =
+                    "(function(m){var s=document.styleSheets;for(var i=0;i<s.length;i++){var x=s[i];" +
+                    "if(x.origMedia===undefined){var md=x.media;x.origMedia=(typeof md==='string'?md:(md?md.mediaText:''))||'all';}" +
+                    "var o=x.origMedia.toLowerCase();" +
+                    "x.disabled=m?(o.indexOf(m)<0&&o.indexOf('all')<0):(o.indexOf('screen')<0&&o.indexOf('all')<0);}})('" +
+                    (medium ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'") + "');";
+                ExecuteScriptAsync(script);
+            }
+
+            public void Dispose()
+            {
+                _control.LoadCompleted -= Control_LoadCompleted;
+                _control.Dispose();
+            }
+
+            private object Eval(string script)
+            {
+                if (_control.Document == null)
+                {
+                    return null;
+                }
+                return _control.InvokeScript("eval", script);
+            }
+
+            private async void Control_LoadCompleted(object sender, NavigationEventArgs e)
+            {
+                Func<object, object, Task> completed = DocumentCompleted;
+                if (completed == null)
+                {
+                    return;
+                }
+                foreach (Func<object, object, Task> handler in completed.GetInvocationList())
+                {
+                    await handler(this, e);
+                }
+            }
+        }
+    }
+}
