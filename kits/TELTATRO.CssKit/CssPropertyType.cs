@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TELTATRO.CoreKit;
 
 namespace TELTATRO.CssKit
 {
@@ -87,6 +88,24 @@ namespace TELTATRO.CssKit
                     return "border";
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>
+        /// The branding editor's kind for a value kind: Color, Font and Image; any other kind is a Label.
+        /// </summary>
+        public static BrandingPropertyType ToBrandingPropertyType(string propertyType)
+        {
+            switch (propertyType)
+            {
+                case Color:
+                    return BrandingPropertyType.Color;
+                case FontFamily:
+                    return BrandingPropertyType.Font;
+                case ImageUrl:
+                    return BrandingPropertyType.Image;
+                default:
+                    return BrandingPropertyType.Label;
             }
         }
     }
