@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 
 using TELTATRO.AppKit;
+using TELTATRO.CommonInterfacesKit;
 using TELTATRO.WpfKit;
 
 namespace TELTATRO.App
@@ -44,7 +45,8 @@ namespace TELTATRO.App
         public WpfPaneController PaneController { get; set; }
 
         /// <summary>
-        /// Shows <paramref name="view"/> as the side pane <paramref name="pane"/>.
+        /// Shows <paramref name="view"/> as the side pane <paramref name="pane"/>; a pane that listens
+        /// to the file system hears of the changes in the project folder.
         /// </summary>
         public void ShowPane(Pane pane, IPaneView view)
         {
@@ -56,6 +58,10 @@ namespace TELTATRO.App
                 page.ContextMenuStrip = PaneController.NewContextMenuStrip(pane);
             }
             _paneTabs.TabPages.Add(page);
+            if (view is IFileSystemEventListener listener)
+            {
+                _application.AddFileSystemListener(listener);
+            }
         }
 
         private MenuStrip NewMenu()
