@@ -122,9 +122,7 @@ namespace TELTATRO.CoreKit
             }
             set
             {
-                string name = Name;
-                int dot = name.LastIndexOf('.');
-                string baseName = dot >= 0 ? name.Substring(0, dot) : name;
+                string baseName = GetFileName();
                 string extension = value?.TrimStart('.');
                 Name = string.IsNullOrEmpty(extension) ? baseName : baseName + "." + extension;
             }
@@ -470,12 +468,7 @@ namespace TELTATRO.CoreKit
             {
                 return null;
             }
-            IEnumerable<string> patterns = extensionList
-                .Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => CleanExtension(x))
-                .Where(x => x.Length > 0)
-                .Select(x => "*." + x);
-            return string.Join(";", patterns);
+            return string.Join(";", SplitExtensions(extensionList).Select(x => "*." + x));
         }
 
         /// <summary>
@@ -487,11 +480,7 @@ namespace TELTATRO.CoreKit
             {
                 return null;
             }
-            IEnumerable<string> extensions = patternList
-                .Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => CleanExtension(x))
-                .Where(x => x.Length > 0);
-            return string.Join(";", extensions);
+            return string.Join(";", SplitExtensions(patternList));
         }
 
         public static bool IsKnownImageFileExtension(string extension)
@@ -515,6 +504,15 @@ namespace TELTATRO.CoreKit
                 return new Url(text);
             }
             return null;
+        }
+
+        // the extensions of a list separated by ';' or ',', cleaned, empty ones left out
+        private static IEnumerable<string> SplitExtensions(string list)
+        {
+            return list
+                .Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => CleanExtension(x))
+                .Where(x => x.Length > 0);
         }
 
         private static string CleanExtension(string extension)
@@ -660,32 +658,9 @@ namespace TELTATRO.CoreKit
         /// </summary>
         private static string Normalize(string path, bool relative)
         {
-            string root = string.Empty;
-            string rest = path;
-
-            if (!relative)
-            {
-                if (rest.StartsWith("//"))
-                {
-                    int slash = rest.IndexOf('/', 2);
-                    if (slash < 0)
-                    {
-                        return rest;
-                    }
-                    root = rest.Substring(0, slash + 1);
-                    rest = rest.Substring(slash + 1);
-                }
-                else if (IsDrivePath(rest))
-                {
-                    root = rest.Substring(0, 2) + "/";
-                    rest = rest.Length > 2 ? rest.Substring(3) : string.Empty;
-                }
-                else if (rest.StartsWith("/"))
-                {
-                    root = "/";
-                    rest = rest.Substring(1);
-                }
-            }
+            string root = relative ? string.Empty : GetRoot(path);
+            // the root of "C:" is "C:/", longer than the path
+            string rest = path.Substring(Math.Min(root.Length, path.Length));
 
             if (rest.Length == 0)
             {

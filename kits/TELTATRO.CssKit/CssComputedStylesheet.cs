@@ -269,7 +269,7 @@ namespace TELTATRO.CssKit
             return CssData.IsVariableName(trimmed) ? trimmed : trimmed.ToLowerInvariant();
         }
 
-        /// <summary>The rules of the medium in cascade order, each with its place in that order.</summary>
+        /// <summary>The rules of the default medium and of the medium's @media blocks, in cascade order.</summary>
         private IEnumerable<CssRulesetItem> RulesInOrder(string medium)
         {
             foreach (CssStylesheet stylesheet in _cascade)

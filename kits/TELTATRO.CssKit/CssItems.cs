@@ -17,8 +17,6 @@ namespace TELTATRO.CssKit
         /// <summary>The stylesheet the item belongs to; null if it is in none.</summary>
         public CssStylesheet Stylesheet { get; private set; }
 
-        internal CssMedia ParentMedia { get; set; }
-
         internal virtual void SetStylesheet(CssStylesheet stylesheet)
         {
             Stylesheet = stylesheet;
@@ -39,6 +37,12 @@ namespace TELTATRO.CssKit
         {
             _stylesheet = stylesheet;
             _media = media;
+        }
+
+        /// <summary>The @media block whose items these are; null for the items of a stylesheet.</summary>
+        internal CssMedia Media
+        {
+            get { return _media; }
         }
 
         private CssStylesheet OwnerStylesheet
@@ -81,14 +85,12 @@ namespace TELTATRO.CssKit
                 item.Owner.Remove(item);
             }
             item.Owner = this;
-            item.ParentMedia = _media;
             item.SetStylesheet(OwnerStylesheet);
         }
 
         private static void Detach(CssItem item)
         {
             item.Owner = null;
-            item.ParentMedia = null;
             item.SetStylesheet(null);
         }
     }
@@ -162,7 +164,7 @@ namespace TELTATRO.CssKit
         /// <summary>The @media block the rule is in; null for a rule of the default medium.</summary>
         public CssMedia SourceMedia
         {
-            get { return ParentMedia; }
+            get { return Owner == null ? null : Owner.Media; }
         }
 
         public IUrl SourceUrl

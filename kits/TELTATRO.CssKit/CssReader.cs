@@ -388,30 +388,18 @@ namespace TELTATRO.CssKit
             int depth = 0;
             for (int i = start; i < text.Length; i++)
             {
+                int skipped = SkipEscapeStringOrComment(text, i);
+                if (skipped < 0)
+                {
+                    return -1;
+                }
+                if (skipped != i)
+                {
+                    i = skipped;
+                    continue;
+                }
                 char c = text[i];
-                if (c == '\\')
-                {
-                    i++;
-                }
-                else if (c == '"' || c == '\'')
-                {
-                    int end = CssSelectorParser.FindStringEnd(text, i);
-                    if (end < 0)
-                    {
-                        return -1;
-                    }
-                    i = end;
-                }
-                else if (c == '/' && i + 1 < text.Length && text[i + 1] == '*')
-                {
-                    int close = text.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    if (close < 0)
-                    {
-                        return -1;
-                    }
-                    i = close + 1;
-                }
-                else if (depth == 0 && stops.IndexOf(c) >= 0)
+                if (depth == 0 && stops.IndexOf(c) >= 0)
                 {
                     return i;
                 }
@@ -433,30 +421,18 @@ namespace TELTATRO.CssKit
             int depth = 0;
             for (int i = open; i < _text.Length; i++)
             {
+                int skipped = SkipEscapeStringOrComment(_text, i);
+                if (skipped < 0)
+                {
+                    return -1;
+                }
+                if (skipped != i)
+                {
+                    i = skipped;
+                    continue;
+                }
                 char c = _text[i];
-                if (c == '\\')
-                {
-                    i++;
-                }
-                else if (c == '"' || c == '\'')
-                {
-                    int end = CssSelectorParser.FindStringEnd(_text, i);
-                    if (end < 0)
-                    {
-                        return -1;
-                    }
-                    i = end;
-                }
-                else if (c == '/' && i + 1 < _text.Length && _text[i + 1] == '*')
-                {
-                    int close = _text.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    if (close < 0)
-                    {
-                        return -1;
-                    }
-                    i = close + 1;
-                }
-                else if (c == '{')
+                if (c == '{')
                 {
                     depth++;
                 }
@@ -470,6 +446,29 @@ namespace TELTATRO.CssKit
                 }
             }
             return -1;
+        }
+
+        /// <summary>
+        /// For an escape, a string or a comment at <paramref name="i"/>, the index of its last character (-1 if the string or
+        /// comment is not closed); for any other character, <paramref name="i"/> itself.
+        /// </summary>
+        private static int SkipEscapeStringOrComment(string text, int i)
+        {
+            char c = text[i];
+            if (c == '\\')
+            {
+                return i + 1;
+            }
+            if (c == '"' || c == '\'')
+            {
+                return CssSelectorParser.FindStringEnd(text, i);
+            }
+            if (c == '/' && i + 1 < text.Length && text[i + 1] == '*')
+            {
+                int close = text.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                return close < 0 ? -1 : close + 1;
+            }
+            return i;
         }
 
         private void SkipWhite()

@@ -1,5 +1,5 @@
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 
 namespace TELTATRO.CssKit
@@ -61,11 +61,11 @@ namespace TELTATRO.CssKit
                 WriteComment(" " + CssStylesheet.BrandingTemplateMarker + " " + stylesheet.BrandingTemplateUrl + " ");
                 separate = true;
             }
-            WriteItems(stylesheet.Items.ToList(), separate);
+            WriteItems(stylesheet.Items, separate);
             _writer.Flush();
         }
 
-        private void WriteItems(System.Collections.Generic.List<CssItem> items, bool separateFirst)
+        private void WriteItems(IEnumerable<CssItem> items, bool separateFirst)
         {
             bool separate = separateFirst;
             foreach (CssItem item in items)
@@ -96,7 +96,7 @@ namespace TELTATRO.CssKit
             _depth++;
             if (rule.Comment != null)
             {
-                WriteLine("/*" + rule.Comment + "*/");
+                WriteComment(rule.Comment);
             }
             foreach (CssDeclarationItem declaration in rule.Declarations)
             {
@@ -116,7 +116,7 @@ namespace TELTATRO.CssKit
             WriteLine("@media " + media.MediaString);
             WriteLine("{");
             _depth++;
-            WriteItems(media.Items.ToList(), false);
+            WriteItems(media.Items, false);
             _depth--;
             WriteLine("}");
         }

@@ -144,7 +144,10 @@ namespace TELTATRO.CoreKit
             _changes.AddRange(operation._changes);
         }
 
-        private static void DoChanges(List<Change> changes)
+        /// <summary>
+        /// Does the changes in order, then calls their PostDo.
+        /// </summary>
+        internal static void DoChanges(List<Change> changes)
         {
             foreach (var change in changes)
             {

@@ -125,20 +125,7 @@ namespace TELTATRO.CoreKit
                 return;
             }
             CurrentOperation = null;
-
-            var previousRunning = RunningOperation;
-            var previousUndo = RunningUndoOperation;
-            RunningOperation = operation;
-            RunningUndoOperation = operation;
-            try
-            {
-                operation.UndoDoneChanges();
-            }
-            finally
-            {
-                RunningOperation = previousRunning;
-                RunningUndoOperation = previousUndo;
-            }
+            UndoOperation(operation, null);
         }
 
         public void Undo(int count)
@@ -147,24 +134,7 @@ namespace TELTATRO.CoreKit
             {
                 var operation = _undoableOperations[0];
                 _undoableOperations.RemoveAt(0);
-
-                var originator = GetOriginator(operation);
-                var previousRunning = RunningOperation;
-                var previousUndo = RunningUndoOperation;
-                RunningOperation = operation;
-                RunningUndoOperation = operation;
-                try
-                {
-                    originator?.OnBeforeUndoOperation(operation);
-                    operation.UndoDoneChanges();
-                    originator?.OnAfterUndoOperation(operation);
-                }
-                finally
-                {
-                    RunningOperation = previousRunning;
-                    RunningUndoOperation = previousUndo;
-                }
-
+                UndoOperation(operation, GetOriginator(operation));
                 _redoableOperations.Insert(0, operation);
             }
         }
@@ -250,13 +220,33 @@ namespace TELTATRO.CoreKit
             RunningOperation = operation;
             try
             {
-                change.Do();
-                change.IsDone = true;
-                change.PostDo();
+                Operation.DoChanges(new List<Change> { change });
             }
             finally
             {
                 RunningOperation = previousRunning;
+            }
+        }
+
+        /// <summary>
+        /// Undoes the changes the operation has done, as the running undo operation, telling the originator (if any).
+        /// </summary>
+        private void UndoOperation(Operation operation, IOperationOriginator originator)
+        {
+            var previousRunning = RunningOperation;
+            var previousUndo = RunningUndoOperation;
+            RunningOperation = operation;
+            RunningUndoOperation = operation;
+            try
+            {
+                originator?.OnBeforeUndoOperation(operation);
+                operation.UndoDoneChanges();
+                originator?.OnAfterUndoOperation(operation);
+            }
+            finally
+            {
+                RunningOperation = previousRunning;
+                RunningUndoOperation = previousUndo;
             }
         }
 
