@@ -96,9 +96,14 @@ namespace TELTATRO.App
             _editorTabs.SelectedTab = page;
         }
 
+        private TabPage FindEditorTab(Editor editor)
+        {
+            return _editorTabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
+        }
+
         private void SelectEditorTab(Editor editor)
         {
-            var page = _editorTabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
+            var page = FindEditorTab(editor);
             if (page != null)
             {
                 _editorTabs.SelectedTab = page;
@@ -107,7 +112,7 @@ namespace TELTATRO.App
 
         private void RemoveEditorTab(Editor editor)
         {
-            var page = _editorTabs.TabPages.Cast<TabPage>().FirstOrDefault(p => p.Tag == editor);
+            var page = FindEditorTab(editor);
             if (page != null)
             {
                 _editorTabs.TabPages.Remove(page);
@@ -120,7 +125,7 @@ namespace TELTATRO.App
         private void OnIdle(object sender, EventArgs e)
         {
             CommandRouter.UpdateUI();
-            ((_editorTabs.SelectedTab?.Tag as Editor)?.PaneView as IUIUpdateConsumer)?.InitiateUpdate();
+            (_editorTabs.SelectedTab?.Tag as Editor)?.UpdateUI();
             (_paneTabs.SelectedTab?.Tag as IUIUpdateConsumer)?.InitiateUpdate();
         }
 

@@ -156,15 +156,6 @@ namespace TELTATRO.AppKit
             {
                 return null;
             }
-            return AddEditor(editor, url);
-        }
-
-        /// <summary>
-        /// Opens <paramref name="url"/> in an editor that was made by the caller (an editor the
-        /// factory does not make), as OpenEditorForUrl does.
-        /// </summary>
-        public Editor AddEditor(Editor editor, IUrl url)
-        {
             PrimaryEditor.AddContainedEditor(editor);
             editor.Init();
             editor.Open(url);
@@ -248,11 +239,11 @@ namespace TELTATRO.AppKit
         /// Watches <paramref name="folder"/> and its subfolders; the changes reach the editors and
         /// listeners on the thread that called this (the main thread).
         /// </summary>
-        public void StartWatching(IUrl folder)
+        private void StartWatching(IUrl folder)
         {
             StopWatching();
-            string path = folder != null ? folder.ToFileSystemPath() : null;
-            if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+            string path = FileSystem.ExistingFolderPath(folder);
+            if (path == null)
             {
                 return;
             }
@@ -266,7 +257,7 @@ namespace TELTATRO.AppKit
             _watcher.EnableRaisingEvents = true;
         }
 
-        public void StopWatching()
+        private void StopWatching()
         {
             if (_watcher != null)
             {

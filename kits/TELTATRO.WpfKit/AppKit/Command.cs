@@ -74,7 +74,7 @@ namespace TELTATRO.AppKit
         /// <summary>
         /// Removes the access key marks and a trailing ellipsis from a menu title.
         /// </summary>
-        public static string StripTitle(string title)
+        private static string StripTitle(string title)
         {
             if (title == null)
             {

@@ -55,10 +55,5 @@ namespace TELTATRO.AppKit
         public object MenuCaption { get; set; }
 
         public string ToolTipText { get; set; }
-
-        public string OperationName
-        {
-            get { return Command != null ? Command.OperationName : null; }
-        }
     }
 }

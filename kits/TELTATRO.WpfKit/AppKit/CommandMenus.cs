@@ -19,23 +19,16 @@ namespace TELTATRO.AppKit
         /// </summary>
         public ToolStripItem AddTo(IResponder responder, ToolStrip strip, object argument)
         {
-            ToolStripItem item;
             if (strip is ToolStripDropDown)
             {
-                ToolStripMenuItem menuItem = new ToolStripMenuItem();
-                InitItem(responder, menuItem, argument);
-                item = menuItem;
+                return AddMenuTo(responder, strip, argument);
             }
-            else
-            {
-                ToolStripButton button = new ToolStripButton();
-                CommandItem binding = new CommandItem(this, responder, argument, button);
-                binding.Init();
-                CommandRouter.Register(binding);
-                item = button;
-            }
-            strip.Items.Add(item);
-            return item;
+            ToolStripButton button = new ToolStripButton();
+            CommandItem binding = new CommandItem(this, responder, argument, button);
+            binding.Init();
+            CommandRouter.Register(binding);
+            strip.Items.Add(button);
+            return button;
         }
 
         /// <summary>
@@ -53,8 +46,13 @@ namespace TELTATRO.AppKit
         /// </summary>
         public ToolStripMenuItem AddMenuTo(IResponder responder, ToolStrip strip)
         {
+            return AddMenuTo(responder, strip, null);
+        }
+
+        private ToolStripMenuItem AddMenuTo(IResponder responder, ToolStrip strip, object argument)
+        {
             ToolStripMenuItem item = new ToolStripMenuItem();
-            InitItem(responder, item, null);
+            InitItem(responder, item, argument);
             strip.Items.Add(item);
             return item;
         }
@@ -155,10 +153,18 @@ namespace TELTATRO.AppKit
             get { return !_item.IsDisposed; }
         }
 
+        /// <summary>
+        /// The command's title as the item shows it: the menu title on a menu item, else the ribbon title.
+        /// </summary>
+        private string Title
+        {
+            get { return _item is ToolStripMenuItem ? Command.MenuTitle : Command.RibbonTitle; }
+        }
+
         public void Init()
         {
             _item.Tag = this;
-            _item.Text = _item is ToolStripMenuItem ? Command.MenuTitle : Command.RibbonTitle;
+            _item.Text = Title;
             _item.ToolTipText = Command.ToolTipText;
             Image image = Command.Image as Image;
             if (image != null)
@@ -192,12 +198,7 @@ namespace TELTATRO.AppKit
             {
                 button.Checked = cc.Checked;
             }
-            string title = cc.Caption ?? cc.MenuCaption as string;
-            if (title == null)
-            {
-                title = menuItem != null ? Command.MenuTitle : Command.RibbonTitle;
-            }
-            _item.Text = title;
+            _item.Text = cc.Caption ?? cc.MenuCaption as string ?? Title;
             _item.ToolTipText = cc.ToolTipText ?? (cc.Checked ? Command.CheckedToolTipText : Command.ToolTipText);
         }
     }

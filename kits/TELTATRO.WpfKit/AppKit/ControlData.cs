@@ -20,16 +20,6 @@ namespace TELTATRO.AppKit
         public Command Command { get; }
 
         public object ItemData { get; }
-
-        public string Label
-        {
-            get { return Command.RibbonTitle; }
-        }
-
-        public string ToolTip
-        {
-            get { return Command.ToolTipText; }
-        }
     }
 
     /// <summary>

@@ -35,8 +35,6 @@ namespace TELTATRO.AppKit
         /// </summary>
         public bool HasInit { get; set; }
 
-        public string HelpSystemCSHID { get; set; }
-
         /// <summary>
         /// The dialog's settings: the key "Dialogs/type name" of the shared registry.
         /// </summary>
@@ -237,8 +235,8 @@ namespace TELTATRO.AppKit
             {
                 return;
             }
-            Button ok = new Button { Text = "OK", Size = new Size(80, 26) };
-            Button cancel = new Button { Text = "Cancel", Size = new Size(80, 26), DialogResult = DialogResult.Cancel };
+            Button ok = new Button { Text = SharedStrings.DialogOK, Size = new Size(80, 26) };
+            Button cancel = new Button { Text = SharedStrings.DialogCancel, Size = new Size(80, 26), DialogResult = DialogResult.Cancel };
             ok.Click += (sender, e) =>
             {
                 if (ValidateDialog())

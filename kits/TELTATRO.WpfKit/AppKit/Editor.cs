@@ -159,11 +159,11 @@ namespace TELTATRO.AppKit
         }
 
         /// <summary>
-        /// The application's primary editor (which holds the project), or the root editor.
+        /// The application's primary editor (which holds the project).
         /// </summary>
         public Editor MainRootEditor
         {
-            get { return Application.Shared.PrimaryEditor ?? RootEditor; }
+            get { return Application.Shared.PrimaryEditor; }
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace TELTATRO.AppKit
         /// <summary>
         /// Whether the editor shows <paramref name="url"/> (the path, without fragment).
         /// </summary>
-        public bool ShowsUrl(IUrl url)
+        private bool ShowsUrl(IUrl url)
         {
             return (CurrentUrl != null && CurrentUrl.EqualsPlainNoCase(url))
                 || (CurrentOriginalUrl != null && CurrentOriginalUrl.EqualsPlainNoCase(url));
@@ -483,11 +483,7 @@ namespace TELTATRO.AppKit
             }
             if (saved)
             {
-                earlyReturn = FinalizeSaving(isNew);
-                if (earlyReturn != null)
-                {
-                    return earlyReturn.Value;
-                }
+                FinalizeSaving(isNew);
             }
             return saved;
         }
@@ -660,12 +656,7 @@ namespace TELTATRO.AppKit
         /// </summary>
         public virtual IResponder GetFirstResponder()
         {
-            IResponder view = PaneView as IResponder;
-            if (view != null)
-            {
-                return view.GetFirstResponder() ?? view;
-            }
-            return this;
+            return CommandRouter.FirstResponderOf(PaneView as IResponder) ?? this;
         }
 
         /// <summary>
@@ -757,11 +748,6 @@ namespace TELTATRO.AppKit
         protected virtual bool SuppressIdleEvents()
         {
             return true;
-        }
-
-        public bool IdleEventsSuppressed
-        {
-            get { return SuppressIdleEvents(); }
         }
 
         #endregion

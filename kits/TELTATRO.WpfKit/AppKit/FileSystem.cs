@@ -104,8 +104,8 @@ namespace TELTATRO.AppKit
         public UrlList CollectFiles(IUrl folder, string fileSearchPatterns, FileTreeOperation operation, HiddenAttributeOperation hidden)
         {
             UrlList result = new UrlList();
-            string path = folder != null ? folder.ToFileSystemPath() : null;
-            if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+            string path = ExistingFolderPath(folder);
+            if (path == null)
             {
                 return result;
             }
@@ -132,8 +132,8 @@ namespace TELTATRO.AppKit
         public IEnumerable<IUrl> CollectFolders(IUrl folder, string name, FileTreeOperation operation)
         {
             List<IUrl> result = new List<IUrl>();
-            string path = folder != null ? folder.ToFileSystemPath() : null;
-            if (string.IsNullOrEmpty(path) || !Directory.Exists(path))
+            string path = ExistingFolderPath(folder);
+            if (path == null)
             {
                 return result;
             }
@@ -207,6 +207,15 @@ namespace TELTATRO.AppKit
                 info.Verb = verb;
             }
             Process.Start(info);
+        }
+
+        /// <summary>
+        /// The file system path of <paramref name="folder"/> when that folder exists; else null.
+        /// </summary>
+        internal static string ExistingFolderPath(IUrl folder)
+        {
+            string path = folder != null ? folder.ToFileSystemPath() : null;
+            return !string.IsNullOrEmpty(path) && Directory.Exists(path) ? path : null;
         }
 
         private static bool IsRecursive(FileTreeOperation operation)

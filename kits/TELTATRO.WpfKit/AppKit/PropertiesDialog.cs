@@ -38,11 +38,6 @@ namespace TELTATRO.AppKit
         /// </summary>
         public TabSheet TabSheet { get; }
 
-        public IReadOnlyList<Dialog> Pages
-        {
-            get { return _pages; }
-        }
-
         public Dialog SelectedPage
         {
             get
