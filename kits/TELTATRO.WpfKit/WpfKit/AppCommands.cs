@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
@@ -17,7 +18,6 @@ namespace TELTATRO.WpfKit
     public class WpfCommandContext : ICommand, ICommandItem
     {
         private readonly WeakReference<DependencyObject> _source;
-        private object _argument;
         private CommandContext _lastUpdate;
 
         public WpfCommandContext(TELTATRO.AppKit.Command command, DependencyObject source)
@@ -43,10 +43,7 @@ namespace TELTATRO.WpfKit
         /// <summary>
         /// The WPF command parameter of the last query or execution; it is the command's Argument.
         /// </summary>
-        public object Argument
-        {
-            get { return _argument; }
-        }
+        public object Argument { get; private set; }
 
         public bool IsAlive
         {
@@ -76,7 +73,7 @@ namespace TELTATRO.WpfKit
             {
                 return;
             }
-            _argument = parameter;
+            Argument = parameter;
             CommandRouter.TryInvokeWithArgument(CommandRouter.FindResponder(source), source, Command, null, parameter);
             CommandRouter.UpdateUI();
         }
@@ -90,7 +87,7 @@ namespace TELTATRO.WpfKit
             {
                 return null;
             }
-            _argument = parameter;
+            Argument = parameter;
             _lastUpdate = null;
             CommandRouter.UpdateItems(new ICommandItem[] { this });
             return _lastUpdate;
@@ -173,10 +170,10 @@ namespace TELTATRO.WpfKit
     public class CommandButton : Button
     {
         public static readonly DependencyProperty AppCommandProperty =
-            DependencyProperty.Register("AppCommand", typeof(string), typeof(CommandButton), new PropertyMetadata(null, AppCommandChanged));
+            DependencyProperty.Register("AppCommand", typeof(string), typeof(CommandButton), new PropertyMetadata(null, CommandControls.AppCommandChanged));
 
         public static readonly DependencyProperty IconProperty =
-            DependencyProperty.Register("Icon", typeof(ImageSource), typeof(CommandButton), new PropertyMetadata(null, IconChanged));
+            DependencyProperty.Register("Icon", typeof(ImageSource), typeof(CommandButton), new PropertyMetadata(null, CommandControls.IconChanged));
 
         public string AppCommand
         {
@@ -189,17 +186,6 @@ namespace TELTATRO.WpfKit
             get { return (ImageSource)GetValue(IconProperty); }
             set { SetValue(IconProperty, value); }
         }
-
-        private static void AppCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            CommandButton button = (CommandButton)d;
-            button.Command = CommandControls.NewCommand(button, (string)e.NewValue);
-        }
-
-        private static void IconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((CommandButton)d).Content = CommandControls.NewIcon((ImageSource)e.NewValue);
-        }
     }
 
     /// <summary>
@@ -209,10 +195,10 @@ namespace TELTATRO.WpfKit
     public class CheckBoxCommandButton : CheckBox
     {
         public static readonly DependencyProperty AppCommandProperty =
-            DependencyProperty.Register("AppCommand", typeof(string), typeof(CheckBoxCommandButton), new PropertyMetadata(null, AppCommandChanged));
+            DependencyProperty.Register("AppCommand", typeof(string), typeof(CheckBoxCommandButton), new PropertyMetadata(null, CommandControls.AppCommandChanged));
 
         public static readonly DependencyProperty IconProperty =
-            DependencyProperty.Register("Icon", typeof(ImageSource), typeof(CheckBoxCommandButton), new PropertyMetadata(null, IconChanged));
+            DependencyProperty.Register("Icon", typeof(ImageSource), typeof(CheckBoxCommandButton), new PropertyMetadata(null, CommandControls.IconChanged));
 
         // RequerySuggested holds its handlers weakly: the button keeps its own
         private readonly EventHandler _requery;
@@ -253,35 +239,31 @@ namespace TELTATRO.WpfKit
             CommandContext cc = (Command as WpfCommandContext)?.Update(CommandParameter);
             IsChecked = cc != null && cc.Checked;
         }
-
-        private static void AppCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            CheckBoxCommandButton button = (CheckBoxCommandButton)d;
-            button.Command = CommandControls.NewCommand(button, (string)e.NewValue);
-        }
-
-        private static void IconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((CheckBoxCommandButton)d).Content = CommandControls.NewIcon((ImageSource)e.NewValue);
-        }
     }
 
+    // the property callbacks that CommandButton and CheckBoxCommandButton share
     internal static class CommandControls
     {
-        public static ICommand NewCommand(ContentControl button, string name)
+        // the button runs the application command named by AppCommand and shows its tool tip
+        public static void AppCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            ButtonBase button = (ButtonBase)d;
+            string name = (string)e.NewValue;
             if (string.IsNullOrEmpty(name))
             {
-                return null;
+                button.Command = null;
+                return;
             }
             WpfCommandContext command = new WpfCommandContext(WpfCommandContext.CreateCommand(name), button);
             button.ToolTip = command.Command.ToolTipText;
-            return command;
+            button.Command = command;
         }
 
-        public static object NewIcon(ImageSource source)
+        // the button shows Icon as a 16x16 image
+        public static void IconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            return source != null ? new Image { Source = source, Width = 16, Height = 16 } : null;
+            ImageSource source = (ImageSource)e.NewValue;
+            ((ButtonBase)d).Content = source != null ? new Image { Source = source, Width = 16, Height = 16 } : null;
         }
     }
 }

@@ -120,16 +120,7 @@ namespace TELTATRO.WpfKit
         /// </summary>
         public static T FindParent<T>(DependencyObject dependencyObject) where T : DependencyObject
         {
-            DependencyObject current = dependencyObject;
-            while (current != null)
-            {
-                if (current is T found)
-                {
-                    return found;
-                }
-                current = Extensions.VisualTreeExtensions.GetParent(current);
-            }
-            return null;
+            return dependencyObject as T ?? Extensions.VisualTreeExtensions.GetVisualAncestor<T>(dependencyObject);
         }
     }
 

@@ -80,6 +80,24 @@ namespace TELTATRO.WpfKit
         }
 
         /// <summary>
+        /// Shows <paramref name="editor"/> as the control's content, with a "..." button on its right
+        /// that calls <paramref name="buttonClick"/> (no button when that is null).
+        /// </summary>
+        protected void SetContent(FrameworkElement editor, Action buttonClick)
+        {
+            DockPanel panel = new DockPanel();
+            if (buttonClick != null)
+            {
+                Button button = new Button { Content = "...", MinWidth = 20 };
+                button.Click += delegate { buttonClick(); };
+                DockPanel.SetDock(button, Dock.Right);
+                panel.Children.Add(button);
+            }
+            panel.Children.Add(editor);
+            Content = panel;
+        }
+
+        /// <summary>
         /// Makes this control's Value the value that a sub-control edits (instead of its data context's Value).
         /// </summary>
         protected static void BindToValue(FrameworkElement child, DependencyProperty property, object source, string path)
@@ -112,16 +130,7 @@ namespace TELTATRO.WpfKit
             _combo = new ComboBox { IsEditable = true, ItemsSource = choices.ToList() };
             BindToValue(_combo, ComboBox.TextProperty, this, "Value");
             BindToValue(_combo, ComboBox.IsDropDownOpenProperty, this, "IsDropDownOpen");
-            DockPanel panel = new DockPanel();
-            if (withButton)
-            {
-                Button button = new Button { Content = "...", MinWidth = 20 };
-                button.Click += delegate { OnButtonClick(); };
-                DockPanel.SetDock(button, Dock.Right);
-                panel.Children.Add(button);
-            }
-            panel.Children.Add(_combo);
-            Content = panel;
+            SetContent(_combo, withButton ? OnButtonClick : (Action)null);
         }
 
         public ComboBox Combo
@@ -216,11 +225,7 @@ namespace TELTATRO.WpfKit
 
         protected override void OnButtonClick()
         {
-            string url = ImageProperty.PickImage(this);
-            if (url != null)
-            {
-                Value = url;
-            }
+            ImageProperty.PickImage(this);
         }
     }
 
@@ -233,35 +238,22 @@ namespace TELTATRO.WpfKit
         {
             TextBox textBox = new TextBox();
             BindToValue(textBox, TextBox.TextProperty, this, "Value");
-            Button button = new Button { Content = "...", MinWidth = 20 };
-            button.Click += delegate
-            {
-                string url = PickImage(this);
-                if (url != null)
-                {
-                    Value = url;
-                }
-            };
-            DockPanel.SetDock(button, Dock.Right);
-            DockPanel panel = new DockPanel();
-            panel.Children.Add(button);
-            panel.Children.Add(textBox);
-            Content = panel;
+            SetContent(textBox, delegate { PickImage(this); });
         }
 
         /// <summary>
-        /// Lets the user choose an image file; returns it as url('...'), or null when cancelled.
+        /// Lets the user choose an image file and makes it the owner's Value, as url('...'); the
+        /// Value stays as it is when the user cancels.
         /// </summary>
-        internal static string PickImage(PropertyBase<string> owner)
+        internal static void PickImage(PropertyBase<string> owner)
         {
             using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog())
             {
                 dialog.Filter = "Images|*.png;*.jpg;*.jpeg;*.gif;*.bmp;*.svg|All files|*.*";
-                if (owner.RunDialog(dialog) != System.Windows.Forms.DialogResult.OK)
+                if (owner.RunDialog(dialog) == System.Windows.Forms.DialogResult.OK)
                 {
-                    return null;
+                    owner.Value = "url('" + new Uri(dialog.FileName).AbsoluteUri + "')";
                 }
-                return "url('" + new Uri(dialog.FileName).AbsoluteUri + "')";
             }
         }
     }

@@ -163,25 +163,14 @@ namespace TELTATRO.WpfKit
     /// </summary>
     public class EditorView : UserControl, IEditorView
     {
-        private Editor _editor;
-        private INotifyPropertyChanged _viewModel;
-
         public EditorView()
         {
             WpfKitResources.AddTo(Resources);
         }
 
-        public virtual Editor Editor
-        {
-            get { return _editor; }
-            set { _editor = value; }
-        }
+        public virtual Editor Editor { get; set; }
 
-        public virtual INotifyPropertyChanged ViewModel
-        {
-            get { return _viewModel; }
-            set { _viewModel = value; }
-        }
+        public virtual INotifyPropertyChanged ViewModel { get; set; }
 
         /// <summary>
         /// The help topic id of the editor.

@@ -32,7 +32,6 @@ namespace TELTATRO.WpfKit
         protected Button _cancelButton;
         private Button _noButton;
         private Registry _registry;
-        private bool _cleanedUp;
         private bool _disposed;
 
         static WpfDialog()
@@ -83,11 +82,11 @@ namespace TELTATRO.WpfKit
 
             if (_okButton != null)
             {
-                _okButton.Click += OkButton_Click;
+                _okButton.Click += SaveAndClose_Click;
             }
             if (_cancelButton != null)
             {
-                _cancelButton.Click += CancelButton_Click;
+                _cancelButton.Click += Cancel_Click;
             }
             if (_noButton != null)
             {
@@ -130,16 +129,6 @@ namespace TELTATRO.WpfKit
         protected virtual void Cancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
-        }
-
-        private void OkButton_Click(object sender, RoutedEventArgs e)
-        {
-            SaveAndClose_Click(sender, e);
-        }
-
-        private void CancelButton_Click(object sender, RoutedEventArgs e)
-        {
-            Cancel_Click(sender, e);
         }
 
         private void NoButton_Click(object sender, RoutedEventArgs e)
@@ -193,11 +182,7 @@ namespace TELTATRO.WpfKit
                 return;
             }
             _disposed = true;
-            if (!_cleanedUp)
-            {
-                _cleanedUp = true;
-                CleanUp();
-            }
+            CleanUp();
             if (_registry != null)
             {
                 _registry.Dispose();
@@ -208,11 +193,11 @@ namespace TELTATRO.WpfKit
         {
             if (_okButton != null)
             {
-                _okButton.Click -= OkButton_Click;
+                _okButton.Click -= SaveAndClose_Click;
             }
             if (_cancelButton != null)
             {
-                _cancelButton.Click -= CancelButton_Click;
+                _cancelButton.Click -= Cancel_Click;
             }
             if (_noButton != null)
             {
