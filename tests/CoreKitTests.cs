@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using TELTATRO.CatapultProjectKit;
 using TELTATRO.CatapultWpfKit;
 using TELTATRO.CoreKit;
 using Xunit;
@@ -171,6 +172,38 @@ namespace TELTATRO.Tests
             {
                 File.Delete(file);
             }
+        }
+    }
+
+    public class StringRulesTests
+    {
+        [Theory]
+        [InlineData("6C1D0A3E-1|Variable name", "Variable name")]
+        [InlineData("Plain text", "Plain text")]
+        public void OneArgumentGetReturnsTheTextAfterTheBar(string idAndText, string expected)
+        {
+            Assert.Equal(expected, StringManager.Get(idAndText));
+        }
+
+        [Fact]
+        public void StringListSplitsJoinsAndKeepsItemsUnique()
+        {
+            var list = new StringList("a, b ,a", ',', true);
+            Assert.False(list.AddUnique("b"));
+            Assert.Equal(2, list.RemoveAll("a"));
+            Assert.True(list.AddUnique("c"));
+            Assert.Equal("b,c", list.ToString());
+        }
+
+        [Fact]
+        public void MaybeTellsNullFromUndefined()
+        {
+            Assert.True(Maybe<string>.Null.IsDefined);
+            Assert.Null(Maybe<string>.Null.Value);
+            Assert.False(Maybe<bool>.Undefined.IsDefined);
+            Assert.False(Maybe.IsTrue(Maybe<bool>.Undefined));
+            Assert.False(Maybe.IsFalse(Maybe<bool>.Undefined));
+            Assert.True(Maybe.IsFalse(Maybe.False));
         }
     }
 }
