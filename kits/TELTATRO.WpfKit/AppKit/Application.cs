@@ -19,7 +19,7 @@ namespace TELTATRO.AppKit
     /// window) sets EditorFactory, listens to EditorOpened / EditorActivated / EditorClosed to
     /// show and hide the editors' PaneViews, and registers its side panes as file system listeners.
     /// </remarks>
-    public class Application : IResponder
+    public partial class Application : IResponder
     {
         private static Application _shared;
 

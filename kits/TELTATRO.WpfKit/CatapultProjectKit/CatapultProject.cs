@@ -8,7 +8,7 @@ namespace TELTATRO.CatapultProjectKit
     /// <summary>
     /// An open project: the project file (an XML document) and the folder it lies in.
     /// </summary>
-    public class CatapultProject : IDisposable
+    public partial class CatapultProject : IDisposable
     {
         /// <summary>
         /// The project file.
