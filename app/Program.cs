@@ -23,7 +23,9 @@ namespace TELTATRO.App
             var window = new MainWindow(application);
             JoinEditors(application);
             JoinPaneController(window);
-            JoinPanes(window);
+            JoinFormattingPane(window);
+            JoinBuildPane(window);
+            JoinTextAnalysisPane(window);
 
             if (args.Length > 0)
             {
@@ -43,9 +45,11 @@ namespace TELTATRO.App
         static partial void JoinEditors(TELTATRO.AppKit.Application application);
 
         /// <summary>
-        /// Creates the side panes (JoinPanes.cs).
+        /// The side panes, one file each: JoinFormattingPane.cs, JoinBuildPane.cs, JoinTextAnalysisPane.cs.
         /// </summary>
-        static partial void JoinPanes(MainWindow window);
+        static partial void JoinFormattingPane(MainWindow window);
+        static partial void JoinBuildPane(MainWindow window);
+        static partial void JoinTextAnalysisPane(MainWindow window);
 
         /// <summary>
         /// Installs the controller of the pane context menus (JoinPaneController.cs).
