@@ -72,10 +72,25 @@ namespace TELTATRO.App
             var edit = new ToolStripMenuItem("&Edit");
             new EditUndoCommand().AddTo(_application, edit.DropDown);
             new EditRedoCommand().AddTo(_application, edit.DropDown);
+            edit.DropDownItems.Add(new ToolStripSeparator());
+            var findReplace = new ToolStripMenuItem("&Find and Replace...", null, (sender, e) => ShowFindReplace()) { ShortcutKeys = Keys.Control | Keys.F };
+            edit.DropDownItems.Add(findReplace);
             menu.Items.Add(file);
             menu.Items.Add(edit);
             MainMenuStrip = menu;
             return menu;
+        }
+
+        private FindReplaceDialog _findReplace;
+
+        /// <summary>
+        /// Find and Replace searches the active editor.
+        /// </summary>
+        private void ShowFindReplace()
+        {
+            _findReplace = _findReplace ?? new FindReplaceDialog(() => (_editorTabs.SelectedTab?.Tag as Editor)?.GetFindAndReplaceable());
+            _findReplace.Show(this);
+            _findReplace.Activate();
         }
 
         private static Control Host(IPaneView view)
