@@ -5,9 +5,9 @@ using System.Collections.Generic;
 namespace TELTATRO.ControlsKit
 {
     /// <summary>
-    /// A WinForms list of named properties; here only the owner of <see cref="PropertiesControlLeafItem"/>s.
+    /// A WinForms list of named properties, the <see cref="PropertiesControlLeafItem"/>s it owns.
     /// </summary>
-    public class PropertiesControl : System.Windows.Forms.Control
+    public partial class PropertiesControl : System.Windows.Forms.Control
     {
     }
 
@@ -108,6 +108,10 @@ namespace TELTATRO.ControlsKit
             if (Item != null)
             {
                 Item.Value = value;
+                if (Item.Parent != null)
+                {
+                    Item.Parent.OnItemValueChanged(Item);
+                }
             }
         }
     }

@@ -1,0 +1,48 @@
+using TELTATRO.AppKit;
+using TELTATRO.CommonInterfacesKit;
+using TELTATRO.CoreKit;
+
+namespace TELTATRO.CssEditorKit
+{
+    /// <summary>
+    /// A property value edited apart from a stylesheet (in a popup or a dialog); the editor that shows it writes Value
+    /// back. Type and EditorType name the value control ("color", "font", "mcImageUrl", ...).
+    /// </summary>
+    public class StyleProperty : PropertyChangedBase, IStyleProperty
+    {
+        private string _value;
+
+        public StyleProperty(string name, string type)
+        {
+            Name = name;
+            Type = type;
+            EditorType = type;
+        }
+
+        public string Name { get; private set; }
+
+        public string Type { get; private set; }
+
+        public string EditorType { get; set; }
+
+        public string Value
+        {
+            get { return _value; }
+            set
+            {
+                if (_value != value)
+                {
+                    _value = value;
+                    OnPropertyChanged("Value");
+                }
+            }
+        }
+
+        public string DefaultValue { get; set; }
+
+        /// <summary>The editor of the stylesheet the value goes to (for image and link pickers).</summary>
+        public Editor Editor { get; set; }
+
+        public IStyleEditorViewModel ViewModel { get; set; }
+    }
+}
