@@ -203,6 +203,13 @@ namespace TELTATRO.AppKit
         public override string ToolTipText => "Expand all nodes";
     }
 
+    public class TreeToggleExpandCommand : Command
+    {
+        public override string MenuTitle => "E&xpand/Collapse";
+
+        public override string ToolTipText => "Expand or collapse the node";
+    }
+
     public class TreeToggleExpandDeepCommand : Command
     {
         public override string MenuTitle => "Expand/Collapse &All Levels";

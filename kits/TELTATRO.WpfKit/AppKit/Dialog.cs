@@ -63,6 +63,11 @@ namespace TELTATRO.AppKit
         /// </summary>
         public Dialog OwnerDialog { get; internal set; }
 
+        /// <summary>
+        /// The values the pages of the dialog changed, by path.
+        /// </summary>
+        public PropertyBag NewPropertyBag { get; } = new PropertyBag();
+
         #region Overridables
 
         /// <summary>

@@ -600,6 +600,37 @@ namespace TELTATRO.AppKit
             return op;
         }
 
+        /// <summary>
+        /// Applies the values a properties dialog set, as one undoable operation: a micro content's
+        /// bag (Tag "microcontentproperties") through RunApplyMicroContentPropertyBagOperation, any other through AddPropertyBagChanges.
+        /// </summary>
+        public void ApplyPropertyBag(PropertyBag bag)
+        {
+            if (bag.Tag as string == "microcontentproperties")
+            {
+                RunApplyMicroContentPropertyBagOperation(bag, "Change Properties");
+                return;
+            }
+            Operation op = StartOperation("Change Properties");
+            AddPropertyBagChanges(op, bag);
+            op.Run();
+        }
+
+        /// <summary>
+        /// Adds the changes that set the bag's values on the editor's view, when it holds properties.
+        /// </summary>
+        public virtual void AddPropertyBagChanges(Operation op, PropertyBag bag)
+        {
+            if (PaneView is IPropertyHolder holder)
+            {
+                op.AddChange(new PropertyChange(holder, bag));
+            }
+        }
+
+        protected virtual void RunApplyMicroContentPropertyBagOperation(PropertyBag bag, string pretty)
+        {
+        }
+
         public virtual void OnBeforeDoOperation(Operation op)
         {
         }

@@ -34,6 +34,25 @@ namespace TELTATRO.AppKit
         }
 
         /// <summary>
+        /// The values the pages show; a page puts what it changes in NewPropertyBag.
+        /// </summary>
+        public PropertyBag PropertyBag { get; set; }
+
+        /// <summary>
+        /// Shows the dialog over <paramref name="editor"/>; on OK the editor applies the values the pages changed.
+        /// </summary>
+        public DialogResult Run(Editor editor)
+        {
+            DialogResult result = Run((IWin32Window)editor);
+            if (result == DialogResult.OK && NewPropertyBag.Count > 0)
+            {
+                NewPropertyBag.Tag = PropertyBag?.Tag;
+                editor.ApplyPropertyBag(NewPropertyBag);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// The tab control that holds the pages.
         /// </summary>
         public TabSheet TabSheet { get; }

@@ -75,10 +75,10 @@ namespace TELTATRO.CatapultContentExplorerKit
 
         public IUrl SelectedFolder => (_folders.SelectedNode as FileBrowserNode)?.Url;
 
-        /// <summary>Builds the browser on <paramref name="rootFolder"/> (the project's folder when null); <paramref name="showFiles"/> shows the file list.</summary>
+        /// <summary>Builds the browser on <paramref name="rootFolder"/> (the project's content folder when null); <paramref name="showFiles"/> shows the file list.</summary>
         public void Init(IUrl rootFolder, IUrl selection, bool showFiles)
         {
-            _root = rootFolder ?? Project?.BaseUrl;
+            _root = rootFolder ?? Project?.ContentFolder;
             var standard = new CustomToolStrip { Dock = DockStyle.Top };
             ToolStrips["Standard"] = standard;
             _split.Panel1.Controls.Add(_folders);
