@@ -72,7 +72,7 @@ namespace TELTATRO.CatapultWpfKit
 
         public override void Do()
         {
-            if (!ReferenceEquals(_contentEditorViewModel.SelectedPath, _selectedPath))
+            if (!Equals(_contentEditorViewModel.SelectedPath, _selectedPath))
             {
                 _contentEditorViewModel.SelectedPath = _selectedPath;
             }
@@ -80,7 +80,7 @@ namespace TELTATRO.CatapultWpfKit
 
         public override void Undo()
         {
-            if (!ReferenceEquals(_contentEditorViewModel.SelectedPath, _selectedPath))
+            if (!Equals(_contentEditorViewModel.SelectedPath, _selectedPath))
             {
                 _contentEditorViewModel.SelectedPath = _selectedPath;
             }

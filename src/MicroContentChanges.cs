@@ -187,6 +187,7 @@ namespace TELTATRO.CatapultWpfKit
         private MicroContentNode _microContent;
 
         private string _linkTo;
+        private string _oldLinkTo;
 
         private MicroContentResponseEditor _editor;
         private string _response;
@@ -196,6 +197,7 @@ namespace TELTATRO.CatapultWpfKit
             _microContent = microContent;
 
             _linkTo = linkTo;
+            _oldLinkTo = microContent.LinkTo;
 
             _editor = microContent.AssociatedResponseEditor;
             _response = microContent.Response;
@@ -217,7 +219,9 @@ namespace TELTATRO.CatapultWpfKit
                 _viewer = _microContent.AssociatedResponseEditor;
             }
 
-            if (_editor != null) {
+            if (!string.IsNullOrWhiteSpace(_oldLinkTo)) {
+                _microContent.SetLinkToAndViewer(_oldLinkTo, _editor);
+            } else if (_editor != null) {
                 _microContent.RestoreEditor(_editor);
             } else {
                 _microContent.RestoreResponseWithoutEditor(_response);

@@ -194,7 +194,7 @@ namespace TELTATRO.CatapultWpfKit
         public override void OnFileRenamedOutside(RenamedEventArgs e)
         {
             base.OnFileRenamedOutside(e);
-            _paneView.OnFileSystemChangedOutside(e);
+            _paneView.OnFileRenamedOutside(e);
         }
 
 
@@ -391,7 +391,7 @@ namespace TELTATRO.CatapultWpfKit
             
             foreach (MicroContentNode mc in ViewModel.Nodes)
             {
-                if (mc.OriginalId != mc.Id)
+                if (mc.OriginalId != null && mc.OriginalId != mc.Id)
                 {
                     Url oldUrl              = CurrentUrl.Clone();
                     oldUrl.Fragment         = mc.OriginalId;

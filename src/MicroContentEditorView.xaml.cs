@@ -617,7 +617,7 @@ namespace TELTATRO.CatapultWpfKit
 				for (int i = 0; i < _viewModel.Nodes.Count; i++)
 				{
 					var node = _viewModel.Nodes[i];
-					if (searchContext.Regex.IsMatch(node.Response))
+					if (searchContext.Regex.IsMatch(node.Response ?? string.Empty))
 					{
 						selectionUrl.Tag = tag;
 						if (node != _viewModel.ActiveContentNode)
@@ -2469,7 +2469,7 @@ namespace TELTATRO.CatapultWpfKit
 				if (FindReplaceXmlDocument.FindFirst(responseDoc, fc) != -1)
 					findIn |= FindIn.Response;
 			}
-			else if (fc.Regex.IsMatch(responseDoc.InnerText))
+			else if (responseDoc != null && fc.Regex.IsMatch(responseDoc.InnerText))
 			{
 				findIn |= FindIn.Response;
 			}

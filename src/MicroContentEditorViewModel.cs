@@ -234,7 +234,10 @@ namespace TELTATRO.CatapultWpfKit
 			_microContentSet = new MicroContentSetModel();
 			_microContentSet.Load(file);
 			_nodes.BindToDataCollection(_microContentSet, this);
-			IsNodesSorted = _microContentSet.IsSortedByPhrase;
+			if (_microContentSet.IsSortedByPhrase)
+			{
+				_nodes.Sort();
+			}
 		}
 
 		public MemoryStream SaveToMemoryStream()
@@ -402,7 +405,7 @@ namespace TELTATRO.CatapultWpfKit
 			var node = SelectedNode;
 			var operation = StartOperation(SortOperationName);
 			operation.Originator = this.OperationManager.Owner as IOperationOriginator;
-			operation.AddChange(new SortMicroContentNodeChange(_nodes, _microContentSet.GetIds().ToArray(), sorted: true));
+			operation.AddChange(new SortMicroContentNodeChange(_nodes, _microContentSet.GetIds().ToArray(), isSorting: true));
 			operation.SelectionAfterDo = node;
 			operation.SelectionAfterUndo = node;
 			operation.Run();
@@ -413,7 +416,7 @@ namespace TELTATRO.CatapultWpfKit
 			var node = SelectedNode;
 			var operation = StartOperation(SortOperationName);
 			operation.Originator = this.OperationManager.Owner as IOperationOriginator;
-			operation.AddChange(new SortMicroContentNodeChange(_nodes, _microContentSet.GetIds().ToArray(), sorted: false));
+			operation.AddChange(new SortMicroContentNodeChange(_nodes, _microContentSet.GetIds().ToArray(), isSorting: false));
 			operation.SelectionAfterDo = node;
 			operation.SelectionAfterUndo = node;
 			operation.Run();
@@ -427,6 +430,7 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				var op = StartOperation(cc.OperationName);
 				op.Originator = this.OperationManager.Owner as IOperationOriginator;
+				op.RunEachChange = true;
 				var currentRoot = GetRootMicroContentNode(SelectedNode);
 				op.AddChange(new EditMicroContentAlternativePhraseChange(currentRoot.Alternatives, alternativeNode,
 					Guid.NewGuid().ToString()));

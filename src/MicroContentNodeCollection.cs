@@ -7,6 +7,7 @@ namespace TELTATRO.CatapultWpfKit
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Globalization;
+    using System.Linq;
 
     public class MicroContentNodeCollection : ObservableCollection<MicroContentNode>
     {
@@ -86,12 +87,10 @@ namespace TELTATRO.CatapultWpfKit
 
         public void Sort()
         {
-            var sortlist = new SortedList<string, MicroContentNode>(StringComparer.Create(CultureInfo.CurrentCulture, true));
-            foreach (var node in this)
-                sortlist.Add(node.Phrase, node);
+            var sortlist = this.OrderBy(node => node.Phrase, StringComparer.Create(CultureInfo.CurrentCulture, true)).ToList();
             for (int i = 0; i < sortlist.Count; i++)
             {
-                int ix = IndexOf(sortlist.Values[i]);
+                int ix = IndexOf(sortlist[i]);
                 MoveItem(ix, i);
             }
             isSorted = true;

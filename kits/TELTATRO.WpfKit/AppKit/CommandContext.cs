@@ -18,6 +18,9 @@ namespace TELTATRO.AppKit
 
         public Command Command { get; }
 
+        /// <summary>The name of the undo step the command makes.</summary>
+        public string OperationName => Command?.OperationName;
+
         /// <summary>
         /// The object the command came from (a menu item, a button, a view).
         /// </summary>
