@@ -18,6 +18,11 @@ namespace TELTATRO.CatapultProjectKit
     /// </summary>
     public partial class CatapultProject : IVariableSource
     {
+        public UrlList CollectConditionTagSets()
+        {
+            return CollectFiles(ProjectFolder, FileExtensions.ConditionTagSet);
+        }
+
         public Variable LookupVariable(string name)
         {
             int dot = name?.IndexOf('.') ?? -1;
@@ -57,6 +62,8 @@ namespace TELTATRO.CatapultProjectKit
 
     public partial class VariableSet
     {
+        public System.Collections.Generic.IEnumerable<Variable> Variables => _variables;
+
         public void Add(Variable variable)
         {
             _variables.Add(variable);
