@@ -208,7 +208,15 @@ namespace TELTATRO.AppKit
                 }
                 if (OpenEditorForUrl(url) == null)
                 {
-                    cc.Aborted = true;
+                    // a file no editor opens (a build log) opens in the program the system gives it
+                    if (url.DoesFileExist())
+                    {
+                        FileSystem.Shared.SendFile("default", url);
+                    }
+                    else
+                    {
+                        cc.Aborted = true;
+                    }
                 }
                 return true;
             }
