@@ -8,8 +8,8 @@ namespace TELTATRO.App
 {
     /// <summary>
     /// The shell's Find and Replace (Edit menu): searches the active editor's IFindAndReplaceable for a
-    /// plain text or a regular expression. One context serves the searches until the find text or an
-    /// option changes, so that the editor goes on from its last match.
+    /// plain text or a regular expression. The primary editor's FindReplaceController keeps one context for the
+    /// searches until the find text, an option or the searched view changes, so that the view goes on from its last match.
     /// </summary>
     internal class FindReplaceDialog : Form
     {
@@ -19,7 +19,7 @@ namespace TELTATRO.App
         private readonly CheckBox _regex = new CheckBox { Text = "Regular expression", AutoSize = true };
         private readonly CheckBox _matchCase = new CheckBox { Text = "Match case", AutoSize = true };
         private readonly Label _status = new Label { AutoSize = true };
-        private FindAndReplaceContext _context;
+        private bool _searchChanged = true;
 
         public FindReplaceDialog(Func<IFindAndReplaceable> target)
         {
@@ -44,9 +44,9 @@ namespace TELTATRO.App
             panel.Controls.Add(buttons);
             panel.Controls.Add(_status);
             Controls.Add(panel);
-            _find.TextChanged += (sender, e) => _context = null;
-            _regex.CheckedChanged += (sender, e) => _context = null;
-            _matchCase.CheckedChanged += (sender, e) => _context = null;
+            _find.TextChanged += (sender, e) => _searchChanged = true;
+            _regex.CheckedChanged += (sender, e) => _searchChanged = true;
+            _matchCase.CheckedChanged += (sender, e) => _searchChanged = true;
         }
 
         private IFindAndReplaceable Target => _target();
@@ -55,9 +55,11 @@ namespace TELTATRO.App
         {
             get
             {
-                _context = _context ?? new FindAndReplaceContext(_find.Text, _regex.Checked) { MatchCase = _matchCase.Checked };
-                _context.ReplaceText = _replace.Text;
-                return _context;
+                FindAndReplaceContext context = TELTATRO.AppKit.Application.Shared.PrimaryMdiEditor.FindReplaceController.GetContext(Target,
+                    () => new FindAndReplaceContext(_find.Text, _regex.Checked) { MatchCase = _matchCase.Checked }, _searchChanged);
+                _searchChanged = false;
+                context.ReplaceText = _replace.Text;
+                return context;
             }
         }
 

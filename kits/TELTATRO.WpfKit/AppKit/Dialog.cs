@@ -35,6 +35,9 @@ namespace TELTATRO.AppKit
         /// </summary>
         public bool HasInit { get; set; }
 
+        /// <summary>The help topic of the dialog.</summary>
+        public string HelpSystemCSHID { get; set; }
+
         /// <summary>
         /// The dialog's settings: the key "Dialogs/type name" of the shared registry.
         /// </summary>

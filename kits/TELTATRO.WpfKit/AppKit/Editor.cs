@@ -101,6 +101,11 @@ namespace TELTATRO.AppKit
         public string HelpSystemCSHID { get; set; }
 
         /// <summary>
+        /// The shell's Find and Replace state: which editor's view it searches, with which context.
+        /// </summary>
+        public TELTATRO.AppKit.FindAndReplace.FindReplaceController FindReplaceController { get; } = new TELTATRO.AppKit.FindAndReplace.FindReplaceController();
+
+        /// <summary>
         /// The pane the editor is shown in, when it is shown in a side pane.
         /// </summary>
         public Pane Pane { get; set; }

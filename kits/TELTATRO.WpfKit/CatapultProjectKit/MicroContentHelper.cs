@@ -202,7 +202,7 @@ namespace TELTATRO.CatapultProjectKit
         public static bool TryConvertFlmcoResponseElement(XmlElement xmlRoot, int elementIndex, bool fromDocumentElement, out ResponseElement elementWithinResponse)
         {
             elementWithinResponse = null;
-            XmlElement element = XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, elementIndex, fromDocumentElement);
+            var element = (XmlElement)XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, elementIndex, fromDocumentElement);
             XmlElement response = FindResponseAncestor(element);
             if (response == null || !(response.FirstChild is XmlElement html))
             {
@@ -215,7 +215,7 @@ namespace TELTATRO.CatapultProjectKit
         /// <summary>The micro content, phrase or response range that a range of a micro content file lies in; null if it lies in none.</summary>
         public static FlmcoRange ConvertFlmcoRange(XmlElement xmlRoot, XmlNodeRange range)
         {
-            XmlElement start = XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, range.StartElement, true);
+            var start = (XmlElement)XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, range.StartElement, true);
             XmlElement microContent = start;
             while (microContent != null && microContent.Name != MicroContentSetModel.MicroContentElement)
             {
@@ -230,7 +230,7 @@ namespace TELTATRO.CatapultProjectKit
             XmlElement response = FindResponseAncestor(start);
             if (response != null && response.FirstChild is XmlElement html)
             {
-                XmlElement end = XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, range.EndElement, true);
+                var end = (XmlElement)XmlDocumentWrapper.GetElementAt(xmlRoot.OwnerDocument, range.EndElement, true);
                 result.IsResponseRange = true;
                 result.ResponseRange = new XmlNodeRange(XmlNodeWrapper.GetElementIndex(html, start), range.StartOffset,
                     Math.Max(0, XmlNodeWrapper.GetElementIndex(html, end)), range.EndOffset);

@@ -94,7 +94,7 @@ namespace TELTATRO.XmlKit
         /// The element at <paramref name="index"/> in document order, counted from the document element
         /// (0) when <paramref name="fromDocumentElement"/>, else from its first descendant; null if there is none.
         /// </summary>
-        public static XmlElement GetElementAt(XmlDocument document, int index, bool fromDocumentElement)
+        public static XmlNode GetElementAt(XmlDocument document, int index, bool fromDocumentElement)
         {
             if (document?.DocumentElement == null || index < 0)
             {

@@ -163,3 +163,38 @@ namespace TELTATRO.AppKit.FindAndReplace
         }
     }
 }
+
+namespace TELTATRO.AppKit.FindAndReplace
+{
+    /// <summary>
+    /// The shell's Find and Replace state (kept by the primary editor): the view it searches and the context
+    /// of that search, which goes on from its last match until the search or the view changes.
+    /// </summary>
+    public class FindReplaceController
+    {
+        public IFindAndReplaceable CurrentInFilesController { get; private set; }
+
+        public FindAndReplaceContext Context { get; private set; }
+
+        /// <summary>The context of the search of <paramref name="target"/>; a new one from <paramref name="create"/> when the target or the search changed.</summary>
+        public FindAndReplaceContext GetContext(IFindAndReplaceable target, System.Func<FindAndReplaceContext> create, bool searchChanged)
+        {
+            if (target != CurrentInFilesController || Context == null || searchChanged)
+            {
+                CurrentInFilesController = target;
+                Context = create();
+            }
+            return Context;
+        }
+
+        /// <summary>Forgets the search of <paramref name="target"/> (an editor that closes).</summary>
+        public void ResetCurrentInFilesController(IFindAndReplaceable target)
+        {
+            if (CurrentInFilesController == target)
+            {
+                CurrentInFilesController = null;
+                Context = null;
+            }
+        }
+    }
+}
