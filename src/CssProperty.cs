@@ -15,7 +15,7 @@ using TELTATRO.CommonInterfacesKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
-    public class CssProperty : PropertyChangedBase
+    public class CssProperty : PropertyChangedBase, IStyleProperty
     {
         private string _name;
         private string _category;
@@ -295,7 +295,6 @@ namespace TELTATRO.CatapultWpfKit
                 if (_isExpanded != value)
                 {
                     _isExpanded = value;
-                    CssPropertySet.PaneManager.SetExpandedStatesForProperty(CssPropertySet.Medium, Name, value);
                     OnPropertyChanged("IsExpanded");
                 }
             }
@@ -518,23 +517,8 @@ namespace TELTATRO.CatapultWpfKit
 
         protected void UpdateRuleset(string val)
         {
-            StyleSheet.OperationManager.StartOperation(string.Format(S.Get(46, "Set {0} css property"), Name));
-            if (Ruleset != null)
-            {
-                Ruleset.Set(Name, val);
-            }
-            else
-            {
-                CssSelectorItem selectorItem = CssReader.TryParseSelector(Selector);
-                if (selectorItem != null)
-                {
-                    CssRulesetItem newRule = StyleSheet.AddRule(Medium, selectorItem);
-                    CssPropertySet.Ruleset = newRule;
-                    Ruleset.Set(Name, val);
-                }
-            }
-            StyleSheet.OperationManager.EndOperation();
-            CssPropertySet.PaneManager.RecomputeProperties(Medium);
+            // Written through the view model: one undoable change in the editor of the stylesheet, which adds the rule when it is missing.
+            CssPropertySet.ViewModel.SaveValue(Name, val, Selector, Medium, null, null, Ruleset, Declaration);
         }
 
         public void ValidateDeclaration(string val)
@@ -552,6 +536,84 @@ namespace TELTATRO.CatapultWpfKit
         public void Refresh()
         {
             OnPropertyChanged("Visible");
+        }
+
+        public CssPropertySet PropertySet
+        {
+            get { return CssPropertySet; }
+        }
+
+        public CssStylesheet Stylesheet
+        {
+            get { return StyleSheet ?? (CssPropertySet == null ? null : CssPropertySet.StyleSheet); }
+        }
+
+        public CssExpressionItem Expression
+        {
+            get { return Declaration == null ? null : Declaration.Expression; }
+        }
+
+        /// <summary>The value that applies to the selector: the cascade's, set here or inherited from another rule or medium.</summary>
+        public string ComputedValue
+        {
+            get { return ExpressionString; }
+        }
+
+        /// <summary>The value shown when nothing is set: the computed value, else the CSS default.</summary>
+        public string ResolvedComputedValue
+        {
+            get { return ComputedValue.IsNullOrWhiteSpace() ? CssDefault : ComputedValue; }
+        }
+
+        /// <summary>The value the rules give the selector, which a dialog starts from (the same as the computed value).</summary>
+        public string InheritedValue
+        {
+            get { return ComputedValue; }
+        }
+
+        private bool _isActive;
+
+        /// <summary>True while the property's value box has the keyboard focus.</summary>
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set
+            {
+                if (_isActive != value)
+                {
+                    _isActive = value;
+                    OnPropertyChanged("IsActive");
+                }
+            }
+        }
+
+        /// <summary>A copy of the property for a popup or dialog, which writes its Value back.</summary>
+        public CssEditorKit.StyleProperty ToStyleProperty()
+        {
+            var property = new CssEditorKit.StyleProperty(Name, Type) { Value = Value, DefaultValue = CssDefault };
+            if (CssPropertySet != null)
+            {
+                property.ViewModel = CssPropertySet.ViewModel;
+            }
+            return property;
+        }
+
+        /// <summary>The CSS default of the property, which a new property starts with; null if it has none.</summary>
+        public static object GetDefaultValue(string propertyName)
+        {
+            string value = CssExpressionValues.Shared.GetDefault(propertyName);
+            return value.IsNullOrWhiteSpace() ? null : value;
+        }
+
+        public static string InvalidVariableNameAlert
+        {
+            get { return "A variable name starts with '--' and holds only letters, digits, '-' and '_'."; }
+        }
+
+        /// <summary>True for a custom property name such as "--main-color".</summary>
+        public static bool IsValidVariableName(string name)
+        {
+            return name != null && System.Text.RegularExpressions.Regex.IsMatch(name, "^--[A-Za-z0-9_-]+$");
         }
 
         protected virtual void UpdateValue(string propertyName = null)
@@ -1398,6 +1460,11 @@ namespace TELTATRO.CatapultWpfKit
 
     public class CssPropertyGroup: ViewModelCollection<CssProperty>
     {
+        public IEnumerable<CssProperty> Properties
+        {
+            get { return this; }
+        }
+
         public bool Visible
         {
             get

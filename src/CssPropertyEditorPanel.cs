@@ -6,7 +6,6 @@
  * changes flow back in through ViewModel_PropertyChanged, which resizes the rows or reloads the
  * preview. Clicking or focusing the panel makes its medium the selected one.
  */
-using TELTATRO.CatapultWpfKit.Commands;
 using TELTATRO.CssEditorKit;
 using TELTATRO.WpfKit;
 using System;

@@ -15,14 +15,13 @@ using TELTATRO.CssEditorKit;
 namespace TELTATRO.CatapultWpfKit
 {
     public class CssPropertySet:ViewModelCollection<CssProperty>,
-        System.ComponentModel.INotifyPropertyChanged
+        System.ComponentModel.INotifyPropertyChanged, IStylePropertySet
     {
         #region fields
 
         private string _medium;
         private CssRulesetItem _ruleset;
-        private CssEditorViewModel _viewModel;
-        private CssPropertySetPaneManager _paneManager;
+        private StyleEditorViewModel _viewModel;
         private CssProperty _selectedProperty;
         private ViewModelCollection<CssProperty> _rulesetProperties;
  
@@ -31,7 +30,7 @@ namespace TELTATRO.CatapultWpfKit
         #region properties
 
 
-        public CssEditorViewModel ViewModel
+        public StyleEditorViewModel ViewModel
         {
             get { return _viewModel; }
         }
@@ -90,11 +89,6 @@ namespace TELTATRO.CatapultWpfKit
                     return null;
                 return _viewModel.AvailableProperties;
             }
-        }
-
-        public CssPropertySetPaneManager PaneManager
-        {
-            get { return _paneManager; }
         }
 
         public void AssignProperties(string medium, CssRulesetItem ruleSet)
@@ -156,10 +150,9 @@ namespace TELTATRO.CatapultWpfKit
             }
             
         }
-        public CssPropertySet(CssEditorViewModel viewModel, CssPropertySetPaneManager paneManager)
+        public CssPropertySet(StyleEditorViewModel viewModel)
         {
             _viewModel = viewModel;
-            _paneManager = paneManager;
             _rulesetProperties = new ViewModelCollection<CssProperty>();
         }
 
@@ -215,9 +208,16 @@ namespace TELTATRO.CatapultWpfKit
 
         public void AddProperty(string propertyName, string value = null)
         {
+            AddProperty(propertyName, value, true);
+        }
+
+        /// <summary>Adds the property unless the set has it; <paramref name="setValue"/> writes a given value to the stylesheet.</summary>
+        public void AddProperty(string propertyName, string value, bool setValue)
+        {
             CssProperty prop = this.FirstOrDefault(x => x.Name == propertyName);
-            if (prop != null && value != null) {
-                prop.Value = value;
+            if (prop != null) {
+                if (value != null && setValue)
+                    prop.Value = value;
             }
             else {
                 prop = CssProperty.Create(propertyName);
@@ -226,6 +226,132 @@ namespace TELTATRO.CatapultWpfKit
                 this.Add(prop);
             }
         }
+
+        #region IStylePropertySet
+
+        IStyleEditorViewModel IStylePropertySet.ViewModel
+        {
+            get { return _viewModel; }
+        }
+
+        public bool IsEditable
+        {
+            get { return _viewModel != null && !(_viewModel.IsReadOnly); }
+        }
+
+        public IUrl SourceUrl
+        {
+            get { return StyleSheet == null ? null : StyleSheet.SourceUrl; }
+        }
+
+        public System.Xml.XmlNode Node
+        {
+            get { return null; }
+        }
+
+        public CssRulesetItem CssRuleset
+        {
+            get { return Ruleset; }
+        }
+
+        private string _activeProperty;
+
+        public string ActiveProperty
+        {
+            get { return _activeProperty; }
+            set
+            {
+                _activeProperty = value;
+                this.OnPropertyChanged("ActiveProperty");
+            }
+        }
+
+        public CssProperty GetProperty(string propertyName, string group)
+        {
+            return this.FirstOrDefault(x => x.Name == propertyName && (group == null || x.Category == group));
+        }
+
+        #endregion
+
+        #region grids
+
+        private List<CssPropertyGroup> _propertyGroups;
+        private double _panelWidth = 300;
+
+        /// <summary>The properties as one list (the ungrouped grid).</summary>
+        public IEnumerable<CssProperty> Properties
+        {
+            get { return this; }
+        }
+
+        /// <summary>The properties by category (the grouped grid); the groups keep their expanded state until the set changes.</summary>
+        public List<CssPropertyGroup> PropertyGroups
+        {
+            get
+            {
+                if (_propertyGroups == null)
+                    _propertyGroups = PropertiesByCategory.ToList();
+                return _propertyGroups;
+            }
+        }
+
+        public List<CssPropertyGroup> Groups
+        {
+            get { return PropertyGroups; }
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            _propertyGroups = null;
+            base.OnCollectionChanged(e);
+        }
+
+        /// <summary>While set, the values are not read again (the view changes the selection twice in a row).</summary>
+        public bool ValuesFrozen { get; set; }
+
+        public double PanelWidth
+        {
+            get { return _panelWidth; }
+            set
+            {
+                if (_panelWidth != value) {
+                    _panelWidth = value;
+                    this.OnPropertyChanged("PanelWidth");
+                }
+            }
+        }
+
+        /// <summary>Sets the panel's width unless it is too narrow to use (under 100 pixels).</summary>
+        public bool TrySetPanelWidth(double width)
+        {
+            if (width < 100)
+                return false;
+            PanelWidth = width;
+            return true;
+        }
+
+        /// <summary>Tells the grids to lay out their columns again for PanelWidth.</summary>
+        public void SetPanelColumnWidths()
+        {
+            this.OnPropertyChanged("PanelWidth");
+        }
+
+        /// <summary>Reads the values of the properties again and tells the grids.</summary>
+        public void UpdateProperties()
+        {
+            if (_viewModel != null)
+                UpdatePropertyDeclarations(_ruleset);
+            this.OnPropertyChanged("Properties");
+            this.OnPropertyChanged("PropertyGroups");
+        }
+
+        public void InvokePropertyChangedOnProperties(string propertyName)
+        {
+            foreach (var prop in this)
+                prop.InvokePropertyChanged(propertyName);
+        }
+
+        #endregion
 
         #endregion
 

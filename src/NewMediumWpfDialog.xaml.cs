@@ -9,15 +9,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectKit;
-using TELTATRO.CloudKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
-using TELTATRO.FileBrowserApi;
-using TELTATRO.FileBrowserKit;
 using TELTATRO.WpfKit;
-using TELTATRO.XmlEditorKit;
-using TELTATRO.XmlKit;
 using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultWpfKit

@@ -41,6 +41,9 @@ namespace TELTATRO.CatapultWpfKit
 			InitializeComponent();
 		}
 
+		/// <summary>The property whose value the control edits.</summary>
+		public CommonInterfacesKit.IStyleProperty ValueResolver { get; set; }
+
 		public void Activate()
 		{
 			Action a = ()=>{ StyleEditorHelper.ActivatePropertyControl(this, true); };

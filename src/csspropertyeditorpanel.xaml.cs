@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
-using TELTATRO.CatapultWpfKit.Commands;
 using TELTATRO.CssEditorKit;
 using TELTATRO.WpfKit;
 

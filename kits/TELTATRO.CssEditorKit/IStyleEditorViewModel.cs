@@ -14,6 +14,9 @@ namespace TELTATRO.CssEditorKit
     /// </summary>
     public interface IStyleEditorViewModel : INotifyPropertyChanged
     {
+        /// <summary>The stylesheet the view model shows.</summary>
+        CssStylesheet Stylesheet { get; }
+
         CssComputedStylesheet ComputedStylesheet { get; }
 
         string SelectedSelector { get; set; }
@@ -72,27 +75,5 @@ namespace TELTATRO.CssEditorKit
         void SaveValue(string propertyName, string val, string selector, string medium, Editor e = null, XmlNode node = null, CssRulesetItem ruleset = null, CssDeclarationItem declaration = null);
 
         bool TryAddProperty(string propertyName, string value, string selector, string medium, Editor editor, CssRulesetItem ruleset);
-    }
-
-    /// <summary>A set of properties shown in one grid: those of a selector in a medium, from one stylesheet or element.</summary>
-    public interface IStylePropertySet
-    {
-        IStyleEditorViewModel ViewModel { get; }
-
-        bool IsEditable { get; }
-
-        IUrl SourceUrl { get; }
-
-        string Selector { get; }
-
-        string Medium { get; }
-
-        XmlNode Node { get; }
-
-        CssRulesetItem CssRuleset { get; }
-
-        bool CanAddNewProperty { get; }
-
-        string ActiveProperty { get; set; }
     }
 }

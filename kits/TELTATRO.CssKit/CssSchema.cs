@@ -190,6 +190,12 @@ namespace TELTATRO.CssKit
             return CssData.Shared.Find(name) != null;
         }
 
+        /// <summary>The names of the properties the schema describes.</summary>
+        public IEnumerable<string> PropertyNames
+        {
+            get { return CssData.Shared.Properties.Keys; }
+        }
+
         public bool TryGetValue(string name, out CssPropertyInfo info)
         {
             info = CssData.Shared.Find(name);

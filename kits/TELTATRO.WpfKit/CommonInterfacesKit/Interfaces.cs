@@ -44,11 +44,13 @@ namespace TELTATRO.CommonInterfacesKit
     }
 
     /// <summary>
-    /// A style property shown in a property grid; Type names its editor ("color", "font", ...).
+    /// A style property shown in a property grid; Type names its editor ("color", "font", ...), which sets Value.
     /// </summary>
     public interface IStyleProperty
     {
         string Type { get; }
+
+        string Value { get; set; }
     }
 
     /// <summary>

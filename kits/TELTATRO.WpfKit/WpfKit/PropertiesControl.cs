@@ -17,7 +17,7 @@ namespace TELTATRO.ControlsKit
     /// </summary>
     public class PropertiesControlLeafItem
     {
-        public PropertiesControl Parent { get; set; }
+        public System.Windows.Forms.Control Parent { get; set; }
 
         public string Name { get; set; }
 
@@ -108,9 +108,10 @@ namespace TELTATRO.ControlsKit
             if (Item != null)
             {
                 Item.Value = value;
-                if (Item.Parent != null)
+                PropertiesControl parent = Item.Parent as PropertiesControl;
+                if (parent != null)
                 {
-                    Item.Parent.OnItemValueChanged(Item);
+                    parent.OnItemValueChanged(Item);
                 }
             }
         }
