@@ -10,7 +10,8 @@ namespace TELTATRO.App
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null;
+            application.EditorFactory = url => null
+                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlEditorKit.XmlEditor() : null);
         }
     }
 }
