@@ -1,3 +1,7 @@
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultSkinEditorKit;
+using TELTATRO.CatapultWpfKit;
+using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
 
 namespace TELTATRO.App
@@ -10,7 +14,7 @@ namespace TELTATRO.App
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null;
+            application.EditorFactory = url => (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : null);
         }
     }
 }

@@ -80,6 +80,7 @@ namespace TELTATRO.Tests
             Assert.True(viewModel.FindSelectedNode("Navigation").Children.OfType<XmlStylePropertyContainerNode>().Single().IsDefault);
 
             ICssRulesetGenerator mobile = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Mobile);
+            Assert.False(mobile.IsDefault);
             var rules = mobile.ToCssRulesetItems(new Url("/skins/"), true, viewModel.ComputedStylesDoc).ToList();
             Assert.Equal(new[] { "div.toolbar", "div.toolbar button" }, rules.Select(x => x.ToSelectorString()));
             Assert.Equal("width: 300px;", rules[0].ToBodyString());

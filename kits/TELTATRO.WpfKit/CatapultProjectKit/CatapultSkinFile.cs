@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml;
 
@@ -32,12 +31,11 @@ namespace TELTATRO.CatapultProjectKit
     /// settings as attributes of &lt;WebHelpOptions&gt;, a component's settings as attributes of
     /// &lt;ComponentOptions Type="Template"&gt;, and the styles under &lt;Styles&gt; (see XmlComputedStylesDocument).
     /// </summary>
-    public class CatapultSkinFile
+    public class CatapultSkinFile : CatapultFile
     {
         public CatapultSkinFile(CatapultProject project, IUrl url)
+            : base(project, url)
         {
-            Project = project;
-            SourceUrl = url;
         }
 
         public static string Extension => "flskn";
@@ -45,12 +43,6 @@ namespace TELTATRO.CatapultProjectKit
         public static string LanguageSkinExtension => "fllng";
 
         public static string ExtensionList => Extension + ";" + LanguageSkinExtension;
-
-        public CatapultProject Project { get; }
-
-        public IUrl SourceUrl { get; }
-
-        public XmlDocument Document { get; private set; }
 
         public bool IsLanguageSkin => SourceUrl.HasExtensionIn(LanguageSkinExtension);
 
@@ -61,21 +53,6 @@ namespace TELTATRO.CatapultProjectKit
         public string TemplateName => Root.GetAttribute("TemplateName");
 
         private XmlElement Root => Document.DocumentElement;
-
-        public void Load()
-        {
-            XmlDocument document = new XmlDocument { PreserveWhitespace = true };
-            document.Load(SourceUrl.ToFileSystemPath());
-            Document = document;
-        }
-
-        public MemoryStream SaveToMemory()
-        {
-            MemoryStream memory = new MemoryStream();
-            Document.Save(memory);
-            memory.Position = 0;
-            return memory;
-        }
 
         /// <summary>
         /// The skin's settings (name, value).

@@ -58,8 +58,15 @@ namespace TELTATRO.WpfKit
                 set { _control.ObjectForScripting = value; }
             }
 
+            /// <summary>
+            /// Shows the page of the url; "resources:/path" names a page of the program's Resources folder.
+            /// </summary>
             public void Navigate(string url)
             {
+                if (url.StartsWith("resources:", StringComparison.OrdinalIgnoreCase))
+                {
+                    url = new Uri(Path.Combine(AppContext.BaseDirectory, "Resources", url.Substring("resources:".Length).TrimStart('/'))).AbsoluteUri;
+                }
                 _control.Navigate(new Uri(url, UriKind.RelativeOrAbsolute));
             }
 

@@ -153,12 +153,12 @@ namespace TELTATRO.XmlStylesEditorKit
         /// <summary>
         /// The properties of the selected style for the selected medium (the properties tree).
         /// </summary>
-        public IEnumerable<XmlStylePropertyNode> Properties
+        public List<XmlStylePropertyNode> Properties
         {
             get
             {
                 XmlStylePropertyContainerNode container = SelectedStyle?.Children.OfType<XmlStylePropertyContainerNode>().FirstOrDefault(x => x.Medium == SelectedMedium);
-                return container != null ? container.Properties : Enumerable.Empty<XmlStylePropertyNode>();
+                return container != null ? container.Properties.ToList() : new List<XmlStylePropertyNode>();
             }
         }
 

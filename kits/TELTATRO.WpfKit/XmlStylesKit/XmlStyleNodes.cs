@@ -247,9 +247,12 @@ namespace TELTATRO.XmlStylesKit
             get { return Children.OfType<XmlStylePropertyNode>(); }
         }
 
+        /// <summary>
+        /// True when no property has a value of its own or takes one from a skin setting.
+        /// </summary>
         public bool IsDefault
         {
-            get { return Properties.All(x => string.IsNullOrEmpty(x.Value)); }
+            get { return Properties.All(x => string.IsNullOrEmpty(x.Value) && x.Setting == null); }
         }
 
         public IEnumerable<CssRulesetItem> ToCssRulesetItems(IUrl tempFolder, bool includeChildren, XmlComputedStylesDocument computedDocument)
