@@ -1,3 +1,7 @@
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultSkinEditorKit;
+using TELTATRO.CatapultWpfKit;
+using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
 
 namespace TELTATRO.App
@@ -11,7 +15,8 @@ namespace TELTATRO.App
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
             application.EditorFactory = url => null
-                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlEditorKit.XmlEditor() : null);
+                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlEditorKit.XmlEditor() : null)
+                ?? (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : null);
         }
     }
 }
