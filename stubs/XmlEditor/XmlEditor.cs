@@ -9,7 +9,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.XmlTextKit;
 
-namespace TELTATRO.XmlEditorKit
+namespace TELTATRO.XmlTextKit
 {
     /// <summary>The bar above the document that tells why it cannot be edited.</summary>
     public class InfoBar : Label
@@ -157,9 +157,12 @@ namespace TELTATRO.XmlEditorKit
             base.Dispose(disposing);
         }
     }
+}
 
+namespace TELTATRO.XmlEditorKit
+{
     /// <summary>A read-only XML editor that previews a document.</summary>
-    public class XmlPreviewEditor : XmlEditor
+    public class XmlPreviewEditor : TELTATRO.XmlTextKit.XmlEditor
     {
         public XmlPreviewEditor()
         {
