@@ -15,7 +15,7 @@ namespace TELTATRO.App
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
             application.EditorFactory = url => (TELTATRO.AppKit.Editor)null
-                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlTextKit.XmlEditor() : null)
+                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? (TELTATRO.AppKit.Editor)new TELTATRO.XmlTextKit.XmlEditor() : null)
                 ?? (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : null);
         }
     }

@@ -18,11 +18,6 @@ namespace TELTATRO.CatapultProjectKit
     /// </summary>
     public partial class CatapultProject : IVariableSource
     {
-        public UrlList CollectConditionTagSets()
-        {
-            return CollectFiles(ProjectFolder, FileExtensions.ConditionTagSet);
-        }
-
         public Variable LookupVariable(string name)
         {
             int dot = name?.IndexOf('.') ?? -1;
