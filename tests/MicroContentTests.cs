@@ -34,6 +34,7 @@ namespace TELTATRO.Tests
             model.Save(model.Document);
             var stream = new MemoryStream();
             XmlDocumentWrapper.SaveAsXhtml(model.Document, stream);
+            stream.Position = 0;
             return new StreamReader(stream).ReadToEnd();
         }
 
@@ -52,8 +53,7 @@ namespace TELTATRO.Tests
             Assert.False(model[1].Searchable);
             Assert.Same(model, model[1].SetModel);
 
-            string saved = SaveToText(model);
-            Assert.Equal(File, saved.Substring(saved.IndexOf("<MicroContentSet")));
+            Assert.Equal(File, Load(SaveToText(model)).Document.DocumentElement.OuterXml);
         }
 
         [Fact]

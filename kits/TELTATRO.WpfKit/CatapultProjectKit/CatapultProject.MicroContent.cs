@@ -70,23 +70,3 @@ namespace TELTATRO.CatapultProjectKit
         }
     }
 }
-
-namespace TELTATRO.CatapultProjectKit
-{
-    /// <summary>
-    /// A project whose files a synchronization service (a source control or cloud mapping) follows. No project
-    /// of this program is synchronized: the service is not part of it, so nothing implements this.
-    /// </summary>
-    public interface ISynchronizeProject
-    {
-        bool IsMappedFile(TELTATRO.CoreKit.IUrl url);
-
-        IFileSyncProvider FileSyncProvider { get; }
-    }
-
-    public interface IFileSyncProvider
-    {
-        /// <summary>Keeps the file's last synchronized state before it is overwritten.</summary>
-        void SaveBaseFile(TELTATRO.CoreKit.IUrl url);
-    }
-}

@@ -1,6 +1,4 @@
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml;
 
 namespace TELTATRO.XmlKit
@@ -79,17 +77,6 @@ namespace TELTATRO.XmlKit
     /// </summary>
     public static partial class XmlDocumentWrapper
     {
-        /// <summary>Writes <paramref name="document"/> as UTF-8 XHTML text, without indenting, so that it reads back the same.</summary>
-        public static void SaveAsXhtml(XmlDocument document, Stream stream)
-        {
-            var settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = false, CloseOutput = false };
-            using (XmlWriter writer = XmlWriter.Create(stream, settings))
-            {
-                document.Save(writer);
-            }
-            stream.Position = 0;
-        }
-
         /// <summary>
         /// The element at <paramref name="index"/> in document order, counted from the document element
         /// (0) when <paramref name="fromDocumentElement"/>, else from its first descendant; null if there is none.
