@@ -187,7 +187,7 @@ namespace TELTATRO.CatapultProjectKit
             {
                 string key = Status == BuildStatus.Failed ? "DefaultIconCancelRed16"
                     : Status == BuildStatus.Preparing || Status == BuildStatus.Building ? "DefaultIconRefreshGreen16" : null;
-                return key == null ? null : System.Windows.Application.Current?.TryFindResource(key);
+                return key == null ? null : TELTATRO.WpfKit.ControlsKit.WpfKitResources.Dictionary[key];
             }
         }
 
