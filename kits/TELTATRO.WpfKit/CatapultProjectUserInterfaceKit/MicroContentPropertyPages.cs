@@ -91,6 +91,11 @@ namespace TELTATRO.CatapultProjectUserInterfaceKit
             SetValue(_searchable.Checked, "prop", "searchable");
         }
     }
+}
+
+namespace TELTATRO.XmlFormatUserInterfaceKit
+{
+    using TELTATRO.CatapultProjectUserInterfaceKit;
 
     /// <summary>
     /// The variables a micro content or snippet overrides: "Set.Name" and the definition, one a row.
