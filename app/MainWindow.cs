@@ -62,6 +62,25 @@ namespace TELTATRO.App
             {
                 _application.AddFileSystemListener(listener);
             }
+            if (view is IProjectClosedEventSink sink)
+            {
+                _application.AddProjectClosedSink(sink);
+            }
+        }
+
+        /// <summary>
+        /// Shows the command of <paramref name="control"/> (control data of the ribbon, which has no XAML) in the top menu
+        /// <paramref name="menuTitle"/>, routed to <paramref name="responder"/>.
+        /// </summary>
+        public void AddMenuCommand(string menuTitle, ControlData control, IResponder responder)
+        {
+            var menu = MainMenuStrip.Items.OfType<ToolStripMenuItem>().FirstOrDefault(item => item.Text == menuTitle);
+            if (menu == null)
+            {
+                menu = new ToolStripMenuItem(menuTitle);
+                MainMenuStrip.Items.Add(menu);
+            }
+            control.Command.AddTo(responder, menu.DropDown);
         }
 
         private MenuStrip NewMenu()

@@ -121,6 +121,7 @@ namespace TELTATRO.AppKit
             StopWatching();
             if (Project != null)
             {
+                NotifyProjectClosed();
                 Project.Dispose();
                 Project = null;
             }
@@ -347,7 +348,7 @@ namespace TELTATRO.AppKit
     /// <summary>
     /// The application's root editor: it holds the open project and contains the document editors.
     /// </summary>
-    public class ProjectEditor : Editor, ICatapultProjectProvider
+    public partial class ProjectEditor : Editor, ICatapultProjectProvider
     {
         public ProjectEditor()
         {

@@ -98,6 +98,11 @@ namespace TELTATRO.AppKit
         /// </summary>
         public bool IsMdiEditor { get; set; }
 
+        /// <summary>
+        /// The archive (review package) the editor's document comes from; null for a plain file.
+        /// </summary>
+        public FileArchive FileArchive { get; set; }
+
         public string HelpSystemCSHID { get; set; }
 
         /// <summary>

@@ -26,3 +26,36 @@ namespace TELTATRO.AppKit
         public static bool InFreeReview { get; set; }
     }
 }
+
+namespace TELTATRO.AppKit
+{
+    /// <summary>
+    /// The editions of the program.
+    /// </summary>
+    public enum Brand
+    {
+        None,
+        FeaturePresetsGentics,
+        ProofGentics,
+        SparkGentics
+    }
+
+    /// <summary>
+    /// The edition this program is: the plain one.
+    /// </summary>
+    public static class Branding
+    {
+        public static Brand Name => Brand.None;
+    }
+
+    /// <summary>
+    /// An archive (a review package) an editor shows its files from.
+    /// </summary>
+    public class FileArchive
+    {
+        /// <summary>
+        /// The archive file.
+        /// </summary>
+        public TELTATRO.CoreKit.IUrl SourceUrl { get; set; }
+    }
+}

@@ -32,6 +32,13 @@ namespace TELTATRO.CommonInterfacesKit
     /// <summary>
     /// Copies files an editor refers to into the project.
     /// </summary>
+    /// <summary>
+    /// Offers the stylesheets of the documents; the text analysis is handed one and calls nothing on it.
+    /// </summary>
+    public interface IStylesheetProvider
+    {
+    }
+
     public interface ICopyController
     {
     }
