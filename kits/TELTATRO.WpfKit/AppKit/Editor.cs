@@ -826,4 +826,15 @@ namespace TELTATRO.AppKit
 
         #endregion
     }
+
+    /// <summary>
+    /// An archive (a review package) an editor shows its files from.
+    /// </summary>
+    public class FileArchive
+    {
+        /// <summary>
+        /// The archive file.
+        /// </summary>
+        public IUrl SourceUrl { get; set; }
+    }
 }

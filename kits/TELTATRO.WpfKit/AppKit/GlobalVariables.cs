@@ -25,10 +25,7 @@ namespace TELTATRO.AppKit
         /// </summary>
         public static bool InFreeReview { get; set; }
     }
-}
 
-namespace TELTATRO.AppKit
-{
     /// <summary>
     /// The editions of the program.
     /// </summary>
@@ -46,16 +43,5 @@ namespace TELTATRO.AppKit
     public static class Branding
     {
         public static Brand Name => Brand.None;
-    }
-
-    /// <summary>
-    /// An archive (a review package) an editor shows its files from.
-    /// </summary>
-    public class FileArchive
-    {
-        /// <summary>
-        /// The archive file.
-        /// </summary>
-        public TELTATRO.CoreKit.IUrl SourceUrl { get; set; }
     }
 }
