@@ -62,6 +62,13 @@ namespace TELTATRO.XmlTextKit
                 }
             };
             _tree.Enter += (sender, e) => BoxView.Activate();
+            VisibleChanged += (sender, e) =>
+            {
+                if (Visible)
+                {
+                    BoxView.Activate();
+                }
+            };
             _tree.ContextMenuStrip = new ContextMenuStrip();
             _tree.ContextMenuStrip.Opening += (sender, e) =>
             {
