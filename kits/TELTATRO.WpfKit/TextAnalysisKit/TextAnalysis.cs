@@ -51,7 +51,7 @@ namespace TELTATRO.TextAnalysisKit
         {
         }
 
-        public TextAnalysis(TextAnalysisKinds kinds)
+        internal TextAnalysis(TextAnalysisKinds kinds)
         {
             Kinds = kinds;
         }
@@ -157,7 +157,7 @@ namespace TELTATRO.TextAnalysisKit
         }
 
         /// <summary>Analyses the text of each file in turn; stops with OperationCanceledException when cancelled.</summary>
-        public void AddFiles(IEnumerable<IUrl> files, CancellationToken cancellation)
+        internal void AddFiles(IEnumerable<IUrl> files, CancellationToken cancellation)
         {
             foreach (IUrl file in files)
             {
@@ -168,7 +168,7 @@ namespace TELTATRO.TextAnalysisKit
         }
 
         /// <summary>Adds the sentences of <paramref name="text"/>: a paragraph (a line) ends a sentence, and so do . ! ? before a space.</summary>
-        public void AddText(string text)
+        private void AddText(string text)
         {
             foreach (string paragraph in text.Split('\n'))
             {
@@ -205,7 +205,7 @@ namespace TELTATRO.TextAnalysisKit
         }
 
         /// <summary>The vowel groups of the word, less a silent final e; at least one.</summary>
-        public static int CountSyllables(string word)
+        private static int CountSyllables(string word)
         {
             int count = VowelGroupRegex.Matches(word).Count;
             if (count > 1 && word.EndsWith("e", StringComparison.Ordinal) && !word.EndsWith("le", StringComparison.Ordinal))
@@ -219,7 +219,7 @@ namespace TELTATRO.TextAnalysisKit
         /// The text of a topic file: of its XML body (of the whole document without one), with a line break after each
         /// block element; a file that is not well-formed loses its tags instead.
         /// </summary>
-        public static string ReadText(string path)
+        private static string ReadText(string path)
         {
             string content = File.ReadAllText(path);
             XmlDocument document = new XmlDocument();
