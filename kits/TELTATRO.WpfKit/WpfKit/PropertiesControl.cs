@@ -5,9 +5,9 @@ using System.Collections.Generic;
 namespace TELTATRO.ControlsKit
 {
     /// <summary>
-    /// A WinForms list of named properties; here only the owner of <see cref="PropertiesControlLeafItem"/>s.
+    /// A WinForms list of named properties, the <see cref="PropertiesControlLeafItem"/>s it owns.
     /// </summary>
-    public class PropertiesControl : System.Windows.Forms.Control
+    public partial class PropertiesControl : System.Windows.Forms.Control
     {
     }
 
@@ -17,7 +17,7 @@ namespace TELTATRO.ControlsKit
     /// </summary>
     public class PropertiesControlLeafItem
     {
-        public PropertiesControl Parent { get; set; }
+        public System.Windows.Forms.Control Parent { get; set; }
 
         public string Name { get; set; }
 
@@ -108,6 +108,11 @@ namespace TELTATRO.ControlsKit
             if (Item != null)
             {
                 Item.Value = value;
+                PropertiesControl parent = Item.Parent as PropertiesControl;
+                if (parent != null)
+                {
+                    parent.OnItemValueChanged(Item);
+                }
             }
         }
     }
