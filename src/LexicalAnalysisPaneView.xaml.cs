@@ -1,6 +1,7 @@
 using TELTATRO.AppKit;
 using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
+using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
 using TELTATRO.TextAnalysisKit;
 using TELTATRO.TextAnalysisKit.Controllers;

@@ -1,6 +1,6 @@
-// Stand-in for the host program's WYSIWYG XML editor (XmlTextKit.XmlEditor, XmlEditorKit.XmlPreviewEditor), which is not rebuilt: an editor that loads and
-// saves an XML/XHTML document and shows it in a TextControl (the tree of its elements). Only the members src/ calls;
-// the capability flags are kept for the callers, and CanSave stops saving.
+// Stand-in for the host program's WYSIWYG XML editor (XmlTextKit.XmlEditor, XmlEditorKit.XmlPreviewEditor), which
+// is not rebuilt: an editor that loads and saves an XML/XHTML document and shows it in a TextControl (the tree of its
+// elements). Only the members src/ calls; the capability flags are kept for the callers, and CanSave stops saving.
 using System;
 using System.IO;
 using System.Windows.Forms;
