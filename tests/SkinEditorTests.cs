@@ -87,7 +87,7 @@ namespace TELTATRO.Tests
             Assert.Equal("color: red;", rules[1].ToBodyString());
 
             ICssRulesetGenerator toolbar = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Default);
-            Assert.Equal("color: black; background-image: url('file:///skins/bg.png');", toolbar.ToCssRulesetItems(new Url("/skins/"), false, viewModel.ComputedStylesDoc).Single().ToBodyString());
+            Assert.Equal("color: black; background-image: url(\"file:///skins/bg.png\");", toolbar.ToCssRulesetItems(new Url("/skins/"), false, viewModel.ComputedStylesDoc).Single().ToBodyString());
 
             Assert.Empty(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(file.GetSkinEditorSettings()));
             Assert.Single(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(new[] { new KeyValuePair<string, string>("NavigationPaneWidth", "200px") }));

@@ -35,13 +35,7 @@ namespace TELTATRO.XmlStylesEditorKit
             _node = node;
             _oldValue = computedDocument.GetStoredValue(node);
             _newValue = node.Value;
-            Selector = parentStyleSelector;
-            Property = property;
         }
-
-        public string Selector { get; private set; }
-
-        public string Property { get; private set; }
 
         public override void Do()
         {

@@ -67,7 +67,8 @@ namespace TELTATRO.XmlStylesKit
         }
 
         /// <summary>
-        /// The value the property's rule gets; empty when neither the skin nor a setting gives one.
+        /// The value the property's rule gets; empty when neither the skin nor a setting gives one. Relative urls
+        /// are made absolute in double quotes, as the preview's script sends values in single quotes.
         /// </summary>
         public string ComputeValue(XmlStylePropertyNode property, IUrl baseFolder)
         {
@@ -88,7 +89,7 @@ namespace TELTATRO.XmlStylesKit
             return baseFolder == null ? value : UrlRegex.Replace(value, match =>
             {
                 Url url = new Url(match.Groups[2].Value.Trim());
-                return url.IsRelative ? new Url(baseFolder, url.ToString()).ToCssUrl() : match.Value;
+                return url.IsRelative ? "url(\"" + new Url(baseFolder, url.ToString()) + "\")" : match.Value;
             });
         }
 
