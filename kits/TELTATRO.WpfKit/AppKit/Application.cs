@@ -208,7 +208,15 @@ namespace TELTATRO.AppKit
                 }
                 if (OpenEditorForUrl(url) == null)
                 {
-                    cc.Aborted = true;
+                    // a file no editor opens (a build log) opens in the program the system gives it
+                    if (url.DoesFileExist())
+                    {
+                        FileSystem.Shared.SendFile("default", url);
+                    }
+                    else
+                    {
+                        cc.Aborted = true;
+                    }
                 }
                 return true;
             }
@@ -347,7 +355,7 @@ namespace TELTATRO.AppKit
     /// <summary>
     /// The application's root editor: it holds the open project and contains the document editors.
     /// </summary>
-    public class ProjectEditor : Editor, ICatapultProjectProvider
+    public partial class ProjectEditor : Editor, ICatapultProjectProvider
     {
         public ProjectEditor()
         {
