@@ -94,12 +94,16 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
-        public async Task FilteringKeepsTheAncestorsOfAMatch()
+        public async Task FilteringKeepsTheAncestorsOfAMatchAndTheMediumPicksTheProperties()
         {
             StylesViewModel viewModel = await LoadStyles(Load(Skin, "flskn"));
             viewModel.FilterStyles("butt");
             Assert.Equal(new[] { true, false }, viewModel.Styles.Select(x => x.IsVisible));
             Assert.True(viewModel.FindSelectedNode("Button").IsVisible);
+
+            viewModel.SelectedStyle = viewModel.FindSelectedNode("Toolbar");
+            viewModel.SelectedMedium = Medium.Mobile;
+            Assert.Equal(new[] { "width" }, viewModel.Properties.Select(x => x.Property));
         }
 
         [Fact]
