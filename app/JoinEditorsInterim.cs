@@ -18,7 +18,7 @@ namespace TELTATRO.App
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
             application.EditorFactory = url => (Editor)null
-                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlTextKit.XmlEditor() : (Editor)null)
+                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlEditorKit.XmlEditor() : (Editor)null)
                 ?? (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : (Editor)null);
         }
     }

@@ -788,7 +788,7 @@ namespace TELTATRO.CatapultWpfKit
 			}
 
 			// Test to see if this is in a navigator
-			Editor navigator = app.FindContainedEditor(typeof (XmlEditor), url);
+			Editor navigator = app.FindContainedEditor(typeof (XmlEditorKit.XmlEditor), url);
 
 			if (navigator != null)
 			{

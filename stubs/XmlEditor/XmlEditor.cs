@@ -1,4 +1,4 @@
-// Stand-in for the host program's WYSIWYG XML editor (XmlTextKit.XmlEditor, XmlEditorKit.XmlPreviewEditor), which
+// Stand-in for the host program's WYSIWYG XML editor (XmlEditorKit.XmlEditor and XmlPreviewEditor), which
 // is not rebuilt: an editor that loads and saves an XML/XHTML document and shows it in a TextControl (the tree of its
 // elements). Only the members src/ calls; the capability flags are kept for the callers, and CanSave stops saving.
 using System;
@@ -9,7 +9,7 @@ using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.XmlTextKit;
 
-namespace TELTATRO.XmlTextKit
+namespace TELTATRO.XmlEditorKit
 {
     /// <summary>The bar above the document that tells why it cannot be edited.</summary>
     public class InfoBar : Label
@@ -157,12 +157,9 @@ namespace TELTATRO.XmlTextKit
             base.Dispose(disposing);
         }
     }
-}
 
-namespace TELTATRO.XmlEditorKit
-{
     /// <summary>A read-only XML editor that previews a document.</summary>
-    public class XmlPreviewEditor : TELTATRO.XmlTextKit.XmlEditor
+    public class XmlPreviewEditor : XmlEditor
     {
         public XmlPreviewEditor()
         {
