@@ -10,7 +10,7 @@ namespace TELTATRO.App
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null;
+            application.EditorFactory = url => url.HasExtensionIn("css") && TELTATRO.AppKit.FileSystem.GetCssFileType(url) != TELTATRO.AppKit.CssFileType.Theme ? new TELTATRO.CatapultWpfKit.CssEditorWpf() : null;
         }
     }
 }
