@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using TELTATRO.AppKit;
+using TELTATRO.CatapultWpfKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
@@ -144,6 +146,36 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "h1" }, document.Stylesheet.AllRules.Select(x => x.SelectorString));
             Undo(document);
             Assert.Equal(Css, Text(document));
+        }
+
+        // The view model of the property grids over the editor's document, without an editor to write with.
+        private class GridViewModel : StyleEditorViewModel
+        {
+            public GridViewModel(ExpandedStylesheet document)
+            {
+                ComputedStylesheet = document.ComputedStylesheet;
+                LoadProperties();
+            }
+
+            public override Editor Editor => null;
+        }
+
+        [Fact]
+        public void PropertyGridShowsTheValuesOfItsMediumAndHidesWhatTheRulesDoNotSet()
+        {
+            ExpandedStylesheet document = Open(Css.Replace("h1", "p"));
+            var viewModel = new GridViewModel(document) { SelectedSelector = "p" };
+            var set = new CssPropertySet(viewModel);
+            set.AddProperty("color");
+            set.AddProperty("text-indent");
+
+            set.AssignProperties("print", document.Stylesheet.FindRule(new System.Collections.Generic.List<CssSelectorItem> { new CssSelectorItem("p") }, "print"));
+            Assert.Equal("black", set.GetProperty("color", null).Value);
+            Assert.True(set.GetProperty("color", null).Visible);
+            Assert.False(set.GetProperty("text-indent", null).Visible);
+
+            set.AssignProperties("", document.Stylesheet.FindRule(new CssSelectorItem("p")));
+            Assert.Equal("blue", set.GetProperty("color", null).Value);
         }
 
         [Fact]
