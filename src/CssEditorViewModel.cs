@@ -187,7 +187,7 @@ namespace TELTATRO.CssEditorKit
 		/// <summary>The media whose property grids are shown, one CssPropertySet each.</summary>
 		public StringList SelectedMediums
 		{
-			get => _selectedMediums;
+			get => _selectedMediums.Clone();
 			set
 			{
 				_selectedMediums = value ?? new StringList(string.Empty);
