@@ -125,6 +125,10 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "screen and (max-width: 40em)", "(max-width: 20em)" }, document.Stylesheet.CollectMedia().Select(x => x.MediaString));
             Undo(document);
             Assert.Equal(before, Text(document));
+
+            // An empty medium text (which the dialog lets through) is the default medium, which is there already.
+            Run(document, new AddMediumCssEditorChange(new CssMedia(" ")));
+            Assert.Equal(before, Text(document));
         }
 
         [Fact]

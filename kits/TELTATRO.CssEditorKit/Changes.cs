@@ -182,7 +182,10 @@ namespace TELTATRO.CssEditorKit
         }
     }
 
-    /// <summary>Adds an @media block at InsertIndex among the stylesheet's items (-1: at the end), unless the medium has one.</summary>
+    /// <summary>
+    /// Adds an @media block at InsertIndex among the stylesheet's items (-1: at the end), unless the medium has one; the
+    /// default medium ("") always has.
+    /// </summary>
     public class AddMediumCssEditorChange : CssEditorChange
     {
         private readonly CssMedia _media;
@@ -199,7 +202,7 @@ namespace TELTATRO.CssEditorKit
         public override void Do()
         {
             CssStylesheet stylesheet = Stylesheet;
-            _added = stylesheet.FindMedium(_media.MediaString) == null;
+            _added = CssMedium.NameKey(_media.MediaString).Length > 0 && stylesheet.FindMedium(_media.MediaString) == null;
             if (!_added)
             {
                 return;
