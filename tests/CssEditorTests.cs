@@ -140,6 +140,8 @@ namespace TELTATRO.Tests
             Assert.NotNull(document.Stylesheet.FindMedium("screen"));
             Undo(document);
             Assert.Equal(Css, Text(document));
+            Run(document, new RenameMediumCssEditorChange("print", ""));
+            Assert.Equal(Css, Text(document));
 
             Run(document, new ClearMediumCssEditorChange("print", true));
             Assert.Empty(document.Stylesheet.CollectMedia());

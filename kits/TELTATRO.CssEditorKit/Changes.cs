@@ -226,7 +226,7 @@ namespace TELTATRO.CssEditorKit
         }
     }
 
-    /// <summary>Renames every @media block of a medium.</summary>
+    /// <summary>Renames every @media block of a medium; an empty new name (the default medium's) renames none.</summary>
     public class RenameMediumCssEditorChange : CssEditorChange
     {
         private readonly string _oldMedium;
@@ -241,7 +241,8 @@ namespace TELTATRO.CssEditorKit
 
         public override void Do()
         {
-            _renamed = MediaBlocks(Stylesheet, _oldMedium).Select(x => Tuple.Create(x, x.MediaString)).ToList();
+            _renamed = CssMedium.NameKey(_newMedium).Length == 0 ? new List<Tuple<CssMedia, string>>()
+                : MediaBlocks(Stylesheet, _oldMedium).Select(x => Tuple.Create(x, x.MediaString)).ToList();
             foreach (Tuple<CssMedia, string> media in _renamed)
             {
                 media.Item1.MediaString = _newMedium;
