@@ -121,6 +121,7 @@ namespace TELTATRO.AppKit
             StopWatching();
             if (Project != null)
             {
+                NotifyProjectClosed();
                 Project.Dispose();
                 Project = null;
             }
