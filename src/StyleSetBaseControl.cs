@@ -10,6 +10,8 @@ using TELTATRO.CoreKit;
 using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
 using TELTATRO.WpfKit;
+using TELTATRO.XmlKit;
+using TELTATRO.XmlTextApi;
 using Application = TELTATRO.AppKit.Application;
 using ColorProperty = TELTATRO.WpfKit.ColorProperty;
 using Control = System.Windows.Forms.Control;
