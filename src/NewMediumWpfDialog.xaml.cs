@@ -9,10 +9,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectKit;
+using TELTATRO.CloudKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
 using TELTATRO.WpfKit;
+using TELTATRO.XmlEditorKit;
+using TELTATRO.XmlKit;
 using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultWpfKit
@@ -788,7 +791,7 @@ namespace TELTATRO.CatapultWpfKit
 			}
 
 			// Test to see if this is in a navigator
-			Editor navigator = app.FindContainedEditor(typeof (XmlEditor), url);
+			Editor navigator = app.FindContainedEditor(typeof (XmlEditorKit.XmlEditor), url);
 
 			if (navigator != null)
 			{

@@ -182,7 +182,10 @@ namespace TELTATRO.CssEditorKit
         }
     }
 
-    /// <summary>Adds an @media block at InsertIndex among the stylesheet's items (-1: at the end), unless the medium has one.</summary>
+    /// <summary>
+    /// Adds an @media block at InsertIndex among the stylesheet's items (-1: at the end), unless the medium has one; the
+    /// default medium ("") always has.
+    /// </summary>
     public class AddMediumCssEditorChange : CssEditorChange
     {
         private readonly CssMedia _media;
@@ -199,7 +202,7 @@ namespace TELTATRO.CssEditorKit
         public override void Do()
         {
             CssStylesheet stylesheet = Stylesheet;
-            _added = stylesheet.FindMedium(_media.MediaString) == null;
+            _added = CssMedium.NameKey(_media.MediaString).Length > 0 && stylesheet.FindMedium(_media.MediaString) == null;
             if (!_added)
             {
                 return;
@@ -223,7 +226,7 @@ namespace TELTATRO.CssEditorKit
         }
     }
 
-    /// <summary>Renames every @media block of a medium.</summary>
+    /// <summary>Renames every @media block of a medium; an empty new name (the default medium's) renames none.</summary>
     public class RenameMediumCssEditorChange : CssEditorChange
     {
         private readonly string _oldMedium;
@@ -238,7 +241,8 @@ namespace TELTATRO.CssEditorKit
 
         public override void Do()
         {
-            _renamed = MediaBlocks(Stylesheet, _oldMedium).Select(x => Tuple.Create(x, x.MediaString)).ToList();
+            _renamed = CssMedium.NameKey(_newMedium).Length == 0 ? new List<Tuple<CssMedia, string>>()
+                : MediaBlocks(Stylesheet, _oldMedium).Select(x => Tuple.Create(x, x.MediaString)).ToList();
             foreach (Tuple<CssMedia, string> media in _renamed)
             {
                 media.Item1.MediaString = _newMedium;

@@ -25,4 +25,23 @@ namespace TELTATRO.AppKit
         /// </summary>
         public static bool InFreeReview { get; set; }
     }
+
+    /// <summary>
+    /// The editions of the program.
+    /// </summary>
+    public enum Brand
+    {
+        None,
+        FeaturePresetsGentics,
+        ProofGentics,
+        SparkGentics
+    }
+
+    /// <summary>
+    /// The edition this program is: the plain one.
+    /// </summary>
+    public static class Branding
+    {
+        public static Brand Name => Brand.None;
+    }
 }
