@@ -43,6 +43,10 @@ namespace TELTATRO.XmlEditorKit
 
         public TextControl TextControl { get; }
 
+        private XmlDocumentFinder _finder;
+
+        public override IFindAndReplaceable GetFindAndReplaceable() => _finder ?? (_finder = new XmlDocumentFinder(this));
+
         public InfoBar InfoBar { get; }
 
         public override IPaneView PaneView => TextControl;

@@ -84,7 +84,7 @@ namespace TELTATRO.AppKit.FindAndReplace
         }
 
         /// <summary>Each element of <paramref name="doc"/> with its index and own text (its text children joined).</summary>
-        internal static IEnumerable<(int, string)> OwnTexts(XmlDocument doc)
+        public static IEnumerable<(int, string)> OwnTexts(XmlDocument doc)
         {
             if (doc?.DocumentElement == null)
             {
