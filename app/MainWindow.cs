@@ -92,6 +92,10 @@ namespace TELTATRO.App
         {
             var page = new TabPage(editor.CurrentUrl?.GetFileNameAndExtension() ?? editor.TypeLabel) { Tag = editor };
             page.Controls.Add(Host(editor.PaneView));
+            if (editor.ToolBar is System.Windows.UIElement toolBar)
+            {
+                page.Controls.Add(new ElementHost { Dock = DockStyle.Top, Height = 28, Child = toolBar });
+            }
             _editorTabs.TabPages.Add(page);
             _editorTabs.SelectedTab = page;
         }

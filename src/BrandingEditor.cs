@@ -3,24 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using TELTATRO.CatapultMdiEditorApi;
 using TELTATRO.CatapultProjectKit;
-using TELTATRO.CatapultProjectUserInterfaceKit;
 using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorApi;
 using TELTATRO.CssEditorKit;
-using TELTATRO.FileBrowserApi;
 using System.Windows.Forms;
 using TELTATRO.CssKit;
 using TELTATRO.WpfKit;
 using TELTATRO.CatapultProjectTemplateKit;
 using TELTATRO.AppKit;
-using TELTATRO.CatapultContentExplorerKit;
 using System.Linq;
-using TELTATRO.CssEditorKit.XmlHacks;
 using System.Windows;
-using TELTATRO.CatapultSkinEditorKit;
-using TELTATRO.CloudKit;
-using TELTATRO.CloudApiKit;
 
 namespace TELTATRO.CatapultWpfKit
 {

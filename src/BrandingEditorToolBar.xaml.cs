@@ -35,6 +35,7 @@ namespace TELTATRO.CatapultWpfKit
         private void TemplateSelectionCombo_DropDownOpened(object sender, EventArgs e)
         {
             ViewModel.BrandingEditor.LoadTemplates();
+            TemplateSelectionCombo.Items.Refresh();
         }
 
         private void TemplateSelectionCombo_GotFocus(object sender, System.Windows.RoutedEventArgs e)

@@ -353,14 +353,14 @@ namespace TELTATRO.CatapultWpfKit
                 // Step 3.1
                 foreach (BrandingProperty _prop in template.Properties)
                 {
-                    BrandingProperty prop = _prop;
+                    BrandingProperty prop = _prop.Duplicate();
                     var r = cssProperties.FirstOrDefault(x => x.Name.Trim('-') == prop.Name);
                     if (r != null)
                     {
                         prop.Value = r.Value;
-                        this.AddPropertyToCollection(prop, coll);
                         cssProperties.Remove(r);
                     }
+                    this.AddPropertyToCollection(prop, coll);
                 }
             }
 

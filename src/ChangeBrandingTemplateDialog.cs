@@ -8,9 +8,7 @@ using TELTATRO.WpfKit;
 using System.Windows.Controls;
 using TELTATRO.CssKit;
 using System.Windows.Input;
-using TELTATRO.CatapultWpfKit.ConfigurationPane;
 using System.Windows.Interop;
-using TELTATRO.CssEditorKit.UserInterface;
 
 namespace TELTATRO.CatapultWpfKit
 {

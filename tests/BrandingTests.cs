@@ -4,6 +4,7 @@ using System.Linq;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectTemplateKit;
 using TELTATRO.CoreKit;
+using TELTATRO.CssKit;
 using Xunit;
 
 namespace TELTATRO.Tests
@@ -39,6 +40,46 @@ namespace TELTATRO.Tests
             // the stylesheet names the template by its folder: the same instance comes back
             Assert.Same(template, dictionary.TryGetTemplate(BrandingEditorHelper.GetXmlTemplateUrl(template.Url)));
             Assert.EndsWith("/Preview/Default/Preview.htm", BrandingEditorHelper.GetPreviewUrl(template.Url, BrandingEditorHelper.DefaultPreviewUrl));
+        }
+
+        [Fact]
+        public void ThemeStylesheetNamesItsTemplateAndSavingKeepsTemplateAndValues()
+        {
+            var dictionary = new BrandingDictionary();
+            dictionary.Load(CollectTemplateFiles());
+            BrandingTemplate template = dictionary.Templates[0];
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string path = Path.Combine(folder, "theme.css");
+                File.WriteAllText(path, "/* branding-template: " + template.Url + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n    --Logo: url('images/logo.png');\n}\n");
+                var url = new Url(path);
+                Assert.Equal(CssFileType.Theme, FileSystem.GetCssFileType(url));
+
+                // BrandingEditor.Open1, then the view model's LoadProperties
+                var stylesheet = new CssStylesheet();
+                stylesheet.Load(url, false);
+                Assert.Same(template, dictionary.TryGetTemplate(BrandingEditorHelper.GetXmlTemplateUrl(stylesheet.BrandingTemplateUrl)));
+                var image = Assert.Single(BrandingEditorHelper.CollectImageDeclarations(stylesheet));
+                Assert.Equal("--Logo", image.Key.Name);
+                Assert.Equal(new Url(Path.Combine(folder, "images", "logo.png")), image.Value);
+
+                // BrandingEditor.SaveToMemory, written to the file
+                var stream = new MemoryStream();
+                stylesheet.BrandingTemplateUrl = template.Url;
+                stylesheet.Write(CssWriter.Create(stream, false), true);
+                File.WriteAllBytes(path, stream.ToArray());
+                var reread = new CssStylesheet();
+                reread.Load(url, false);
+                Assert.Equal(template.Url, reread.BrandingTemplateUrl);
+                Assert.Equal("#ff0000", reread.FindRule(new CssSelectorItem(":root")).LookupNakedString("--PrimaryColor"));
+                Assert.Equal(CssFileType.Theme, FileSystem.GetCssFileType(url));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
