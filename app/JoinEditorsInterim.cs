@@ -1,3 +1,4 @@
+using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 
 namespace TELTATRO.App
@@ -10,7 +11,8 @@ namespace TELTATRO.App
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null;
+            application.EditorFactory = url => (Editor)null
+                ?? (url.HasExtensionIn("css;ccst") && FileSystem.GetCssFileType(url) == CssFileType.Theme ? new TELTATRO.CatapultWpfKit.BrandingEditor() : null);
         }
     }
 }

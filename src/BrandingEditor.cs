@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using TELTATRO.CatapultMdiEditorApi;
 using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultProjectUserInterfaceKit;
 using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorApi;
@@ -14,6 +15,7 @@ using TELTATRO.CatapultProjectTemplateKit;
 using TELTATRO.AppKit;
 using System.Linq;
 using System.Windows;
+using TELTATRO.CloudKit;
 
 namespace TELTATRO.CatapultWpfKit
 {

@@ -1,4 +1,7 @@
+using System;
+using System.Globalization;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace TELTATRO.CatapultWpfKit
 {
@@ -24,6 +27,22 @@ namespace TELTATRO.CatapultWpfKit
         public void Reload()
         {
             groupsControl.Items.Refresh();
+        }
+    }
+
+    /// <summary>
+    /// Writes a font family back as BrandingEditor.SanitizeFontFamily makes it.
+    /// </summary>
+    public class SanitizeFontFamilyConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return BrandingEditor.SanitizeFontFamily(value as string);
         }
     }
 }
