@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectTemplateKit;
+using TELTATRO.CatapultWpfKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssKit;
 using Xunit;
@@ -42,39 +44,62 @@ namespace TELTATRO.Tests
             Assert.EndsWith("/Preview/Default/Preview.htm", BrandingEditorHelper.GetPreviewUrl(template.Url, BrandingEditorHelper.DefaultPreviewUrl));
         }
 
-        [Fact]
-        public void ThemeStylesheetNamesItsTemplateAndSavingKeepsTemplateAndValues()
+        // src's view model without its constructor, which casts the editor and so loads WinForms; nothing here may
+        // change the value of a listed property, since the view model's handler of that calls the editor too.
+        private static BrandingEditorViewModel CreateViewModel()
         {
-            var dictionary = new BrandingDictionary();
-            dictionary.Load(CollectTemplateFiles());
-            BrandingTemplate template = dictionary.Templates[0];
+            return (BrandingEditorViewModel)RuntimeHelpers.GetUninitializedObject(typeof(BrandingEditorViewModel));
+        }
+
+        private static string[] Listed(BrandingEditorViewModel viewModel)
+        {
+            return viewModel.PropertyCollection.SelectMany(g => g.Select(p => g.Name + ":" + p.Name + ":" + p.Type + "=" + p.Value)).ToArray();
+        }
+
+        [Fact]
+        public void ThemeStylesheetListsTemplatePropertiesSwitchesTemplateAndSavesItsUrl()
+        {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(Path.Combine(folder, "Other"));
             try
             {
+                var viewModel = CreateViewModel();
+                string defaultFolder = TemplateFolderManager.Shared.AllTemplateFolders.Single().Url + "Preview/Default/";
                 string path = Path.Combine(folder, "theme.css");
-                File.WriteAllText(path, "/* branding-template: " + template.Url + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n    --Logo: url('images/logo.png');\n}\n");
+                File.WriteAllText(path, "/* branding-template: " + defaultFolder + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n    --Logo: url('logo.png');\n}\n");
                 var url = new Url(path);
                 Assert.Equal(CssFileType.Theme, FileSystem.GetCssFileType(url));
 
-                // BrandingEditor.Open1, then the view model's LoadProperties
-                var stylesheet = new CssStylesheet();
-                stylesheet.Load(url, false);
-                Assert.Same(template, dictionary.TryGetTemplate(BrandingEditorHelper.GetXmlTemplateUrl(stylesheet.BrandingTemplateUrl)));
-                var image = Assert.Single(BrandingEditorHelper.CollectImageDeclarations(stylesheet));
-                Assert.Equal("--Logo", image.Key.Name);
-                Assert.Equal(new Url(Path.Combine(folder, "images", "logo.png")), image.Value);
+                // BrandingEditor.Open1: load, ParseMetaData, LoadProperties
+                viewModel.Stylesheet.Load(url, false);
+                viewModel.TemplateFolder = viewModel.Stylesheet.BrandingTemplateUrl;
+                viewModel.LoadProperties();
+
+                Assert.Equal("Default", viewModel.CurrentTemplate.Name);
+                Assert.Equal(new[] { "Colors:PrimaryColor:Color=#ff0000", "Colors:BackgroundColor:Color=#ffffff", "Fonts:BodyFont:Font=Arial",
+                    "Company:CompanyName:Label=Company", "Company:CompanyLink:Url=https://www.example.com", "Company:Logo:Image=url('logo.png')" }, Listed(viewModel));
+
+                // SetTemplateBrandingEditorChange.Do, then Undo
+                File.WriteAllText(Path.Combine(folder, "Other", BrandingEditorHelper.TemplateFileName),
+                    "<BrandingTemplate Name='Other'><Property Name='PrimaryColor' Type='Color' Group='Brand' Value='#000000'/><Property Name='Logo' Type='Image' Group='Company'/></BrandingTemplate>");
+                viewModel.BrandingDictionary.Load(new UrlList { new Url(Path.Combine(folder, "Other", BrandingEditorHelper.TemplateFileName)) });
+                BrandingTemplate first = viewModel.CurrentTemplate;
+                viewModel.CurrentTemplate = viewModel.AvailableTemplates.Single(x => x.Name == "Other");
+                Assert.Equal(new[] { "Brand:PrimaryColor:Color=#ff0000", "Company:Logo:Image=url('logo.png')" }, Listed(viewModel));
+                Assert.Equal("Other", viewModel.TemplateName);
+                viewModel.CurrentTemplate = first;
+                Assert.Equal(6, Listed(viewModel).Length);
 
                 // BrandingEditor.SaveToMemory, written to the file
                 var stream = new MemoryStream();
-                stylesheet.BrandingTemplateUrl = template.Url;
-                stylesheet.Write(CssWriter.Create(stream, false), true);
+                viewModel.Stylesheet.BrandingTemplateUrl = viewModel.TemplateFolder;
+                viewModel.Stylesheet.Write(CssWriter.Create(stream, false), true);
                 File.WriteAllBytes(path, stream.ToArray());
-                var reread = new CssStylesheet();
-                reread.Load(url, false);
-                Assert.Equal(template.Url, reread.BrandingTemplateUrl);
-                Assert.Equal("#ff0000", reread.FindRule(new CssSelectorItem(":root")).LookupNakedString("--PrimaryColor"));
-                Assert.Equal(CssFileType.Theme, FileSystem.GetCssFileType(url));
+                var reread = CreateViewModel();
+                reread.Stylesheet.Load(url, false);
+                reread.TemplateFolder = reread.Stylesheet.BrandingTemplateUrl;
+                Assert.Equal(first.Name, reread.CurrentTemplate.Name);
+                Assert.Equal(Listed(viewModel), Listed(reread));
             }
             finally
             {
