@@ -65,10 +65,5 @@ namespace TELTATRO.CoreKit
                     return "Labels";
             }
         }
-
-        public override string ToString()
-        {
-            return VariableName + ": " + Value;
-        }
     }
 }
