@@ -8,19 +8,14 @@ using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorApi;
 using TELTATRO.CssEditorKit;
-using TELTATRO.FileBrowserApi;
 using System.Windows.Forms;
 using TELTATRO.CssKit;
 using TELTATRO.WpfKit;
 using TELTATRO.CatapultProjectTemplateKit;
 using TELTATRO.AppKit;
-using TELTATRO.CatapultContentExplorerKit;
 using System.Linq;
-using TELTATRO.CssEditorKit.XmlHacks;
 using System.Windows;
-using TELTATRO.CatapultSkinEditorKit;
 using TELTATRO.CloudKit;
-using TELTATRO.CloudApiKit;
 
 namespace TELTATRO.CatapultWpfKit
 {

@@ -1,0 +1,48 @@
+using System;
+using System.Globalization;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace TELTATRO.CatapultWpfKit
+{
+    /// <summary>
+    /// The branding editor's view of the properties: a group box a group, a row a property, each row's editor
+    /// picked by BrandingPropertyTemplateSelector from the property's type.
+    /// </summary>
+    public partial class BrandingEditorControl : UserControl
+    {
+        public BrandingEditorControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>The BrandingEditorViewModel whose PropertyCollection is shown; null shows nothing.</summary>
+        public object ViewModel
+        {
+            get { return DataContext; }
+            set { DataContext = value; }
+        }
+
+        /// <summary>Shows the properties anew, after the template changed.</summary>
+        public void Reload()
+        {
+            groupsControl.Items.Refresh();
+        }
+    }
+
+    /// <summary>
+    /// Writes a font family back as BrandingEditor.SanitizeFontFamily makes it.
+    /// </summary>
+    public class SanitizeFontFamilyConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return BrandingEditor.SanitizeFontFamily(value as string);
+        }
+    }
+}
