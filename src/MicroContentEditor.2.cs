@@ -10,7 +10,7 @@ using TELTATRO.AppKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
-    public class MicroContentEditor :
+    public partial class MicroContentEditor :
         Editor,
         IUIUpdateConsumer
     {
