@@ -24,7 +24,7 @@ namespace TELTATRO.CatapultWpfKit
 		/// Creates new instance of the view model.
 		/// </summary>
 		/// <param name="parentView">Reference to the parent view.</param>
-		public MetaTagSet(MetaTagsEditorView parentView)
+		public MetaTagSet(IMetaTagsView parentView)
 		{
 			MetaTagsView = parentView;
 			Model = new MetaTagSetModel();
@@ -41,7 +41,7 @@ namespace TELTATRO.CatapultWpfKit
 		/// <summary>
 		/// Gets reference to the parent editor view.
 		/// </summary>
-		public MetaTagsEditorView MetaTagsView { get; private set; }
+		public IMetaTagsView MetaTagsView { get; private set; }
 
 		/// <summary>
 		/// Gets value indicating whether the editor is working with definitions set or with custom meta tag.

@@ -197,6 +197,10 @@ namespace TELTATRO.AppKit
         /// </summary>
         public bool OnCommand(CommandContext cc)
         {
+            if (cc.Command is EditPropertiesCommand)
+            {
+                return OnEditPropertiesCommand(cc);
+            }
             FileOpenThisFileCommand open = cc.Command as FileOpenThisFileCommand;
             if (open != null)
             {

@@ -36,6 +36,11 @@ namespace TELTATRO.AppKit
         public bool HasInit { get; set; }
 
         /// <summary>
+        /// The values the pages hand back on OK, for the code that opened the dialog to apply.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<TELTATRO.XmlKit.PropertyPath, object> NewPropertyBag { get; } = new System.Collections.Generic.Dictionary<TELTATRO.XmlKit.PropertyPath, object>();
+
+        /// <summary>
         /// The dialog's settings: the key "Dialogs/type name" of the shared registry.
         /// </summary>
         public Registry Registry

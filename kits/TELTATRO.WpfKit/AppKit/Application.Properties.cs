@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace TELTATRO.AppKit
+{
+    public partial class Application
+    {
+        /// <summary>
+        /// The pages File > Properties shows for the file a PropertiesEditor holds (set by the start).
+        /// </summary>
+        public Func<PropertiesEditor, IEnumerable<Dialog>> PropertiesPages { get; set; }
+
+        /// <summary>
+        /// File > Properties: the properties dialog of the active editor's file; OK saves the file.
+        /// </summary>
+        private bool OnEditPropertiesCommand(CommandContext cc)
+        {
+            Editor active = PrimaryEditor.FindActiveEditor();
+            if (cc.InUpdate)
+            {
+                cc.Enabled = PropertiesPages != null && active.CurrentUrl != null && active.CurrentUrl.DoesFileExist();
+                return true;
+            }
+            using (PropertiesEditor editor = new PropertiesEditor())
+            using (PropertiesDialog dialog = new PropertiesDialog())
+            {
+                editor.Open(active.CurrentUrl);
+                foreach (Dialog page in PropertiesPages(editor))
+                {
+                    dialog.AddPage(page);
+                }
+                if (dialog.Run(active) == DialogResult.OK && !editor.Save())
+                {
+                    cc.Aborted = true;
+                }
+            }
+            return true;
+        }
+    }
+}
