@@ -17,7 +17,6 @@ using TELTATRO.CoreKit;
 using TELTATRO.WpfKit;
 using TELTATRO.WpfKit.Extensions;
 using TELTATRO.XmlKit;
-using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
@@ -252,7 +251,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			SupportTargets = supportTargets;
 			_needToUpdateViewModel = true;
-			SetProperty(ref _target, target, nameof(Init));
+			SetProperty(ref _target, target, nameof(Target));
 		}
 
 		public void Init(IUrl url)
@@ -281,7 +280,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			var primaryTarget = LoadTargets(supportTargets);
 
-			SetProperty(ref _target, primaryTarget, nameof(Init));
+			SetProperty(ref _target, primaryTarget, nameof(Target));
 			Update1Sync(url, rootElement);
 		}
 

@@ -577,9 +577,9 @@ namespace TELTATRO.CatapultWpfKit
 
 		private bool OnMetaTagFileTagSetsDialogCommand(CommandContext cc)
 		{
+			cc.Argument = this;
 			if (cc.InUpdate)
 			{
-				cc.Argument = this;
 				cc.Enabled = true;
 
 				return false;

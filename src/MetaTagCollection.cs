@@ -119,7 +119,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			if (_dataItems != null)
 			{
-				_dataItems.Add(item.Model);
+				_dataItems.Insert(index, item.Model);
 			}
 
 			base.InsertItem(index, item);

@@ -245,7 +245,7 @@ namespace TELTATRO.CatapultWpfKit
 		/// <param name="updateFileTags">True if update meta tag sets or simple project url.</param>
 		public void UpdateMetaTags(bool updateFileTags)
 		{
-			_view.UpdateMetaTags(updateLoadedModels: true, updateFileTags: updateFileTags);
+			_view.UpdateMetaTags(save: true, updateFileTags: updateFileTags);
 		}
 
 		/// <summary>

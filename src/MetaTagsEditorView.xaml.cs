@@ -20,9 +20,7 @@ using TELTATRO.CatapultProjectUserInterfaceKit;
 using TELTATRO.WpfKit;
 using TELTATRO.WpfKit.ControlsKit;
 using TELTATRO.WpfKit.Extensions;
-using TELTATRO.XmlConditionsKit;
 using TELTATRO.XmlKit;
-using TELTATRO.XmlTextKit;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using TextBox = System.Windows.Controls.TextBox;
@@ -242,7 +240,7 @@ namespace TELTATRO.CatapultWpfKit {
                                   !url.Equals(Project.SourceUrl) &&
                                   !url.HasExtensionIn(CatapultTargetFile.ExtensionList);
 
-            this.SetProperty(ref this._target, this.LoadTargets());
+            this.SetProperty(ref this._target, this.LoadTargets(), nameof(Target));
 
             this.UpdateMetaTags(false, false);
 

@@ -36,11 +36,6 @@ namespace TELTATRO.AppKit
         public bool HasInit { get; set; }
 
         /// <summary>
-        /// The values the pages hand back on OK, for the code that opened the dialog to apply.
-        /// </summary>
-        public System.Collections.Generic.Dictionary<TELTATRO.XmlKit.PropertyPath, object> NewPropertyBag { get; } = new System.Collections.Generic.Dictionary<TELTATRO.XmlKit.PropertyPath, object>();
-
-        /// <summary>
         /// The dialog's settings: the key "Dialogs/type name" of the shared registry.
         /// </summary>
         public Registry Registry
@@ -67,6 +62,11 @@ namespace TELTATRO.AppKit
         /// The dialog this one is a page of.
         /// </summary>
         public Dialog OwnerDialog { get; internal set; }
+
+        /// <summary>
+        /// The values the pages of the dialog changed, by path.
+        /// </summary>
+        public PropertyBag NewPropertyBag { get; } = new PropertyBag();
 
         #region Overridables
 

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace TELTATRO.AppKit
 {
     /// <summary>What an editor's view selects after a reload: a path or node in the document, given as an object.</summary>
@@ -11,10 +9,5 @@ namespace TELTATRO.AppKit
         }
 
         public object Target { get; private set; }
-    }
-
-    /// <summary>Property values by name, as a properties dialog hands them to the view that applies them.</summary>
-    public class PropertyBag : Dictionary<string, object>
-    {
     }
 }

@@ -8,33 +8,6 @@ using TELTATRO.CoreKit;
 namespace TELTATRO.CatapultProjectKit
 {
     /// <summary>
-    /// Reads the XML files the editors look into (meta tag sets, targets, master pages).
-    /// </summary>
-    public static class EditorHelper
-    {
-        public static Func<IUrl, XmlDocument> XmlDocumentLoader { get; } = url =>
-        {
-            XmlDocument document = new XmlDocument();
-            document.Load(url.ToFileSystemPath());
-            return document;
-        };
-    }
-
-    /// <summary>
-    /// Records the changes made to a document while it is edited. Nothing reads the record here: a plain stand-in.
-    /// </summary>
-    public class ChangeTracker
-    {
-        public ChangeTracker()
-        {
-        }
-
-        public ChangeTracker(XmlDocument document)
-        {
-        }
-    }
-
-    /// <summary>
     /// The documents read while the meta tags of one or more files are gathered, each read once.
     /// </summary>
     public class SnippetCache
@@ -58,17 +31,25 @@ namespace TELTATRO.CatapultProjectKit
             {
                 if (!_documents.TryGetValue(url.ToUrl().NormalizedPlainPath, out XmlDocument document))
                 {
-                    try
-                    {
-                        document = loader(url);
-                    }
-                    catch (Exception e) when (e is XmlException || e is System.IO.IOException || e is UnauthorizedAccessException)
-                    {
-                        document = null;
-                    }
+                    document = TryLoad(url, loader);
                     _documents[url.ToUrl().NormalizedPlainPath] = document;
                 }
                 return document;
+            }
+        }
+
+        /// <summary>
+        /// The document of <paramref name="url"/> read by <paramref name="loader"/>, or null when it cannot be read.
+        /// </summary>
+        public static XmlDocument TryLoad(IUrl url, Func<IUrl, XmlDocument> loader)
+        {
+            try
+            {
+                return loader(url);
+            }
+            catch (Exception e) when (e is XmlException || e is System.IO.IOException || e is UnauthorizedAccessException)
+            {
+                return null;
             }
         }
     }
@@ -97,5 +78,27 @@ namespace TELTATRO.CatapultProjectKit
             }
             return document;
         }
+    }
+}
+
+namespace TELTATRO.CatapultProjectKit
+{
+    /// <summary>
+    /// A project whose files are kept in step with a remote copy (a source control or cloud sync service).
+    /// That service is not part of this program, so no project here is one; editors ask before they save.
+    /// </summary>
+    public interface ISynchronizeProject
+    {
+        bool IsMappedFile(IUrl url);
+
+        IFileSyncProvider FileSyncProvider { get; }
+    }
+
+    public interface IFileSyncProvider
+    {
+        /// <summary>
+        /// Keeps the last synchronized version of <paramref name="url"/> before it is overwritten.
+        /// </summary>
+        void SaveBaseFile(IUrl url);
     }
 }

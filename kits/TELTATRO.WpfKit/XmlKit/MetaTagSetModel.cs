@@ -15,7 +15,7 @@ namespace TELTATRO.XmlKit
     /// A meta tag set file: &lt;MetaTagSet Name Description Sealed ExcludeFromOutput&gt; with a
     /// &lt;MetaTag Name ContentType Description Enum EnumUrl Content/&gt; per tag (Content is the default value).
     /// A file's values lie in its container (GetContainerPath): &lt;MetaTagSet DefinitionUrl Sealed ExcludeFromOutput&gt;
-    /// with &lt;MetaTag Name Content/&gt; per direct value, DefinitionUrl relative to the file; custom tags are
+    /// with &lt;MetaTag Name Content/&gt; per direct value, DefinitionUrl relative to the meta tag set folder; custom tags are
     /// &lt;MetaTag Name Content/&gt; directly in the container.
     /// </remarks>
     public class MetaTagSetModel : ObservableCollection<MetaTagModel>, IComparable<MetaTagSetModel>
@@ -36,6 +36,11 @@ namespace TELTATRO.XmlKit
         /// The absolute url of the meta tag set file; null for the custom set.
         /// </summary>
         public IUrl DefinitionUrl { get; set; }
+
+        /// <summary>
+        /// The project's meta tag set folder: a file names the set by its path from there.
+        /// </summary>
+        public IUrl MetaTagSetFolder { get; set; }
 
         /// <summary>
         /// The file whose values the set holds (and where SaveTags writes them).
@@ -94,6 +99,7 @@ namespace TELTATRO.XmlKit
             }
             DefinitionUrl = url;
             Url = url;
+            MetaTagSetFolder = metaTagSetFolder;
         }
 
         public void SaveTags(XmlNode root, IUrl url)
@@ -111,7 +117,7 @@ namespace TELTATRO.XmlKit
             XmlElement container = AcquireContainer(root, GetContainerPath(url));
             XmlDocument document = container.OwnerDocument;
             XmlElement parent = container;
-            string definition = DefinitionUrl == null ? null : RelativeDefinition(url);
+            string definition = DefinitionUrl?.ToRelativeFileNameAndExtension(MetaTagSetFolder);
             if (definition != null)
             {
                 foreach (XmlElement old in container.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName == SetElement && x.GetAttribute("DefinitionUrl") == definition).ToList())
@@ -183,11 +189,6 @@ namespace TELTATRO.XmlKit
         internal static string FormatContentType(MetaTagContentType type)
         {
             return type == MetaTagContentType.EnumCustom ? "EnumCustom" : type == MetaTagContentType.EnumUrl ? "EnumUrl" : "Text";
-        }
-
-        private string RelativeDefinition(IUrl url)
-        {
-            return DefinitionUrl.ToRelative(url.ToFolder()).ToString();
         }
 
         private static void SetAttribute(XmlElement element, string name, string value)

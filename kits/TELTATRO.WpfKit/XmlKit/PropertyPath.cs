@@ -4,7 +4,8 @@ using System.Linq;
 namespace TELTATRO.XmlKit
 {
     /// <summary>
-    /// The key of a value in a dialog's property bag: a path of names, such as ("prop", "meta").
+    /// The path of a property of an object that holds properties (e.g. "prop", "title" or "variable", set, name),
+    /// a key of a property bag.
     /// </summary>
     public class PropertyPath : IEquatable<PropertyPath>
     {
@@ -12,12 +13,14 @@ namespace TELTATRO.XmlKit
 
         public PropertyPath(params string[] parts)
         {
-            _parts = parts;
+            _parts = parts ?? new string[0];
         }
 
-        /// <summary>
-        /// The name at <paramref name="index"/>, or null past the end.
-        /// </summary>
+        public string this[int index] => _parts[index];
+
+        public int Count => _parts.Length;
+
+        /// <summary>The part at <paramref name="index"/>, or null when the path is shorter.</summary>
         public string TryGetAt(int index)
         {
             return index >= 0 && index < _parts.Length ? _parts[index] : null;
@@ -28,19 +31,10 @@ namespace TELTATRO.XmlKit
             return other != null && _parts.SequenceEqual(other._parts);
         }
 
-        public override bool Equals(object obj)
-        {
-            return Equals(obj as PropertyPath);
-        }
+        public override bool Equals(object obj) => Equals(obj as PropertyPath);
 
-        public override int GetHashCode()
-        {
-            return string.Join("/", _parts).GetHashCode();
-        }
+        public override int GetHashCode() => string.Join("/", _parts).GetHashCode();
 
-        public override string ToString()
-        {
-            return string.Join("/", _parts);
-        }
+        public override string ToString() => string.Join("/", _parts);
     }
 }
