@@ -7,12 +7,13 @@ namespace TELTATRO.App
     {
         /// <summary>
         /// The stylesheet, branding and micro content editors come from CatapultWpfEditor; the
-        /// meta tag set editor, which it does not make, opens by its file type.
+        /// meta tag set editor, which it does not make, opens by its file type. File > Properties shows a file's meta tags.
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
             application.EditorFactory = url => CatapultWpfEditor.CreateEditor(url)
-                ?? (url.HasExtensionIn(CatapultFileTagSetFile.ExtensionList) ? new MetaTagsEditor() : null);
+                ?? (url.HasExtensionIn(CatapultMetaTagSetFile.ExtensionList) ? new MetaTagsEditor(application.Project) : null);
+            application.PropertiesPages = editor => new[] { new MetaTagsDialogPage(application.Project, editor, editor.Document, editor.CurrentUrl) };
         }
     }
 }

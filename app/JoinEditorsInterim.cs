@@ -10,7 +10,9 @@ namespace TELTATRO.App
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null;
+            application.EditorFactory = url => null
+                ?? (url.HasExtensionIn(TELTATRO.CatapultProjectKit.CatapultMetaTagSetFile.ExtensionList) ? new TELTATRO.CatapultWpfKit.MetaTagsEditor(application.Project) : null);
+            application.PropertiesPages = editor => new[] { new TELTATRO.CatapultWpfKit.MetaTagsDialogPage(application.Project, editor, editor.Document, editor.CurrentUrl) };
         }
     }
 }

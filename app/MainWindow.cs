@@ -69,6 +69,7 @@ namespace TELTATRO.App
             var menu = new MenuStrip();
             var file = new ToolStripMenuItem("&File");
             new FileSaveCommand().AddTo(_application, file.DropDown);
+            new EditPropertiesCommand().AddTo(_application, file.DropDown);
             var edit = new ToolStripMenuItem("&Edit");
             new EditUndoCommand().AddTo(_application, edit.DropDown);
             new EditRedoCommand().AddTo(_application, edit.DropDown);
