@@ -1,4 +1,10 @@
+using TELTATRO.CatapultProjectKit;
+using TELTATRO.CatapultSkinEditorKit;
+using TELTATRO.CatapultWpfKit;
+using TELTATRO.CommonInterfacesKit;
 using TELTATRO.CoreKit;
+
+using Editor = TELTATRO.AppKit.Editor;
 
 namespace TELTATRO.App
 {
@@ -6,13 +12,16 @@ namespace TELTATRO.App
     {
         /// <summary>
         /// Until src/CatapultWpfEditor.cs is in the build (JoinEditors.cs then takes this file's place),
-        /// each editor that compiles is opened here by its file type, one line an editor.
+        /// each editor that compiles is opened here by its file type, one line an editor (`??` binds to the right, so each
+        /// line's null is an Editor).
         /// </summary>
         static partial void JoinEditors(TELTATRO.AppKit.Application application)
         {
-            application.EditorFactory = url => null
-                ?? (url.HasExtensionIn(TELTATRO.CatapultProjectKit.CatapultMetaTagSetFile.ExtensionList) ? new TELTATRO.CatapultWpfKit.MetaTagsEditor(application.Project) : null);
-            application.PropertiesPages = editor => new[] { new TELTATRO.CatapultWpfKit.MetaTagsDialogPage(application.Project, editor, editor.Document, editor.CurrentUrl) };
+            application.EditorFactory = url => (Editor)null
+                ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlTextKit.XmlEditor() : (Editor)null)
+                ?? (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : (Editor)null)
+                ?? (url.HasExtensionIn(CatapultMetaTagSetFile.ExtensionList) ? new MetaTagsEditor(application.Project) : (Editor)null);
+            application.PropertiesPages = editor => new[] { new MetaTagsDialogPage(application.Project, editor, editor.Document, editor.CurrentUrl) };
         }
     }
 }
