@@ -7,10 +7,10 @@ using TELTATRO.XmlKit;
 namespace TELTATRO.AppKit
 {
     /// <summary>
-    /// The editor behind File > Properties: it holds the file's document while the properties dialog pages edit
+    /// As the editor behind File > Properties, it holds the file's document while the properties dialog pages edit
     /// it and saves it on OK (the pages write into the document when it saves: OnSavingEvent).
     /// </summary>
-    public class PropertiesEditor : Editor
+    public partial class PropertiesEditor
     {
         public XmlDocument Document { get; private set; }
 

@@ -111,7 +111,7 @@ namespace TELTATRO.AppKit
     }
 
     /// <summary>The editor of table stylesheets (kept in a TableStyles folder).</summary>
-    public class PropertiesEditor : Editor
+    public partial class PropertiesEditor : Editor
     {
     }
 
