@@ -25,7 +25,16 @@ namespace TELTATRO.AppKit
             using (PropertiesEditor editor = new PropertiesEditor())
             using (PropertiesDialog dialog = new PropertiesDialog())
             {
-                editor.Open(active.CurrentUrl);
+                try
+                {
+                    editor.Open(active.CurrentUrl);
+                }
+                catch (System.Xml.XmlException e)
+                {
+                    active.UA.ReportException(e); // only an XML file has properties here
+                    cc.Aborted = true;
+                    return true;
+                }
                 foreach (Dialog page in PropertiesPages(editor))
                 {
                     dialog.AddPage(page);
