@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 
 using TELTATRO.AppKit;
+using TELTATRO.CatapultWpfKit;
 using TELTATRO.CommonInterfacesKit;
 using TELTATRO.WpfKit;
 
@@ -75,8 +76,33 @@ namespace TELTATRO.App
             new EditRedoCommand().AddTo(_application, edit.DropDown);
             menu.Items.Add(file);
             menu.Items.Add(edit);
+            menu.Items.Add(NewMetaTagsMenu());
             MainMenuStrip = menu;
             return menu;
+        }
+
+        /// <summary>
+        /// The meta tag editors' commands (MetaTagsEditorCommands, the variables, expand and collapse), for the
+        /// editor or page in front; Insert Variable inserts at the caret of the text box the user works in.
+        /// </summary>
+        private ToolStripMenuItem NewMetaTagsMenu()
+        {
+            var meta = new ToolStripMenuItem("&Meta Tags");
+            foreach (Command command in new[] { MetaTagsEditorCommands.MetaTagTextNew, MetaTagsEditorCommands.MetaTagEnumCustomNew,
+                MetaTagsEditorCommands.MetaTagEnumUrlNew, MetaTagsEditorCommands.MetaTagCustomTextNew, MetaTagsEditorCommands.MetaTagFileTagSetsDialog,
+                MetaTagsEditorCommands.MetaTagDelete, MetaTagsEditorCommands.MetaTagEnumNew, MetaTagsEditorCommands.MetaTagEnumDelete,
+                new ShowVariablesCommand(), new TreeExpandAllCommand(), new TreeCollapseAllCommand() })
+            {
+                command.AddTo(_application, meta.DropDown);
+            }
+            meta.DropDownItems.Add(new InsertVariableCommand().MenuTitle, null, (sender, e) =>
+            {
+                if (System.Windows.Input.Keyboard.FocusedElement is System.Windows.Controls.TextBox box)
+                {
+                    CommandRouter.TryInvokeWithArgument(_application, sender, new InsertVariableCommand(), null, box);
+                }
+            });
+            return meta;
         }
 
         private static Control Host(IPaneView view)
