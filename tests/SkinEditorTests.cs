@@ -87,19 +87,23 @@ namespace TELTATRO.Tests
             Assert.Equal("color: red;", rules[1].ToBodyString());
 
             ICssRulesetGenerator toolbar = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Default);
-            Assert.Equal("color: black; background-image: url('file:///skins/bg.png');", toolbar.ToCssRulesetItems(new Url("/skins/"), false, viewModel.ComputedStylesDoc).Single().ToBodyString());
+            Assert.Equal("color: black; background-image: url(\"file:///skins/bg.png\");", toolbar.ToCssRulesetItems(new Url("/skins/"), false, viewModel.ComputedStylesDoc).Single().ToBodyString());
 
             Assert.Empty(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(file.GetSkinEditorSettings()));
             Assert.Single(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(new[] { new KeyValuePair<string, string>("NavigationPaneWidth", "200px") }));
         }
 
         [Fact]
-        public async Task FilteringKeepsTheAncestorsOfAMatch()
+        public async Task FilteringKeepsTheAncestorsOfAMatchAndTheMediumPicksTheProperties()
         {
             StylesViewModel viewModel = await LoadStyles(Load(Skin, "flskn"));
             viewModel.FilterStyles("butt");
             Assert.Equal(new[] { true, false }, viewModel.Styles.Select(x => x.IsVisible));
             Assert.True(viewModel.FindSelectedNode("Button").IsVisible);
+
+            viewModel.SelectedStyle = viewModel.FindSelectedNode("Toolbar");
+            viewModel.SelectedMedium = Medium.Mobile;
+            Assert.Equal(new[] { "width" }, viewModel.Properties.Select(x => x.Property));
         }
 
         [Fact]

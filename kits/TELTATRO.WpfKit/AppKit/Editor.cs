@@ -98,6 +98,11 @@ namespace TELTATRO.AppKit
         /// </summary>
         public bool IsMdiEditor { get; set; }
 
+        /// <summary>
+        /// The archive (review package) the editor's document comes from; null for a plain file.
+        /// </summary>
+        public FileArchive FileArchive { get; set; }
+
         public string HelpSystemCSHID { get; set; }
 
         /// <summary>
@@ -820,5 +825,16 @@ namespace TELTATRO.AppKit
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// An archive (a review package) an editor shows its files from.
+    /// </summary>
+    public class FileArchive
+    {
+        /// <summary>
+        /// The archive file.
+        /// </summary>
+        public IUrl SourceUrl { get; set; }
     }
 }
