@@ -9,10 +9,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectKit;
+using TELTATRO.CloudKit;
 using TELTATRO.CoreKit;
 using TELTATRO.CssEditorKit;
 using TELTATRO.CssKit;
 using TELTATRO.WpfKit;
+using TELTATRO.XmlEditorKit;
+using TELTATRO.XmlKit;
 using TELTATRO.XmlTextKit;
 
 namespace TELTATRO.CatapultWpfKit
