@@ -22,7 +22,8 @@ namespace TELTATRO.App
                 ?? (url.HasExtensionIn(FileExtensions.Union(FileExtensions.HtmlFile, "xml")) ? new TELTATRO.XmlEditorKit.XmlEditor() : (Editor)null)
                 ?? (url.HasExtensionIn(CatapultSkinFile.ExtensionList) ? new CatapultSkinEditor((editor, viewModel) => viewModel is ILanguageSkinViewModel strings ? new LanguageSkinEditorView(strings, editor) : new SkinEditor { Editor = editor, ViewModel = (System.ComponentModel.INotifyPropertyChanged)viewModel }) : (Editor)null)
                 ?? (url.HasExtensionIn("css") && TELTATRO.AppKit.FileSystem.GetCssFileType(url) != TELTATRO.AppKit.CssFileType.Theme ? new CssEditorWpf() : (Editor)null)
-                ?? (url.HasExtensionIn(CatapultMetaTagSetFile.ExtensionList) ? new MetaTagsEditor(application.Project) : (Editor)null);
+                ?? (url.HasExtensionIn(CatapultMetaTagSetFile.ExtensionList) ? new MetaTagsEditor(application.Project) : (Editor)null)
+                ?? (url.HasExtensionIn(CatapultMicroContentFile.ExtensionList) ? new MicroContentEditor() : (Editor)null);
             application.PropertiesPages = editor => new[] { new MetaTagsDialogPage(application.Project, editor, editor.Document, editor.CurrentUrl) };
         }
     }
