@@ -15,15 +15,12 @@ namespace TELTATRO.CatapultWpfKit
 	using System.Linq;
 	using System.Xml;
 	using TELTATRO.AppKit;
-	using TELTATRO.CatapultContentExplorerKit;
 	using TELTATRO.CatapultWpfKit;
 	using TELTATRO.CloudKit;
-	using TELTATRO.CloudKit.Resources;
 	using TELTATRO.CommonInterfacesKit;
 	using TELTATRO.CoreKit;
 	using TELTATRO.CssEditorKit;
 	using TELTATRO.CssKit;
-	using TELTATRO.FileBrowserApi;
 	using TELTATRO.XmlStylesKit;
 	using TELTATRO.XmlTextKit;
 

@@ -480,7 +480,7 @@ namespace TELTATRO.CatapultWpfKit
 					CssEditorSelectionType selectionType = ViewModel.SelectionType;
 					ViewModel.SelectionType = CssEditorSelectionType.Declaration;
 					var dialog = new InsertCssVariableWpfDialog(ViewModel);
-					dialog.Owner = Application.Current.MainWindow;
+					dialog.Owner = System.Windows.Application.Current.MainWindow;
 					dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 					dialog.PropertyName = ViewModel.SelectedProperty;
 					

@@ -135,7 +135,8 @@ namespace TELTATRO.CssEditorKit
         {
             CssStylesheet stylesheet = Stylesheet;
             _addRule = null;
-            _rule = _ruleset ?? stylesheet.FindRule(_selectors, _medium);
+            // A rule of another copy of the stylesheet (the one a topic's layout read) stands for the rule of this one.
+            _rule = (_ruleset != null && _ruleset.Stylesheet == stylesheet ? _ruleset : null) ?? stylesheet.FindRule(_selectors, _medium);
             if (_rule == null)
             {
                 if (_value == null)

@@ -21,6 +21,9 @@ namespace TELTATRO.AppKit
     public interface IImageProvider
     {
         IUrl PickImage(Editor editor, IUrl selected, string filter, UrlList recent, IWin32Window owner);
+
+        /// <summary>Adds the images the project holds to <paramref name="images"/>.</summary>
+        void CollectImages(UrlList images);
     }
 
     /// <summary>Small images drawn for the editors.</summary>
@@ -137,6 +140,14 @@ namespace TELTATRO.AppKit
             catch (Exception e) when (e is ArgumentException || e is FormatException)
             {
                 return Color.Empty;
+            }
+        }
+
+        public void CollectImages(UrlList images)
+        {
+            if (Project != null)
+            {
+                images.AddRange(FileSystem.Shared.CollectFiles(Project.ContentFolder, "*.*", FileTreeOperation.Everything, HiddenAttributeOperation.DoNotShow).Where(x => Url.IsKnownImageFileExtension(x.Extension)));
             }
         }
 
