@@ -507,13 +507,13 @@ namespace TELTATRO.CatapultWpfKit
 				if (url.HasExtensionIn("css"))
 				{
 					// The CSS file type decides which editor type is looked up after opening:
-					// Standard gives PropertiesEditor, Branding gives BrandingEditor, and any
-					// other type is opened as css and looked up as a CssEditor.
+					// Standard gives the CssEditor the program opens it with, Branding gives
+					// BrandingEditor, and any other type is opened as css and looked up as a CssEditor.
 					CssFileType type = FileSystem.GetCssFileType(fileUrl);
 					if (type == CssFileType.Standard)
 					{
 						CommandRouter.TryInvoke(mainEditor, this, new FileOpenThisFileCommand(fileUrl));
-						return (mainEditor.FindContainedEditor(typeof(PropertiesEditor), url));
+						return (mainEditor.FindContainedEditor(typeof(CssEditorKit.CssEditor), url));
 					}
 					else if (type == CssFileType.Branding)
 					{
