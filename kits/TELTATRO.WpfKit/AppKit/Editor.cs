@@ -106,6 +106,11 @@ namespace TELTATRO.AppKit
         public string HelpSystemCSHID { get; set; }
 
         /// <summary>
+        /// The shell's Find and Replace state: which editor's view it searches, with which context.
+        /// </summary>
+        public TELTATRO.AppKit.FindAndReplace.FindReplaceController FindReplaceController { get; } = new TELTATRO.AppKit.FindAndReplace.FindReplaceController();
+
+        /// <summary>
         /// The pane the editor is shown in, when it is shown in a side pane.
         /// </summary>
         public Pane Pane { get; set; }
@@ -603,6 +608,37 @@ namespace TELTATRO.AppKit
             Operation op = OperationManager.StartOperation(name);
             op.Originator = this;
             return op;
+        }
+
+        /// <summary>
+        /// Applies the values a properties dialog set, as one undoable operation: a micro content's
+        /// bag (Tag "microcontentproperties") through RunApplyMicroContentPropertyBagOperation, any other through AddPropertyBagChanges.
+        /// </summary>
+        public void ApplyPropertyBag(PropertyBag bag)
+        {
+            if (bag.Tag as string == "microcontentproperties")
+            {
+                RunApplyMicroContentPropertyBagOperation(bag, "Change Properties");
+                return;
+            }
+            Operation op = StartOperation("Change Properties");
+            AddPropertyBagChanges(op, bag);
+            op.Run();
+        }
+
+        /// <summary>
+        /// Adds the changes that set the bag's values on the editor's view, when it holds properties.
+        /// </summary>
+        public virtual void AddPropertyBagChanges(Operation op, PropertyBag bag)
+        {
+            if (PaneView is IPropertyHolder holder)
+            {
+                op.AddChange(new PropertyChange(holder, bag));
+            }
+        }
+
+        protected virtual void RunApplyMicroContentPropertyBagOperation(PropertyBag bag, string pretty)
+        {
         }
 
         public virtual void OnBeforeDoOperation(Operation op)
