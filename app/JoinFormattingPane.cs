@@ -6,13 +6,12 @@ namespace TELTATRO.App
     internal static partial class Program
     {
         /// <summary>
-        /// The formatting pane, as CatapultWpfEditor.CreatePaneView gives it for "LocalFormatting"; CreatePaneView takes
-        /// this place once CatapultWpfEditor is in the build.
+        /// The formatting pane from CatapultWpfEditor.
         /// </summary>
         static partial void JoinFormattingPane(MainWindow window)
         {
-            var formatting = new Pane("LocalFormatting") { Title = "Formatting", Image = new ViewOpenLocalFormattingPaneCommand().Image };
-            window.ShowPane(formatting, new LocalFormattingView());
+            var formatting = new Pane("LocalFormatting");
+            window.ShowPane(formatting, CatapultWpfEditor.CreatePaneView(formatting));
         }
     }
 }
