@@ -377,7 +377,7 @@ namespace TELTATRO.CatapultWpfKit {
 
         private bool OnMetaTagFileTagSetsDialogCommand(CommandContext cc) {
             if (cc.InUpdate) {
-                cc.Enabled = true;
+                cc.Enabled = cc.Argument is MetaTag;
                 return true;
             }
 
@@ -680,7 +680,7 @@ namespace TELTATRO.CatapultWpfKit {
                 foreach (var item in changesInfo.Keys) {
                     var oldName = (string)changesInfo[item].OldValue;
                     var newName = item.Name;
-                    if (!string.Equals(oldName, newName)) {
+                    if (!string.IsNullOrEmpty(oldName) && !string.Equals(oldName, newName)) {
                         var metaTag = (MetaTag)item.ParentModel;
                         var metaTagSet = (MetaTagSet)metaTag.ParentModel;
                         var metaTagName = (string)_changesTracker.GetOriginalValue(metaTag, nameof(MetaTag.Name));

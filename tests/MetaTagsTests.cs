@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using TELTATRO.AppKit;
 using TELTATRO.CatapultProjectKit;
@@ -179,6 +181,82 @@ namespace TELTATRO.Tests
             List<MetaTagSet> read = Load(topic, topicUrl, false);
             Assert.Equal("Beginners", Tag(read[0], "Audience").Content);
             Assert.False(Tag(read[0], "Platform").HasDirectValue);
+        }
+
+        [Fact]
+        public void ThePagesOkOnATopicWithInlineMarkupChangesOnlyItsMetaTagList()
+        {
+            Url topicUrl = SampleProject.UrlOf(_folder, "Content/Topics/Next.htm");
+            string text = "<?xml version=\"1.0\" encoding=\"utf-8\"?><html><head><MetaTagList /></head><body><p>Hello <b>big</b> <i>world</i></p></body></html>";
+            File.WriteAllText(topicUrl.ToFileSystemPath(), text);
+            var topic = new XmlDocument { PreserveWhitespace = true }; // as the properties editor reads it
+            topic.Load(topicUrl.ToFileSystemPath());
+            List<MetaTagSet> sets = Load(topic, topicUrl, false);
+            Tag(sets[0], "Audience").Content = "Beginners";
+            foreach (MetaTagSet set in sets)
+            {
+                set.Model.SaveTags(topic, set.Url, false);
+            }
+
+            var stream = new MemoryStream();
+            XmlDocumentWrapper.SaveAsXhtml(topic, stream); // as the properties editor saves it
+            Assert.Equal(text.Replace("<MetaTagList />", "<MetaTagList><MetaTagSet DefinitionUrl=\"Product.flmts\"><MetaTag Name=\"Audience\" Content=\"Beginners\" /></MetaTagSet></MetaTagList>"),
+                Encoding.UTF8.GetString(stream.ToArray()));
+        }
+
+        [Fact]
+        public void AddingAListItemLeavesAFilesEmptyValueEmpty()
+        {
+            string next = SampleProject.UrlOf(_folder, "Content/Topics/Next.htm").ToFileSystemPath();
+            File.WriteAllText(next, "<html><head><MetaTagList><MetaTagSet DefinitionUrl=\"Product.flmts\"><MetaTag Name=\"Platform\" /></MetaTagSet></MetaTagList></head><body /></html>");
+
+            // the set editor's save renames an item in the files that hold its old name; a new item's is ""
+            var renames = _project.ContentAnalyzer.LookupFilesUsingMetaEnumValue("Platform", "", SetUrl).Rows.Cast<DataRow>().ToDictionary(row => (string)row["Path"],
+                row => new List<CatapultRenamedSelector> { new CatapultRenamedSelector { OldVarName = "", NewVarName = "BSD", OldVarDef = "Product.flmts/Platform",
+                    NewVarDef = "Product.flmts/Platform", Path = new Url(_project.BaseUrl, (string)row["Path"]) } });
+            CatapultRenamedSelector.PatchSelectorLinks(_project, renames, "metaEnums");
+            Assert.False(((XmlElement)Read(next).SelectSingleNode("//MetaTag[@Name='Platform']")).HasAttribute("Content"));
+        }
+
+        [Fact]
+        public void ARenamedTagsProjectValueIsInheritedAfterTheRename()
+        {
+            Url topicUrl = SampleProject.UrlOf(_folder, "Content/Topics/Next.htm");
+            Assert.Equal("Linux", Tag(Load(Read(topicUrl.ToFileSystemPath()), topicUrl, false)[0], "Platform").Model.DefaultContent);
+
+            MetaTagSet set = Load(Read(SetUrl.ToFileSystemPath()), SetUrl, true).Single();
+            Tag(set, "Platform").Name = "OS";
+            File.WriteAllBytes(SetUrl.ToFileSystemPath(), set.SaveToMemoryStream(SetUrl).ToArray());
+            // as the set editor's save renames the tag in the files that use it: here the project file
+            var renames = new Dictionary<string, List<CatapultRenamedSelector>> { [_project.SourceUrl.ToUrl().NormalizedPlainPath] = new List<CatapultRenamedSelector>
+                { new CatapultRenamedSelector { OldVarName = "Product.flmts/Platform", NewVarName = "Product.flmts/OS", Path = _project.SourceUrl.ToUrl() } } };
+            CatapultRenamedSelector.PatchSelectorLinks(_project, renames, "metaTags");
+
+            Assert.Equal("Linux", Tag(Load(Read(topicUrl.ToFileSystemPath()), topicUrl, false)[0], "OS").Model.DefaultContent);
+        }
+
+        [Fact]
+        public void ASealedSetsOwnValueSurvivesASaveOfAnotherTag()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Project", "MetaTags", "Legal.flmts"), "<MetaTagSet Name=\"Legal\"><MetaTag Name=\"Copyright\" ContentType=\"Text\" /></MetaTagSet>");
+            Url targetUrl = SampleProject.UrlOf(_folder, "Project/Targets/Sealing.fltar");
+            File.WriteAllText(targetUrl.ToFileSystemPath(), "<CatapultTarget Type=\"HTML5\"><MetaTagList><MetaTagSet DefinitionUrl=\"Legal.flmts\" Sealed=\"true\" /></MetaTagList></CatapultTarget>");
+            Url topicUrl = SampleProject.UrlOf(_folder, "Content/Topics/Next.htm");
+            File.WriteAllText(topicUrl.ToFileSystemPath(), "<html><head><MetaTagList><MetaTagSet DefinitionUrl=\"Legal.flmts\"><MetaTag Name=\"Copyright\" Content=\"Mine\" /></MetaTagSet>"
+                + "</MetaTagList></head><body /></html>");
+            XmlDocument topic = Read(topicUrl.ToFileSystemPath());
+
+            List<MetaTagSetModel> sets = MetaTagsHelper.GetMetaUI(_project, topic.DocumentElement, topicUrl, true, new ChangeTracker(), new SnippetCache(),
+                EditorHelper.XmlDocumentLoader, _project.TryLoadTarget(targetUrl), null, null, null, null, null);
+            Assert.True(sets.Single(x => x.Name == "Legal").Single().Sealed);
+            sets.Single(x => x.Name == "Product").Single(x => x.Name == "Audience").Content = "Beginners";
+            foreach (MetaTagSetModel set in sets)
+            {
+                set.SaveTags(topic, set.Url, false);
+            }
+
+            Assert.Equal("Mine", ((XmlElement)topic.SelectSingleNode("//MetaTagSet[@DefinitionUrl='Legal.flmts']/MetaTag[@Name='Copyright']"))?.GetAttribute("Content"));
+            Assert.Equal("Beginners", ((XmlElement)topic.SelectSingleNode("//MetaTagSet[@DefinitionUrl='Product.flmts']/MetaTag[@Name='Audience']"))?.GetAttribute("Content"));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace TELTATRO.AppKit
 
         protected override void Open1(IUrl url)
         {
-            Document = new XmlDocument();
+            Document = new XmlDocument { PreserveWhitespace = true };
             Document.Load(url.ToFileSystemPath());
         }
 

@@ -41,7 +41,7 @@ namespace TELTATRO.CatapultProjectKit
         public DataTable LookupFilesUsingMetaEnumValue(string name, string value, IUrl definitionUrl)
         {
             return Lookup(document => FindMetaTags(_project, document, definitionUrl, name)
-                .Any(tag => tag.GetAttribute("Content").Split(',').Contains(value)));
+                .Any(tag => tag.GetAttribute("Content").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Contains(value)));
         }
 
         /// <summary>

@@ -26,9 +26,26 @@ namespace TELTATRO.CatapultProjectKit
         public IUrl BaseUrl { get; private set; }
 
         /// <summary>
-        /// The content of the project file.
+        /// The content of the project file, read again when the file changed on disk.
         /// </summary>
-        public XmlDocument Document { get; private set; }
+        public XmlDocument Document
+        {
+            get
+            {
+                string path = SourceUrl?.ToFileSystemPath();
+                if (_document != null && System.IO.File.Exists(path) && System.IO.File.GetLastWriteTimeUtc(path) != _readTime)
+                {
+                    Load(SourceUrl);
+                }
+                return _document;
+            }
+            private set { _document = value; }
+        }
+
+        private XmlDocument _document;
+
+        // the project file's time when Document was read or saved
+        private DateTime _readTime;
 
         // the loaded files, by NormalizedPlainPath
         private readonly Dictionary<string, CatapultFile> _files = new Dictionary<string, CatapultFile>();
@@ -227,6 +244,7 @@ namespace TELTATRO.CatapultProjectKit
         public void Load(IUrl url)
         {
             XmlDocument document = new XmlDocument();
+            _readTime = System.IO.File.GetLastWriteTimeUtc(url.ToFileSystemPath());
             document.Load(url.ToFileSystemPath());
             Document = document;
             SourceUrl = url;
@@ -238,9 +256,10 @@ namespace TELTATRO.CatapultProjectKit
         /// </summary>
         public void Save()
         {
-            if (Document != null && SourceUrl != null)
+            if (_document != null && SourceUrl != null)
             {
-                Document.Save(SourceUrl.ToFileSystemPath());
+                _document.Save(SourceUrl.ToFileSystemPath());
+                _readTime = System.IO.File.GetLastWriteTimeUtc(SourceUrl.ToFileSystemPath());
             }
         }
 

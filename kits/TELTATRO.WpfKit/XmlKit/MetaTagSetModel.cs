@@ -120,11 +120,16 @@ namespace TELTATRO.XmlKit
             string definition = DefinitionUrl?.ToRelativeFileNameAndExtension(MetaTagSetFolder);
             if (definition != null)
             {
+                parent = document.CreateElement(SetElement, container.NamespaceURI);
                 foreach (XmlElement old in container.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName == SetElement && x.GetAttribute("DefinitionUrl") == definition).ToList())
                 {
                     container.RemoveChild(old);
+                    // the model holds none of the file's own values of a set sealed above it (MetaTagsHelper): they stay as they are
+                    while (this.Any(x => x.Sealed) && old.HasChildNodes)
+                    {
+                        parent.AppendChild(old.FirstChild);
+                    }
                 }
-                parent = document.CreateElement(SetElement, container.NamespaceURI);
                 parent.SetAttribute("DefinitionUrl", definition);
                 SetAttribute(parent, "Sealed", Sealed ? "true" : null);
                 SetAttribute(parent, "ExcludeFromOutput", ExcludeFromOutput ? "true" : null);
