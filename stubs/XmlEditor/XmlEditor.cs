@@ -152,6 +152,18 @@ namespace TELTATRO.XmlEditorKit
             return memory;
         }
 
+        /// <summary>Reads the file again when the program changed it (File > Properties saved it), with a new undo history.</summary>
+        public override void OnMainThreadFileSetEvent(TELTATRO.CommonInterfacesKit.FileSetEventArgs e)
+        {
+            base.OnMainThreadFileSetEvent(e);
+            if (CanReload && e.Action == TELTATRO.CommonInterfacesKit.FileSetAction.Modify && CurrentUrl != null && e.Targets.Contains(CurrentUrl))
+            {
+                Open1(CurrentUrl);
+                OperationManager = new OperationManager(this);
+                Modified = 0;
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)

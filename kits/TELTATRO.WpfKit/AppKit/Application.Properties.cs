@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using TELTATRO.CommonInterfacesKit;
+using TELTATRO.CoreKit;
 
 namespace TELTATRO.AppKit
 {
@@ -39,10 +41,17 @@ namespace TELTATRO.AppKit
                 {
                     dialog.AddPage(page);
                 }
-                if (dialog.Run(active) == DialogResult.OK && !editor.Save())
+                if (dialog.Run(active) != DialogResult.OK)
+                {
+                    return true;
+                }
+                if (!editor.Save())
                 {
                     cc.Aborted = true;
+                    return true;
                 }
+                // the editors of the file read what the pages saved (the active one would write its old values back)
+                NotifyFileSet(new FileSetEventArgs(FileSetAction.Modify, new List<IUrl> { editor.CurrentUrl }, new List<IUrl> { editor.CurrentUrl }));
             }
             return true;
         }
