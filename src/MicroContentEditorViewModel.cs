@@ -432,13 +432,15 @@ namespace TELTATRO.CatapultWpfKit
 				op.Originator = this.OperationManager.Owner as IOperationOriginator;
 				op.RunEachChange = true;
 				var currentRoot = GetRootMicroContentNode(SelectedNode);
+				var rootPhrase = currentRoot.Phrase;
+				var alternativePhrase = alternativeNode.Phrase;
 				op.AddChange(new EditMicroContentAlternativePhraseChange(currentRoot.Alternatives, alternativeNode,
 					Guid.NewGuid().ToString()));
-				var newId = _microContentSet.GetUniqueId(alternativeNode.Phrase, null);
-				var changed = new EditMicroContentPhraseChange(this._nodes, currentRoot, alternativeNode.Phrase, newId);
+				var newId = _microContentSet.GetUniqueId(alternativePhrase, null);
+				var changed = new EditMicroContentPhraseChange(this._nodes, currentRoot, alternativePhrase, newId);
 				op.AddChange(changed);
 				op.AddChange(new EditMicroContentAlternativePhraseChange(currentRoot.Alternatives, alternativeNode,
-					currentRoot.Phrase));
+					rootPhrase));
 				op.SelectionAfterDo = new Tuple<int, int>(changed.NewIndex, -1);
 				op.SelectionAfterUndo = alternativeNode;
 				op.Run();
