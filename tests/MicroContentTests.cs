@@ -171,6 +171,26 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void MetaTagValuesOfTheFileAndOfAContentAreFoundAndReplaced()
+        {
+            var fc = new FindAndReplaceContext("pass(word)", true) { ReplaceText = "key$1" };
+            const string tags = "<MetaTagSet DefinitionUrl=\"Help.flmts\"><MetaTag Name=\"Topic\" Content=\"password\" /></MetaTagSet><MetaTag Name=\"Note\" Content=\"a password, the password\" />";
+            MicroContentHelper.TryMetaTagsToDocument(tags, out XmlDocument fileTags);
+            MicroContentHelper.TryMetaTagsToDocument(tags, out XmlDocument contentTags);
+
+            Assert.Equal(3, FindReplaceXmlDocument.FindAll(fileTags, fc, new MicroContentFileMetaTagsEntryBuilder(null)));
+            Assert.Equal(3, FindReplaceXmlDocument.FindAll(contentTags, fc, new MicroContentMetaTagsEntryBuilder(null, "Reset", "Reset password")));
+            Assert.True(((FindSelectionMicroContentInfo)fc.Found[0].Tag).FileMetaTags);
+            Assert.True(((FindSelectionMicroContentInfo)fc.Found[3].Tag).PartOfMetaTags);
+
+            var results = FindReplaceXmlDocument.ReplaceAll(contentTags, fc, fc.Found.Skip(3).ToList(), out XmlDocument updated);
+            Assert.Equal(3, results.Count(r => r.HasChanges));
+            Assert.Equal(new[] { "keyword", "a keyword, the keyword" }, updated.SelectNodes("//MetaTag").Cast<XmlElement>().Select(e => e.GetAttribute("Content")));
+            Assert.Equal(1, FindReplaceAllText.ReplaceAllInXml(fc, fileTags, fc.Found.Take(1).ToList(), null));
+            Assert.Equal("keyword", ((XmlElement)fileTags.SelectSingleNode("//MetaTag")).GetAttribute("Content"));
+        }
+
+        [Fact]
         public void SequentialFinderStepsForwardAndBackAndReplacesOnlyAMatch()
         {
             var fc = new FindAndReplaceContext("a(b+)", true) { ReplaceText = "<$1>" };

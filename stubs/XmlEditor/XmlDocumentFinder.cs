@@ -57,7 +57,7 @@ namespace TELTATRO.XmlTextKit
             {
                 return 0;
             }
-            var texts = document.SelectNodes("//text()").Cast<XmlNode>().Where(t => t is XmlText).Select(t => (t, t.Value)).ToList();
+            var texts = document.SelectNodes("//text() | //*[local-name()='MetaTag']/@Content").Cast<XmlNode>().Where(t => t is XmlText || t is XmlAttribute).Select(t => (t, t.Value)).ToList();
             int count = FindReplaceAllText.ReplaceAllInXml(fc, document, occurrences.ToList(), null);
             Operation op = View.StartOperation("Replace", false);
             foreach (var (node, old) in texts.Where(t => t.t.Value != t.Value))

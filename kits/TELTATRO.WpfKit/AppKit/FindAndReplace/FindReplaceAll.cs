@@ -61,6 +61,18 @@ namespace TELTATRO.AppKit.FindAndReplace
                 {
                     continue;
                 }
+                if (elements[sel.Element].LocalName == MetaTagSetModel.TagElement)
+                {
+                    string content = elements[sel.Element].GetAttribute("Content");
+                    Match tagMatch = fc.MatchAt(content, sel.Start, sel.Length);
+                    if (tagMatch != null)
+                    {
+                        elements[sel.Element].SetAttribute("Content", content.Substring(0, sel.Start) + fc.GetReplacement(tagMatch) + content.Substring(sel.Start + sel.Length));
+                        replaced?.Add(sel);
+                        count++;
+                    }
+                    continue;
+                }
                 int offset = 0;
                 foreach (XmlText node in elements[sel.Element].ChildNodes.OfType<XmlText>())
                 {
@@ -83,7 +95,7 @@ namespace TELTATRO.AppKit.FindAndReplace
             return count;
         }
 
-        /// <summary>Each element of <paramref name="doc"/> with its index and own text (its text children joined).</summary>
+        /// <summary>Each element of <paramref name="doc"/> with its index and own text (its text children joined; a meta tag's Content).</summary>
         public static IEnumerable<(int, string)> OwnTexts(XmlDocument doc)
         {
             if (doc?.DocumentElement == null)
@@ -93,7 +105,7 @@ namespace TELTATRO.AppKit.FindAndReplace
             int index = 0;
             foreach (XmlElement element in XmlNodeWrapper.Elements(doc.DocumentElement))
             {
-                yield return (index++, string.Concat(element.ChildNodes.OfType<XmlText>().Select(t => t.Value)));
+                yield return (index++, element.LocalName == MetaTagSetModel.TagElement ? element.GetAttribute("Content") : string.Concat(element.ChildNodes.OfType<XmlText>().Select(t => t.Value)));
             }
         }
     }
