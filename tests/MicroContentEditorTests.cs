@@ -2,7 +2,9 @@ using System.Linq;
 using System.Xml;
 using TELTATRO.CatapultWpfKit;
 using TELTATRO.CoreKit;
+using TELTATRO.CatapultProjectKit;
 using TELTATRO.XmlKit;
+using TELTATRO.XmlTextKit;
 using Xunit;
 
 namespace TELTATRO.Tests
@@ -99,6 +101,26 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "Bravo", "Charlie", "Chuck", "Alpha", "Zulu", "Echo" },
                 reread.SelectMany(m => new[] { m.Phrase.Value }.Concat(m.Phrase.Alternatives.Select(p => p.Value))));
             Assert.Equal("Topics/T.htm", reread[1].LinkTo);
+        }
+    }
+
+    /// <summary>The response editor (the topic editor stand-in) selects a place through its view, which loads here.</summary>
+    public class ResponseEditorSelectTests
+    {
+        [Fact]
+        public void TheStandInSelectsTheElementAUrlNames()
+        {
+            var document = new BoxDocument(BoxDocument.Mode.Concept);
+            document.Load(MicroContentHelper.ResponseToDocument("<p>Open <b>daily</b></p><p>Ask us</p>"));
+            var view = new BoxView();
+            view.Load(document, new LayoutSettings(), false);
+
+            // Elements: 0 html, 1 body, 2 p, 3 b, 4 p
+            Assert.True(view.Select(new Url("file:///Set.flmco") { Tag = "element:3" }));
+            Assert.Equal("daily", view.SelectedElement.InnerText);
+            Assert.True(view.Select(new Url("file:///Set.flmco") { Tag = "find:ask" }));
+            Assert.Equal("Ask us", view.SelectedElement.InnerText);
+            Assert.False(view.Select(new Url("file:///Set.flmco") { Tag = "element:5" }));
         }
     }
 }

@@ -2,8 +2,8 @@
 // A BoxView holds one XML/XHTML document; each element is a box, and the element selected in the editor's tree is the
 // selection. Its format operations set or remove a declaration in the elements' style attribute as one undoable
 // operation; BoxLayout.Stylesheet is the cascade of the stylesheets the document links.
-// Only the members src/ calls, plus Select (the tree's selection). No WinForms type is touched outside the
-// NoInlining helpers, so the model also runs where WinForms does not load.
+// Only the members src/ calls, plus Select (the tree's selection, or the element a url names). No WinForms type is
+// touched outside the NoInlining helpers, so the model also runs where WinForms does not load.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,8 +13,10 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 using TELTATRO.AppKit;
+using TELTATRO.AppKit.FindAndReplace;
 using TELTATRO.CoreKit;
 using TELTATRO.CssKit;
+using TELTATRO.XmlKit;
 using TELTATRO.XmlTextApi;
 
 namespace TELTATRO.XmlTextApi
@@ -473,6 +475,40 @@ namespace TELTATRO.XmlTextKit
             _selectedElement = element;
             Activate();
             OnChanged();
+        }
+
+        /// <summary>
+        /// Selects the element that <paramref name="url"/>'s Tag names (in document order, the document element 0): a
+        /// FindSelection's Element, an XmlNodeRange's StartElement, "element:N", or the first whose own text matches
+        /// "find:text"; false when it names none.
+        /// </summary>
+        public bool Select(IUrl url)
+        {
+            int index = -1;
+            string tag = url.Tag as string;
+            if (url.Tag is FindSelection selection)
+            {
+                index = selection.Element;
+            }
+            else if (url.Tag is XmlNodeRange range)
+            {
+                index = range.StartElement;
+            }
+            else if (tag != null && tag.StartsWith("element:"))
+            {
+                index = Value.GetIntValue(tag.Substring("element:".Length), -1);
+            }
+            else if (tag != null && tag.StartsWith("find:"))
+            {
+                index = FindReplaceXmlDocument.FindFirst(CurrentXmlDocument, new FindAndReplaceContext(tag.Substring("find:".Length), false));
+            }
+            XmlElement element = XmlDocumentWrapper.GetElementAt(CurrentXmlDocument, index, true) as XmlElement;
+            if (element == null)
+            {
+                return false;
+            }
+            Select(element);
+            return true;
         }
 
         public Operation StartOperation(string name, bool selectAfter)

@@ -91,13 +91,13 @@ namespace TELTATRO.XmlEditorKit
             Init();
         }
 
-        /// <summary>Fills the tool strips and shows the info bar when it is enabled.</summary>
+        /// <summary>Fills the tool strips and shows the info bar when it is enabled and the document is read-only.</summary>
         public override void Init()
         {
             base.Init();
             BuildStandardToolStripItems(TextControl.TopStrip);
             BuildStandardBottomToolStripItems(TextControl.BottomStrip);
-            if (EnableInfoBar)
+            if (EnableInfoBar && ReadOnly)
             {
                 InitInfoBar();
             }
@@ -128,6 +128,11 @@ namespace TELTATRO.XmlEditorKit
         public override bool Save()
         {
             return CanSave && base.Save();
+        }
+
+        public override bool Select(IUrl url)
+        {
+            return TextControl.BoxView.Select(url);
         }
 
         protected override void Open1(IUrl url)
