@@ -99,6 +99,7 @@ namespace TELTATRO.App
             menu.Items.Add(file);
             menu.Items.Add(edit);
             menu.Items.Add(NewMetaTagsMenu());
+            menu.Items.Add(NewMicroContentMenu());
             MainMenuStrip = menu;
             return menu;
         }
@@ -137,6 +138,25 @@ namespace TELTATRO.App
                 }
             });
             return meta;
+        }
+
+        /// <summary>
+        /// The micro content editor's commands (its tree's context menu, and sort, move and show conditions, which no menu of
+        /// its own carries), for the editor in front.
+        /// </summary>
+        private ToolStripMenuItem NewMicroContentMenu()
+        {
+            var microContent = new ToolStripMenuItem("M&icro Content");
+            foreach (Command command in new[] { MicroContentEditorCommands.MicroContentNewPhrase, MicroContentEditorCommands.MicroContentAddPhrase,
+                MicroContentEditorCommands.MicroContentEditPhrase, MicroContentEditorCommands.MicroContentRemovePhrase, new MicroContentMakeRootCommand(),
+                MicroContentEditorCommands.MicroContentSortPhrase, MicroContentEditorCommands.MicroContentEditMoveUp, MicroContentEditorCommands.MicroContentEditMoveDown,
+                new ViewToggleShowConditionsCommand(), MicroContentEditorCommands.MicroContentLink, MicroContentEditorCommands.MicroContentUnlink,
+                MicroContentEditorCommands.MicroContentSelectNewLink, MicroContentEditorCommands.MicroContentOpenLink, MicroContentEditorCommands.MicroContentRemove,
+                new EditPropertiesCommand() })
+            {
+                command.AddTo(_application, microContent.DropDown);
+            }
+            return microContent;
         }
 
         private static Control Host(IPaneView view)
