@@ -100,7 +100,12 @@ namespace TELTATRO.CatapultWpfKit
                 _rule = Stylesheet.FindRule(selector);
             }
 
-            if (_rule != null)
+            if (_rule != null && _propertyName == SetPropertyCssEditorChange.CommentProperty)
+            {
+                _oldValue = _rule.Comment;
+                _rule.Comment = _value;
+            }
+            else if (_rule != null)
             {
                 // We may perform "the same change" multiple times, for instance
                 // when we do a search and replace in all files and there are
@@ -124,6 +129,10 @@ namespace TELTATRO.CatapultWpfKit
             {
                 _removeRule.Remove();
                 _removeRule = null;
+            }
+            else if (_propertyName == SetPropertyCssEditorChange.CommentProperty)
+            {
+                _rule.Comment = _oldValue;
             }
             else
             {

@@ -515,8 +515,16 @@ namespace TELTATRO.CatapultWpfKit
             return true;
         }
 
+        /// <summary>The rule of the formatting pane's inheritance stack the property is a row of (it has no CssPropertySet then).</summary>
+        public CssEditorKit.StyleRuleset StyleRuleset { get; set; }
+
         protected void UpdateRuleset(string val)
         {
+            if (StyleRuleset != null)
+            {
+                StyleRuleset.SaveValue(Name, val, Declaration);
+                return;
+            }
             // Written through the view model: one undoable change in the editor of the stylesheet, which adds the rule when it is missing.
             CssPropertySet.ViewModel.SaveValue(Name, val, Selector, Medium, null, null, Ruleset, Declaration);
         }

@@ -507,7 +507,7 @@ namespace TELTATRO.CatapultWpfKit
 				if (url.HasExtensionIn("css"))
 				{
 					// The CSS file type decides which editor type is looked up after opening:
-					// Standard gives the CssEditor the program opens it with, Branding gives
+					// Standard gives the CssEditor the program opens it with, Theme gives
 					// BrandingEditor, and any other type is opened as css and looked up as a CssEditor.
 					CssFileType type = FileSystem.GetCssFileType(fileUrl);
 					if (type == CssFileType.Standard)
@@ -515,7 +515,7 @@ namespace TELTATRO.CatapultWpfKit
 						CommandRouter.TryInvoke(mainEditor, this, new FileOpenThisFileCommand(fileUrl));
 						return (mainEditor.FindContainedEditor(typeof(CssEditorKit.CssEditor), url));
 					}
-					else if (type == CssFileType.Branding)
+					else if (type == CssFileType.Theme)
 					{
 						CommandRouter.TryInvoke(mainEditor, this, new FileOpenThisFileCommand(fileUrl));
 						return (mainEditor.FindContainedEditor(typeof(BrandingEditor), url));

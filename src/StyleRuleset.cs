@@ -47,7 +47,14 @@ namespace TELTATRO.CssEditorKit
 			CssProperty property = CssProperty.Create(name);
 			property.StyleSheet = CssRuleset?.Stylesheet;
 			property.Declaration = declaration;
+			property.StyleRuleset = this;
 			return property;
+		}
+
+		/// <summary>Writes a property of the rule (its comment: CommentProperty) through the editor of its stylesheet, as the pane's other rule edits.</summary>
+		public void SaveValue(string propertyName, string val, CssDeclarationItem declaration)
+		{
+			_viewModel.SaveValue(propertyName, val, Selector, Medium, _viewModel.AcquireEditor(SourceUrl), Node, CssRuleset, declaration);
 		}
 
 		/// <summary>True for a rule of a stylesheet outside the project (one the program comes with).</summary>
@@ -72,7 +79,11 @@ namespace TELTATRO.CssEditorKit
 			set { _isInputtingComment = value; OnPropertyChanged("IsInputtingComment"); }
 		}
 
-		public string Comment => CssRuleset?.Comment;
+		public string Comment
+		{
+			get => CssRuleset?.Comment;
+			set { SaveValue(SetPropertyCssEditorChange.CommentProperty, value, null); OnPropertyChanged("Comment"); }
+		}
 
 		public bool HasSelector => !Selector.IsNullOrWhiteSpace();
 
