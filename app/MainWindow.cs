@@ -12,7 +12,7 @@ namespace TELTATRO.App
 {
     /// <summary>
     /// The main window: the menus, the open editors in tabs and the side panes by name.
-    /// WPF views are hosted in an ElementHost, WinForms views directly.
+    /// WPF views are hosted in an ElementHost, WinForms panes directly, a WinForms editor with its view inside it.
     /// </summary>
     internal class MainWindow : Form
     {
@@ -152,7 +152,16 @@ namespace TELTATRO.App
         private void AddEditorTab(Editor editor)
         {
             var page = new TabPage(editor.CurrentUrl?.GetFileNameAndExtension() ?? editor.TypeLabel) { Tag = editor };
-            page.Controls.Add(Host(editor.PaneView));
+            if (editor.PaneView is Control)
+            {
+                // A WinForms editor is shown itself, its view inside it (the formatting pane needs it focusable).
+                editor.Dock = DockStyle.Fill;
+                page.Controls.Add(editor);
+            }
+            else
+            {
+                page.Controls.Add(Host(editor.PaneView));
+            }
             if (editor.ToolBar is System.Windows.UIElement toolBar)
             {
                 page.Controls.Add(new ElementHost { Dock = DockStyle.Top, Height = 28, Child = toolBar });
