@@ -1,7 +1,11 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Text;
 using System.Windows.Controls;
 using System.Windows.Data;
+
+using TELTATRO.AppKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
@@ -27,6 +31,20 @@ namespace TELTATRO.CatapultWpfKit
         public void Reload()
         {
             groupsControl.Items.Refresh();
+        }
+
+        /// <summary>Shows the template's preview page with the theme's current values (after an edit or a template change).</summary>
+        public void ShowPreview()
+        {
+            string page = (DataContext as BrandingEditorViewModel)?.PreviewDocument;
+            if (page == null)
+            {
+                previewPanel.WebBrowser.Navigate(BrandingEditorHelper.DefaultPreviewUrl);
+            }
+            else
+            {
+                previewPanel.WebBrowser.DocumentStream = new MemoryStream(Encoding.UTF8.GetBytes(page));
+            }
         }
     }
 

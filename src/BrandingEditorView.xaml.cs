@@ -105,6 +105,12 @@ namespace TELTATRO.CatapultWpfKit
             {
                 this.Reload();
             }
+
+            // the template's folder was set, or a property's value changed ("$,Type,Name,Value")
+            if (e.PropertyName == "TemplateFolder" || e.PropertyName.StartsWith("$,"))
+            {
+                this.BrandingEditorControl.ShowPreview();
+            }
         }
         #endregion
 

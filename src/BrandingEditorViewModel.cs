@@ -111,6 +111,33 @@ namespace TELTATRO.CatapultWpfKit
             }
         }
 
+        /// <summary>
+        /// The preview page showing the theme's current values: the theme's rules after the page's own, and each
+        /// var(--Name) replaced by the property's value (the browser control knows no CSS variables); null without a page.
+        /// </summary>
+        public string PreviewDocument
+        {
+            get
+            {
+                string previewUrl = PreviewUrl;
+                if (previewUrl == BrandingEditorHelper.DefaultPreviewUrl)
+                {
+                    return null;
+                }
+
+                StringWriter css = new StringWriter();
+                Stylesheet.Write(CssWriter.Create(css), false);
+                string page = File.ReadAllText(new Url(previewUrl).ToFileSystemPath());
+                int head = page.IndexOf("</head>", StringComparison.OrdinalIgnoreCase);
+                page = page.Insert(Math.Max(head, 0), "<base href=\"" + previewUrl + "\" />\n<style>\n" + css + "</style>\n");
+                foreach (BrandingProperty property in PropertyCollection.SelectMany(x => x))
+                {
+                    page = page.Replace("var(" + property.VariableName + ")", property.Value);
+                }
+                return page;
+            }
+        }
+
         public IUrl TemplateUrl
         {
             get

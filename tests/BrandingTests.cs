@@ -108,6 +108,34 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ThePreviewPageShowsTheThemesCurrentValuesAndRules()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var viewModel = CreateViewModel();
+                string defaultFolder = TemplateFolderManager.Shared.AllTemplateFolders.Single().Url + "Preview/Default/";
+                string path = Path.Combine(folder, "theme.css");
+                File.WriteAllText(path, "/* branding-template: " + defaultFolder + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n}\n\nh1\n{\n    font-size: 30pt;\n}\n");
+                viewModel.Stylesheet.Load(new Url(path), false);
+                viewModel.TemplateFolder = viewModel.Stylesheet.BrandingTemplateUrl;
+                viewModel.LoadProperties();
+
+                string page = viewModel.PreviewDocument;
+                Assert.Contains("header { background: #ff0000;", page);
+                Assert.Contains("body { background: #ffffff;", page);
+                Assert.Contains("<span>Company</span>", page);
+                Assert.Contains("font-size: 30pt;", page);
+                Assert.DoesNotContain("var(--", page);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void MissingTemplateFolderGivesNoTemplateAndNoDefaults()
         {
             var dictionary = new BrandingDictionary();
