@@ -328,13 +328,16 @@ namespace TELTATRO.CatapultWpfKit
                     return;
                 }
 
+                // An operation is recorded only when none is running as the value changes (read
+                // before the send's await, which outlasts an undo or redo), so a value change
+                // that happens inside a running operation does not start a nested one.
+                bool isInOperation = this.Editor.OperationManager.RunningOperation is not null;
+
                 // Only this node's ruleset generator is sent, children included, rather than the
                 // whole stylesheet.
                 await this.SendStyleToBrowserAsync(xmlStyleNode.RulesetGenerator);
 
-                // An operation is recorded only when none is already running, so a value change
-                // that happens inside a running operation does not start a nested one.
-                if (this.Editor.OperationManager.RunningOperation is null)
+                if (!isInOperation)
                 {
                     AddOperationChange(xmlStyleNode);
                 }

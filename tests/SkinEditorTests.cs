@@ -49,20 +49,28 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "Toolbar", "Navigation" }, viewModel.Styles.Select(x => x.Title));
             viewModel.SelectedStyle = viewModel.FindSelectedNode("Toolbar");
             XmlStylePropertyNode color = viewModel.Properties.Single(x => x.Property == "color");
-            List<object> senders = new List<object>();
-            viewModel.PropertyChanged += (sender, e) => senders.Add(sender);
+            OperationManager operations = new OperationManager(null);
+            // As the skin editor's view records an edit: a step for the node the change names, unless an operation
+            // (an undo or redo) is running as the value changes.
+            viewModel.PropertyChanged += (sender, e) =>
+            {
+                if (sender is XmlStylePropertyNode node && e.PropertyName == "Value" && operations.RunningOperation == null)
+                {
+                    Operation operation = operations.StartOperation("Set " + node.Property);
+                    operation.AddChange(new SetPropertyXmlStylesEditorChange(viewModel.ComputedStylesDoc, node.ParentStyleSelector, node.Property, node));
+                    operation.Run();
+                }
+            };
 
             color.Value = "blue";
-            OperationManager operations = new OperationManager(null);
-            Operation operation = operations.StartOperation("Set color");
-            operation.AddChange(new SetPropertyXmlStylesEditorChange(viewModel.ComputedStylesDoc, color.ParentStyleSelector, color.Property, color));
-            operation.Run();
-
-            Assert.Same(color, senders[0]);
+            Assert.Single(operations.UndoableOperations);
             operations.Undo(1);
             Assert.Equal("black", color.Value);
+            Assert.Empty(operations.UndoableOperations);
+            Assert.True(operations.CanRedo);
             operations.Redo(1);
             Assert.Equal("blue", color.Value);
+            Assert.Single(operations.UndoableOperations);
 
             File.WriteAllBytes(file.SourceUrl.ToFileSystemPath(), file.SaveToMemory().ToArray());
             CatapultSkinFile saved = Load(File.ReadAllText(file.SourceUrl.ToFileSystemPath()), "flskn");
