@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using TELTATRO.CatapultProjectKit;
 using TELTATRO.CatapultSkinEditorKit;
 using TELTATRO.CoreKit;
+using TELTATRO.CssKit;
 using TELTATRO.XmlStylesEditorKit;
 using TELTATRO.XmlStylesKit;
 using Xunit;
@@ -99,6 +100,20 @@ namespace TELTATRO.Tests
 
             Assert.Empty(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(file.GetSkinEditorSettings()));
             Assert.Single(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(new[] { new KeyValuePair<string, string>("NavigationPaneWidth", "200px") }));
+        }
+
+        [Fact]
+        public async Task AVariableSetOnRootResolvesInTheRulesetsOfAMedium()
+        {
+            CssStylesheet stylesheet = new CssStylesheet();
+            string css = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".css");
+            File.WriteAllText(css, ":root { --brand: #0066cc }");
+            stylesheet.Load(new Url(css), true);
+            StylesViewModel viewModel = new StylesViewModel(Load(Skin.Replace(">black<", ">var(--brand)<"), "flskn")) { CssVariableProvider = new CssComputedStylesheet(stylesheet) };
+            await viewModel.LoadStylesAsync(Enumerable.Empty<KeyValuePair<string, string>>());
+
+            ICssRulesetGenerator toolbar = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Default);
+            Assert.StartsWith("color: #0066cc;", toolbar.ToCssRulesetItems(null, false, viewModel.ComputedStylesDoc).Single().ToBodyString());
         }
 
         [Fact]

@@ -81,9 +81,10 @@ namespace TELTATRO.XmlStylesKit
             {
                 return string.Empty;
             }
+            // Variables are looked up on the root element, which rules for html and for :root both match.
             value = VariableRegex.Replace(value, match =>
             {
-                CssDeclarationItem declaration = VariableProvider?.LookupDeclaration(new CssSelectorItem("html"), match.Groups[1].Value);
+                CssDeclarationItem declaration = VariableProvider?.LookupDeclaration(new CssSelectorItem("html:root"), match.Groups[1].Value);
                 return declaration != null ? declaration.Value : match.Groups[2].Success ? match.Groups[2].Value.Trim() : match.Value;
             });
             return baseFolder == null ? value : UrlRegex.Replace(value, match =>
