@@ -116,8 +116,9 @@ namespace TELTATRO.App
         }
 
         /// <summary>
-        /// The meta tag editors' commands (MetaTagsEditorCommands, the variables, expand and collapse), for the
-        /// editor or page in front; Insert Variable inserts at the caret of the text box the user works in.
+        /// The meta tag editors' commands (MetaTagsEditorCommands, the variables, expand and collapse, and beside them the
+        /// skin editor's window position), for the editor or page in front; Insert Variable inserts at the caret of the text
+        /// box the user works in.
         /// </summary>
         private ToolStripMenuItem NewMetaTagsMenu()
         {
@@ -125,7 +126,8 @@ namespace TELTATRO.App
             foreach (Command command in new[] { MetaTagsEditorCommands.MetaTagTextNew, MetaTagsEditorCommands.MetaTagEnumCustomNew,
                 MetaTagsEditorCommands.MetaTagEnumUrlNew, MetaTagsEditorCommands.MetaTagCustomTextNew, MetaTagsEditorCommands.MetaTagFileTagSetsDialog,
                 MetaTagsEditorCommands.MetaTagDelete, MetaTagsEditorCommands.MetaTagEnumNew, MetaTagsEditorCommands.MetaTagEnumDelete,
-                new ShowVariablesCommand(), new TreeExpandAllCommand(), new TreeCollapseAllCommand() })
+                new ShowVariablesCommand(), new TreeExpandAllCommand(), new TreeCollapseAllCommand(),
+                new VerticalWindowPositionCommand(), new HorizontalWindowPositionCommand() })
             {
                 command.AddTo(_application, meta.DropDown);
             }

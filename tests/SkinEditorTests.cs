@@ -88,6 +88,7 @@ namespace TELTATRO.Tests
             Assert.True(viewModel.IsResponsive);
             Assert.True(viewModel.FindSelectedNode("Navigation").Children.OfType<XmlStylePropertyContainerNode>().Single().IsDefault);
 
+            Assert.Equal(new[] { Medium.Default, Medium.Mobile }, viewModel.Media);
             ICssRulesetGenerator mobile = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Mobile);
             Assert.False(mobile.IsDefault);
             var rules = mobile.ToCssRulesetItems(new Url("/skins/"), true, viewModel.ComputedStylesDoc).ToList();

@@ -57,7 +57,7 @@ namespace TELTATRO.XmlStylesEditorKit
         private readonly CatapultSkinFile _skinFile;
         private Medium _selectedMedium = Medium.Default;
         private XmlStyleNode _selectedStyle;
-        private bool _shouldHighlightElement = true;
+        private bool _shouldHighlightElement;
         private string _stylesFilter = string.Empty;
         private string _propertiesFilter = string.Empty;
 
@@ -156,6 +156,14 @@ namespace TELTATRO.XmlStylesEditorKit
             }
         }
 
+        /// <summary>
+        /// The media the skin has: Default and each medium it has properties for (the view's medium choice).
+        /// </summary>
+        public List<Medium> Media
+        {
+            get { return RulesetGenerators.Select(x => x.Medium).Union(new[] { Medium.Default }).OrderBy(x => x).ToList(); }
+        }
+
         public IEnumerable<ICssRulesetGenerator> RulesetGenerators
         {
             get { return ComputedStylesDoc != null ? ComputedStylesDoc.AllNodes.OfType<ICssRulesetGenerator>() : Enumerable.Empty<ICssRulesetGenerator>(); }
@@ -200,6 +208,7 @@ namespace TELTATRO.XmlStylesEditorKit
                 node.PropertyChanged += (sender, e) => Raise(sender, e.PropertyName);
             }
             Raise(this, "Styles");
+            Raise(this, "Media");
         }
 
         /// <summary>
