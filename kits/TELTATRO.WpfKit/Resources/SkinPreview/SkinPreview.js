@@ -2,6 +2,13 @@
 // TorbeTra.SkinHelper); the page calls the editor through window.external (StylesWebBrowserScript).
 var TorbeTra = TorbeTra || {};
 
+// The editor's scripts use String.prototype.includes, which the preview's engine (IE11 mode) lacks.
+if (!String.prototype.includes) {
+    String.prototype.includes = function (search, start) {
+        return this.indexOf(search, start || 0) >= 0;
+    };
+}
+
 TorbeTra.StylesMap = {
     ShouldRemoveStylesheets: false,
     styles: {},
