@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using TELTATRO.CatapultProjectKit;
 using TELTATRO.CatapultSkinEditorKit;
 using TELTATRO.CoreKit;
+using TELTATRO.CssKit;
 using TELTATRO.XmlStylesEditorKit;
 using TELTATRO.XmlStylesKit;
 using Xunit;
@@ -49,20 +50,28 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "Toolbar", "Navigation" }, viewModel.Styles.Select(x => x.Title));
             viewModel.SelectedStyle = viewModel.FindSelectedNode("Toolbar");
             XmlStylePropertyNode color = viewModel.Properties.Single(x => x.Property == "color");
-            List<object> senders = new List<object>();
-            viewModel.PropertyChanged += (sender, e) => senders.Add(sender);
+            OperationManager operations = new OperationManager(null);
+            // As the skin editor's view records an edit: a step for the node the change names, unless an operation
+            // (an undo or redo) is running as the value changes.
+            viewModel.PropertyChanged += (sender, e) =>
+            {
+                if (sender is XmlStylePropertyNode node && e.PropertyName == "Value" && operations.RunningOperation == null)
+                {
+                    Operation operation = operations.StartOperation("Set " + node.Property);
+                    operation.AddChange(new SetPropertyXmlStylesEditorChange(viewModel.ComputedStylesDoc, node.ParentStyleSelector, node.Property, node));
+                    operation.Run();
+                }
+            };
 
             color.Value = "blue";
-            OperationManager operations = new OperationManager(null);
-            Operation operation = operations.StartOperation("Set color");
-            operation.AddChange(new SetPropertyXmlStylesEditorChange(viewModel.ComputedStylesDoc, color.ParentStyleSelector, color.Property, color));
-            operation.Run();
-
-            Assert.Same(color, senders[0]);
+            Assert.Single(operations.UndoableOperations);
             operations.Undo(1);
             Assert.Equal("black", color.Value);
+            Assert.Empty(operations.UndoableOperations);
+            Assert.True(operations.CanRedo);
             operations.Redo(1);
             Assert.Equal("blue", color.Value);
+            Assert.Single(operations.UndoableOperations);
 
             File.WriteAllBytes(file.SourceUrl.ToFileSystemPath(), file.SaveToMemory().ToArray());
             CatapultSkinFile saved = Load(File.ReadAllText(file.SourceUrl.ToFileSystemPath()), "flskn");
@@ -79,6 +88,7 @@ namespace TELTATRO.Tests
             Assert.True(viewModel.IsResponsive);
             Assert.True(viewModel.FindSelectedNode("Navigation").Children.OfType<XmlStylePropertyContainerNode>().Single().IsDefault);
 
+            Assert.Equal(new[] { Medium.Default, Medium.Mobile }, viewModel.Media);
             ICssRulesetGenerator mobile = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Mobile);
             Assert.False(mobile.IsDefault);
             var rules = mobile.ToCssRulesetItems(new Url("/skins/"), true, viewModel.ComputedStylesDoc).ToList();
@@ -91,6 +101,20 @@ namespace TELTATRO.Tests
 
             Assert.Empty(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(file.GetSkinEditorSettings()));
             Assert.Single(viewModel.ComputedStylesDoc.UpdateSkinSettingStyles(new[] { new KeyValuePair<string, string>("NavigationPaneWidth", "200px") }));
+        }
+
+        [Fact]
+        public async Task AVariableSetOnRootResolvesInTheRulesetsOfAMedium()
+        {
+            CssStylesheet stylesheet = new CssStylesheet();
+            string css = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".css");
+            File.WriteAllText(css, ":root { --brand: #0066cc }");
+            stylesheet.Load(new Url(css), true);
+            StylesViewModel viewModel = new StylesViewModel(Load(Skin.Replace(">black<", ">var(--brand)<"), "flskn")) { CssVariableProvider = new CssComputedStylesheet(stylesheet) };
+            await viewModel.LoadStylesAsync(Enumerable.Empty<KeyValuePair<string, string>>());
+
+            ICssRulesetGenerator toolbar = viewModel.RulesetGenerators.First(x => x.Medium == Medium.Default);
+            Assert.StartsWith("color: #0066cc;", toolbar.ToCssRulesetItems(null, false, viewModel.ComputedStylesDoc).Single().ToBodyString());
         }
 
         [Fact]
