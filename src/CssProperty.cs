@@ -39,6 +39,7 @@ namespace TELTATRO.CatapultWpfKit
         private string[] _enumItems;
 
         private CssDeclarationItem _declaration;
+        private string _declarationValue;
 
         private CssPropertySet _cssPropertySet;
         private CssStylesheet _styleSheet;
@@ -124,9 +125,11 @@ namespace TELTATRO.CatapultWpfKit
             get { return _declaration; }
             set
             {
-                if (_declaration != value)
+                // An edit changes the declaration in place: the same declaration is read again when its value changed.
+                if (_declaration != value || (value != null && value.Value != _declarationValue))
                 {
                     _declaration = value;
+                    _declarationValue = ExpressionString;
                     ParseExpression(ExpressionString);
                     OnPropertyChanged("Value");
                     OnPropertyChanged("IsSetLocally");
@@ -158,6 +161,12 @@ namespace TELTATRO.CatapultWpfKit
                 }
                 return _type;
             }
+        }
+
+        /// <summary>The value editor the popup (StylePropertyControl) picks for the property.</summary>
+        public string EditorType
+        {
+            get { return CssEditorKit.StyleProperty.ToEditorType(Type); }
         }
 
         public string Category

@@ -184,6 +184,35 @@ namespace TELTATRO.Tests
             Assert.Equal("blue", set.GetProperty("color", null).Value);
         }
 
+        // The grid's edit is the change SetValue adds to the editor's operation (SetValue itself reaches the editor's type).
+        [Fact]
+        public void AnEditedMarginReadsBackFromTheSameProperty()
+        {
+            ExpandedStylesheet document = Open(Css);
+            var viewModel = new GridViewModel(document) { SelectedSelector = "p" };
+            var set = new CssPropertySet(viewModel);
+            set.AddProperty("margin");
+            set.AssignProperties("", document.Stylesheet.FindRule(new CssSelectorItem("p")));
+            CssProperty margin = set.GetProperty("margin", null);
+            Assert.Equal("0", margin.Value);
+
+            Run(document, new SetPropertyCssEditorChange("", new CssSelectorItem("p"), "margin", "2px", margin.Ruleset, margin.Declaration));
+            set.UpdateProperties();
+            Assert.Same(margin, set.GetProperty("margin", null));
+            Assert.Equal("2px", margin.Value);
+        }
+
+        [Fact]
+        public void ThePopupEditsAColorABackgroundAndABorderInTheirOwnEditors()
+        {
+            foreach (var (name, editorType) in new[] { ("color", "Color"), ("background", "Background"), ("border-top", "Border") })
+            {
+                CssProperty property = CssProperty.Create(name);
+                Assert.Equal(editorType, property.EditorType);
+                Assert.Equal(editorType, property.ToStyleProperty().EditorType);
+            }
+        }
+
         [Fact]
         public void BadSelectorParts()
         {

@@ -6,7 +6,7 @@ namespace TELTATRO.CssEditorKit
 {
     /// <summary>
     /// A property value edited apart from a stylesheet (in a popup or a dialog); the editor that shows it writes Value
-    /// back. Type and EditorType name the value control ("color", "font", "mcImageUrl", ...).
+    /// back. Type names the value control ("color", "font", "mcImageUrl", ...), EditorType the popup's editor (ToEditorType).
     /// </summary>
     public class StyleProperty : PropertyChangedBase, IStyleProperty
     {
@@ -16,7 +16,23 @@ namespace TELTATRO.CssEditorKit
         {
             Name = name;
             Type = type;
-            EditorType = type;
+            EditorType = ToEditorType(type);
+        }
+
+        /// <summary>The editor StylePropertyControl picks for a property type: "Color", "Background" or "Border"; any other type is its own.</summary>
+        public static string ToEditorType(string type)
+        {
+            switch (type)
+            {
+                case "color":
+                    return "Color";
+                case "background":
+                    return "Background";
+                case "composite-border":
+                    return "Border";
+                default:
+                    return type;
+            }
         }
 
         public string Name { get; private set; }
