@@ -278,6 +278,11 @@ namespace TELTATRO.AppKit
 
         private static DependencyObject GetParent(DependencyObject element)
         {
+            // an open context menu belongs to the element it was opened on
+            if (element is System.Windows.Controls.ContextMenu menu && menu.PlacementTarget != null)
+            {
+                return menu.PlacementTarget;
+            }
             DependencyObject parent = null;
             if (element is Visual || element is Visual3D)
             {
