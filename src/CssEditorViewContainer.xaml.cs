@@ -177,8 +177,8 @@ namespace TELTATRO.CatapultWpfKit
         protected bool OnViewToggleViewTypeCommand(CommandContext cc)
         {
             // During the update pass only the command state and button text are refreshed, and the
-            // button is rewritten only when the command's IsAdvanced disagrees with the view
-            // model.
+            // button is rewritten when the command's IsAdvanced disagrees with the view model or
+            // the button has no caption yet.
             if (cc.InUpdate)
             {
                 cc.Enabled = true;
@@ -187,7 +187,7 @@ namespace TELTATRO.CatapultWpfKit
                 if (cc.Command != null)
                 {
                     ViewToggleViewTypeCommand cmd = cc.Command as ViewToggleViewTypeCommand;
-                    if (cmd != null && cmd.IsAdvanced != _viewModel.ShowAdvanced)
+                    if (cmd != null && (cmd.IsAdvanced != _viewModel.ShowAdvanced || ViewToggleButton.Content == null))
                     {
                         cmd.IsAdvanced = _viewModel.ShowAdvanced;
                         ViewToggleButton.Content = cmd.MenuTitle;
