@@ -192,11 +192,10 @@ namespace TELTATRO.CatapultWpfKit
         void UpdatePropertyDeclarations(CssRulesetItem ruleset)
         {
             var selectedSelector = CssReader.TryParseSelector(_viewModel.SelectedSelector);
-            var computedStylesheet = this.ViewModel.GetComputedStylesheet(this.Medium);
             foreach (var property in this) {
-                if (selectedSelector != null && _viewModel.AllProperties[property.Name]) {
+                if (selectedSelector != null && _viewModel.IsPropertyActive(property.Name)) {
                     property.Visible = true;
-                    property.Declaration = computedStylesheet.LookupDeclaration(selectedSelector, property.Name);
+                    property.Declaration = _viewModel.GetDeclaration(this.Medium, property.Name);
                 }
                 else {
                     property.Visible = false;

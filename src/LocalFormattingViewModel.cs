@@ -557,6 +557,13 @@ namespace TELTATRO.CatapultWpfKit
 			return( view.GenericSelection.GetCssStyleProperty(property, true));
 		}
 
+		public override CssDeclarationItem GetDeclaration(string medium, string property)
+		{
+			// The selected element's declaration, whose value GetValue gives.
+			IBox box = BoxView.CurrentBoxView?.GenericSelection.BlockBoxesForPropertyLookup.FirstOrDefault();
+			return box?.GetStyle().Declarations.LastOrDefault(x => string.Equals(x.Name, property, StringComparison.OrdinalIgnoreCase));
+		}
+
 		public void RefreshInheritanceStack()
 		{
 			IList<StyleRuleset> inheritanceStack = GetInheritanceStack();

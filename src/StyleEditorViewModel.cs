@@ -414,6 +414,13 @@ namespace TELTATRO.CssEditorKit
 			return computed.LookupDeclaration(selector, property)?.Expression;
 		}
 
+		/// <summary>The declaration that gives a grid's property its value: the cascade's for the selected selector.</summary>
+		public virtual CssDeclarationItem GetDeclaration(string medium, string property)
+		{
+			CssSelectorItem selector = SelectedSelectorItem;
+			return selector == null ? null : GetComputedStylesheet(medium)?.LookupDeclaration(selector, property);
+		}
+
 		public string GetValueString(string medium, string propertyName)
 		{
 			return GetValue(medium, propertyName)?.Value;

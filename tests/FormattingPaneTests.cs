@@ -73,6 +73,25 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ThePanesGridShowsTheSelectedElementsValues()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                XmlElement note;
+                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
+                pane.PropertyFilter = CssPropertyFilter.All;
+                CssProperty color = pane.MasterPropertySet.GetProperty("color", null);
+                Assert.True(color.Visible);
+                Assert.Equal("blue", color.Value);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AValueSetIntoTheStylesheetChangesTheRuleOfTheOpenEditor()
         {
             string folder = Directory.CreateTempSubdirectory("formatting").FullName;
