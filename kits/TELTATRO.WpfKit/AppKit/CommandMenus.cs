@@ -53,6 +53,11 @@ namespace TELTATRO.AppKit
         {
             ToolStripMenuItem item = new ToolStripMenuItem();
             InitItem(responder, item, argument);
+            if (!(strip is ContextMenuStrip))
+            {
+                // kept for the idle update; a context menu updates its items as it opens
+                CommandRouter.Register((CommandItem)item.Tag);
+            }
             strip.Items.Add(item);
             return item;
         }
