@@ -194,6 +194,24 @@ namespace TELTATRO.App
             (_paneTabs.SelectedTab?.Tag as IUIUpdateConsumer)?.InitiateUpdate();
         }
 
+        /// <summary>
+        /// Each editor with unsaved changes asks Save, Don't Save or Cancel; Cancel, or a save that fails, keeps the window open.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            foreach (var editor in _application.Editors.Skip(1).Where(editor => editor.HasChangesToSave()).ToList())
+            {
+                var answer = MessageBox.Show(this, $"Save the changes to {editor.CurrentUrl?.GetFileNameAndExtension() ?? editor.TypeLabel}?", Text,
+                    MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
+                if (answer == DialogResult.Cancel || answer == DialogResult.Yes && !editor.Save())
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+            base.OnFormClosing(e);
+        }
+
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             System.Windows.Forms.Application.Idle -= OnIdle;
