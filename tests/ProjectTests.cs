@@ -71,6 +71,20 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ATocEntryThatLinksTheFileIsFoundForLocateInToc()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Project/Main.fltoc"), "<CatapultToc><TocEntry Title=\"Intro\" Link=\"/Content/Topics/Intro.htm\">"
+                + "<TocEntry Title=\"Next\" Link=\"/Content/Topics/Next.htm\" /></TocEntry></CatapultToc>");
+            using (CatapultProject project = SampleProject.Open(_folder))
+            {
+                IUrl entry = project.FindTocEntry(SampleProject.UrlOf(_folder, "Content/Topics/Next.htm"));
+                Assert.Equal("Main.fltoc", entry.Name);
+                Assert.Equal("element:2", entry.Tag);
+                Assert.Null(project.FindTocEntry(SampleProject.UrlOf(_folder, "Content/Resources/Snippets/Note.flsnp")));
+            }
+        }
+
+        [Fact]
         public void GetFileTypeNamesTopicsAndSnippetsButNotTheProject()
         {
             Assert.Equal("Topic", CatapultProject.GetFileType(SampleProject.UrlOf(_folder, "Content/Topics/Intro.htm")));

@@ -24,6 +24,8 @@ namespace TELTATRO.CoreKit
 
         public static string ConditionTagSet => "flcts";
 
+        public static string Toc => "fltoc";
+
         public static string ReviewPackage => "flrev";
 
         public static string Contribution => "flcon";

@@ -721,7 +721,27 @@ namespace TELTATRO.AppKit
             {
                 return OnFileLocateInExplorerCommand(cc);
             }
+            if (cc.Command is FileLocateInTocCommand)
+            {
+                return OnFileLocateInTocCommand(cc);
+            }
             return false;
+        }
+
+        /// <summary>
+        /// Opens the table of contents whose entry links the file, with that entry selected.
+        /// </summary>
+        private bool OnFileLocateInTocCommand(CommandContext cc)
+        {
+            CatapultProject project = GetCurrentProject();
+            IUrl entry = project != null && CurrentUrl != null ? project.FindTocEntry(CurrentUrl) : null;
+            if (cc.InUpdate)
+            {
+                cc.Enabled = entry != null;
+                return true;
+            }
+            Application.Shared.OpenEditorForUrl(entry)?.Select(entry);
+            return true;
         }
 
         private bool OnFileLocateInExplorerCommand(CommandContext cc)

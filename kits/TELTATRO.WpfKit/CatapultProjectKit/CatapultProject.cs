@@ -5,6 +5,7 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
+using TELTATRO.XmlKit;
 
 namespace TELTATRO.CatapultProjectKit
 {
@@ -81,6 +82,31 @@ namespace TELTATRO.CatapultProjectKit
         {
             string primary = Document?.DocumentElement?.GetAttribute("PrimaryTarget");
             return string.IsNullOrEmpty(primary) ? CollectTargets().FirstOrDefault() : new Url(BaseUrl, primary);
+        }
+
+        /// <summary>
+        /// The first entry of the project's tables of contents (the .fltoc files of the project folder: &lt;CatapultToc&gt;
+        /// with nested &lt;TocEntry Title="..." Link="/Content/a.htm"&gt;, Link relative to the project's folder) that links
+        /// <paramref name="url"/>: the table's url with the entry's "element:N" as its Tag (N in document order, the
+        /// document element 0); null when no entry links it.
+        /// </summary>
+        public IUrl FindTocEntry(IUrl url)
+        {
+            foreach (IUrl tocUrl in CollectFiles(ProjectFolder, FileExtensions.Toc))
+            {
+                XmlElement root = TryLoadFile(tocUrl, false)?.Document?.DocumentElement;
+                int index = 0;
+                foreach (XmlElement element in root == null ? Enumerable.Empty<XmlElement>() : XmlNodeWrapper.Elements(root))
+                {
+                    if (element.LocalName == "TocEntry" && element.HasAttribute("Link")
+                        && new Url(BaseUrl, element.GetAttribute("Link").TrimStart('/')).EqualsPlainNoCase(url))
+                    {
+                        return new Url(tocUrl) { Tag = "element:" + index };
+                    }
+                    index++;
+                }
+            }
+            return null;
         }
 
         /// <summary>
