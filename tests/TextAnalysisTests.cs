@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.TextAnalysisKit.Controllers;
 using Xunit;
@@ -75,6 +76,44 @@ namespace TELTATRO.Tests
             Assert.Equal(8, controller.CompareTextAnalysis.Words);
             Assert.Equal(1, controller.CompareTextAnalysis.Sentences);
             Assert.Equal(new[] { "dogs", "and" }, controller.CompareTextAnalysis.FrequentLexemes.Take(2).Select(pair => pair.Key));
+        }
+
+        [Fact]
+        public async Task WholeProjectCountsEachTopicOnceAfterABuild()
+        {
+            string folder = SampleProject.Create();
+            try
+            {
+                // the build's copies of the topics
+                Directory.CreateDirectory(Path.Combine(folder, "Output/Web/Topics"));
+                File.Copy(Path.Combine(folder, "Content/Topics/Intro.htm"), Path.Combine(folder, "Output/Web/Topics/Intro.htm"));
+                File.Copy(Path.Combine(folder, "Content/Topics/Next.htm"), Path.Combine(folder, "Output/Web/Topics/Next.htm"));
+                TextAnalysisController controller = NewController();
+                using (var project = SampleProject.Open(folder))
+                {
+                    await controller.Analyze(ProjectFileSearch.CollectFiles(project, "*.htm;*.flsnp", null, FileTreeOperation.Everything, HiddenAttributeOperation.None), null);
+                }
+
+                Assert.Equal(3, controller.TextAnalysis.Files);
+                Assert.Equal(4, controller.TextAnalysis.Words);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task MicroContentSetCountsEveryResponse()
+        {
+            Url set = Write("Answers.flmco", "<MicroContentSet><MicroContent id=\"a\"><MicroContentPhrase>settings</MicroContentPhrase><MicroContentResponse>"
+                + "<html><body><p>Open the settings page.</p></body></html></MicroContentResponse></MicroContent><MicroContent id=\"b\">"
+                + "<MicroContentResponse><html><body>Type the new name here.</body></html></MicroContentResponse></MicroContent></MicroContentSet>");
+            TextAnalysisController controller = NewController();
+            await controller.Analyze(new UrlList { set }, null);
+
+            Assert.Equal(9, controller.TextAnalysis.Words);
+            Assert.Equal(2, controller.TextAnalysis.Sentences);
         }
 
         [Fact]

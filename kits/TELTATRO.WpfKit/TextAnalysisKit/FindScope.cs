@@ -35,7 +35,7 @@ namespace TELTATRO.TextAnalysisKit
     public interface IFileSearchProvider
     {
         /// <summary>
-        /// The files in <paramref name="folder"/> (the project's folder when null) that match one of the
+        /// The files in <paramref name="folder"/> (the project's content folder when null) that match one of the
         /// ';'-separated patterns.
         /// </summary>
         UrlList CollectSearchFiles(string fileSearchPatterns, IUrl folder, FileTreeOperation operation, HiddenAttributeOperation hidden);

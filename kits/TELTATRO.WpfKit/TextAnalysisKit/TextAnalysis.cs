@@ -216,8 +216,8 @@ namespace TELTATRO.TextAnalysisKit
         }
 
         /// <summary>
-        /// The text of a topic file: of its XML body (of the whole document without one), with a line break after each
-        /// block element; a file that is not well-formed loses its tags instead.
+        /// The text of a topic file: of its XML bodies (a micro content set has one per response; the whole document without
+        /// one), with a line break after each body and block element; a file that is not well-formed loses its tags instead.
         /// </summary>
         private static string ReadText(string path)
         {
@@ -235,9 +235,13 @@ namespace TELTATRO.TextAnalysisKit
                 string text = Regex.Replace(content, @"<(head|script|style)\b.*?</\1\s*>", "\n", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 return WebUtility.HtmlDecode(Regex.Replace(text, @"<[^>]*>", " "));
             }
-            XmlNode body = document.SelectSingleNode("//*[local-name()='body']") ?? document.DocumentElement;
+            XmlNodeList bodies = document.SelectNodes("//*[local-name()='body']");
             StringBuilder builder = new StringBuilder();
-            AppendText(body, builder);
+            foreach (XmlNode body in bodies.Count > 0 ? bodies.Cast<XmlNode>() : new XmlNode[] { document.DocumentElement })
+            {
+                AppendText(body, builder);
+                builder.Append('\n');
+            }
             return builder.ToString();
         }
 
