@@ -25,14 +25,6 @@ namespace TELTATRO.WpfKit
         }
 
         /// <summary>
-        /// The pane's context menu as a WPF menu, for panes shown in WPF.
-        /// </summary>
-        public System.Windows.Controls.ContextMenu NewContextMenu(Pane pane)
-        {
-            return WpfIntegration.NewContextMenu(NewContextMenuStrip(pane));
-        }
-
-        /// <summary>
         /// Adds the application's commands for the pane to its menu; the base adds none.
         /// </summary>
         public virtual void AddApplicationCommands(Pane pane, ContextMenuStrip strip)

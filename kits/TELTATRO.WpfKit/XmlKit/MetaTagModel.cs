@@ -111,10 +111,5 @@ namespace TELTATRO.XmlKit
         {
             return new MetaTagModel(tagSet) { Name = name, HasDirectValue = false };
         }
-
-        internal void SetInherited(string content)
-        {
-            _content = content;
-        }
     }
 }
