@@ -79,11 +79,13 @@ namespace TELTATRO.WpfKit
         }
 
         /// <summary>
-        /// Runs the update pass of the command on the element's route; null when the element is gone.
+        /// Runs the update pass of the command on the element's route; null when the element is gone
+        /// or not loaded yet (a view still being built; the idle requery asks again).
         /// </summary>
         public CommandContext Update(object parameter)
         {
-            if (!IsAlive)
+            DependencyObject source;
+            if (!_source.TryGetTarget(out source) || source is FrameworkElement element && !element.IsLoaded)
             {
                 return null;
             }
