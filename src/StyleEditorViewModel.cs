@@ -166,6 +166,10 @@ namespace TELTATRO.CssEditorKit
 					_selectedProperty = value;
 					OnPropertyChanged("SelectedProperty");
 				}
+				if (value != null && !SelectedProperties.Contains(value))
+				{
+					SetSelectedProperties(new List<string> { value });
+				}
 			}
 		}
 

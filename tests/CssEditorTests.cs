@@ -184,6 +184,19 @@ namespace TELTATRO.Tests
             Assert.Equal("blue", set.GetProperty("color", null).Value);
         }
 
+        // The tree and the right-click select a property through SelectedProperty alone; Copy and Delete act on SelectedProperties.
+        [Fact]
+        public void APropertySelectedAloneIsTheOneCopyAndDeleteActOn()
+        {
+            var viewModel = new GridViewModel(Open(Css)) { SelectedSelector = "p" };
+            viewModel.SelectedProperty = "color";
+            Assert.Equal(new[] { "color" }, viewModel.SelectedProperties);
+
+            viewModel.SetSelectedProperties(new System.Collections.Generic.List<string> { "color", "margin" });
+            viewModel.SelectedProperty = "margin";
+            Assert.Equal(new[] { "color", "margin" }, viewModel.SelectedProperties);
+        }
+
         // The grid's edit is the change SetValue adds to the editor's operation (SetValue itself reaches the editor's type).
         [Fact]
         public void AnEditedMarginReadsBackFromTheSameProperty()
