@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Xml;
@@ -127,12 +128,15 @@ namespace TELTATRO.CatapultWpfKit
 
                 StringWriter css = new StringWriter();
                 Stylesheet.Write(CssWriter.Create(css), false);
+                // the page's own links resolve against the page, the theme's url()s against the theme
+                Func<string, string> resolve = text => Regex.Replace(text ?? string.Empty, @"url\(\s*(['""]?)(.*?)\1\s*\)",
+                    m => new Url(Stylesheet.BaseUrl, m.Groups[2].Value).ToCssUrl());
                 string page = File.ReadAllText(new Url(previewUrl).ToFileSystemPath());
                 int head = page.IndexOf("</head>", StringComparison.OrdinalIgnoreCase);
-                page = page.Insert(Math.Max(head, 0), "<base href=\"" + previewUrl + "\" />\n<style>\n" + css + "</style>\n");
+                page = page.Insert(Math.Max(head, 0), "<base href=\"" + previewUrl + "\" />\n<style>\n" + resolve(css.ToString()) + "</style>\n");
                 foreach (BrandingProperty property in PropertyCollection.SelectMany(x => x))
                 {
-                    page = page.Replace("var(" + property.VariableName + ")", property.Value);
+                    page = page.Replace("var(" + property.VariableName + ")", resolve(property.Value));
                 }
                 return page;
             }

@@ -116,8 +116,9 @@ namespace TELTATRO.Tests
             {
                 var viewModel = CreateViewModel();
                 string defaultFolder = TemplateFolderManager.Shared.AllTemplateFolders.Single().Url + "Preview/Default/";
-                string path = Path.Combine(folder, "theme.css");
-                File.WriteAllText(path, "/* branding-template: " + defaultFolder + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n}\n\nh1\n{\n    font-size: 30pt;\n}\n");
+                Directory.CreateDirectory(Path.Combine(folder, "Theme"));
+                string path = Path.Combine(folder, "Theme", "theme.css");
+                File.WriteAllText(path, "/* branding-template: " + defaultFolder + " */\n:root\n{\n    --PrimaryColor: #ff0000;\n    --Logo: url('../Images/logo.png');\n}\n\nh1\n{\n    font-size: 30pt;\n    background: url(bg.png);\n}\n");
                 viewModel.Stylesheet.Load(new Url(path), false);
                 viewModel.TemplateFolder = viewModel.Stylesheet.BrandingTemplateUrl;
                 viewModel.LoadProperties();
@@ -127,6 +128,10 @@ namespace TELTATRO.Tests
                 Assert.Contains("body { background: #ffffff;", page);
                 Assert.Contains("<span>Company</span>", page);
                 Assert.Contains("font-size: 30pt;", page);
+                // the theme's images beside the theme, not beside the preview page
+                Assert.Contains("header .logo { display: inline-block; width: 24px; height: 24px; vertical-align: middle; background: "
+                    + new Url(Path.Combine(folder, "Images", "logo.png")).ToCssUrl() + " no-repeat", page);
+                Assert.Contains(new Url(Path.Combine(folder, "Theme", "bg.png")).ToCssUrl(), page);
                 Assert.DoesNotContain("var(--", page);
             }
             finally
