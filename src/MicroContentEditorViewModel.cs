@@ -730,8 +730,8 @@ namespace TELTATRO.CatapultWpfKit
 			op.Run();
 		}
 
-		public bool CanOpenLinkMicroContent(MicroContentNode microContent) { return !CanLinkMicroContent(microContent); }
-		public bool CanSelectNewLinkMicroContent(MicroContentNode microContent) { return !CanLinkMicroContent(microContent); }
+		public bool CanOpenLinkMicroContent(MicroContentNode microContent) { return microContent != null && !CanLinkMicroContent(microContent); }
+		public bool CanSelectNewLinkMicroContent(MicroContentNode microContent) { return microContent != null && !CanLinkMicroContent(microContent); }
 		public bool CanLinkMicroContent(MicroContentNode microContent)
 		{
 			if (microContent == null)

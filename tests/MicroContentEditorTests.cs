@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using TELTATRO.CatapultWpfKit;
 using TELTATRO.CoreKit;
@@ -10,8 +11,9 @@ using Xunit;
 namespace TELTATRO.Tests
 {
     /// <summary>
-    /// The micro content editor's tree nodes and undoable changes, run as its view model runs them. The view model
-    /// (its WinForms commands) and the changes of a main phrase or a link (they reach the response editor) do not load here.
+    /// The micro content editor's tree nodes and undoable changes, run as its view model runs them. The view model is
+    /// built without its constructor (its fields create the WinForms commands); the changes of a main phrase or a link (they
+    /// reach the response editor) do not load here.
     /// </summary>
     public class MicroContentEditorChangesTests
     {
@@ -101,6 +103,16 @@ namespace TELTATRO.Tests
             Assert.Equal(new[] { "Bravo", "Charlie", "Chuck", "Alpha", "Zulu", "Echo" },
                 reread.SelectMany(m => new[] { m.Phrase.Value }.Concat(m.Phrase.Alternatives.Select(p => p.Value))));
             Assert.Equal("Topics/T.htm", reread[1].LinkTo);
+        }
+
+        [Fact]
+        public void WithNoContentOpenLinkAndSelectNewLinkAreNotOffered()
+        {
+            var viewModel = (MicroContentEditorViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MicroContentEditorViewModel));
+
+            Assert.False(viewModel.CanOpenLinkMicroContent(null));
+            Assert.False(viewModel.CanSelectNewLinkMicroContent(null));
+            Assert.True(viewModel.CanOpenLinkMicroContent(_nodes[2]));
         }
     }
 
