@@ -843,7 +843,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected bool OnMicroContentRemoveLinkedCommand(CommandContext cc)
 		{
-			var selProject = (cc.Value as IUrl)?.ToUrl().ToRelativeFile(Editor.SavedUrl).ToString();
+			var selProject = cc.Value == null ? _viewModel.ActiveContentNode?.LinkTo : (cc.Value as IUrl)?.ToUrl().ToRelativeFile(Editor.SavedUrl).ToString();
 
 			if (cc.InUpdate)
 			{
