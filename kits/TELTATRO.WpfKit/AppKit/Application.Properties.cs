@@ -14,7 +14,7 @@ namespace TELTATRO.AppKit
         public Func<PropertiesEditor, IEnumerable<Dialog>> PropertiesPages { get; set; }
 
         /// <summary>
-        /// File > Properties: the properties dialog of the active editor's file; OK saves the file.
+        /// File > Properties: the properties dialog of the active editor's file, its unsaved changes saved first; OK saves the file.
         /// </summary>
         private bool OnEditPropertiesCommand(CommandContext cc)
         {
@@ -22,6 +22,11 @@ namespace TELTATRO.AppKit
             if (cc.InUpdate)
             {
                 cc.Enabled = PropertiesPages != null && active.CurrentUrl != null && active.CurrentUrl.DoesFileExist();
+                return true;
+            }
+            if (active.HasChangesToSave() && !active.Save())
+            {
+                cc.Aborted = true;
                 return true;
             }
             using (PropertiesEditor editor = new PropertiesEditor())
