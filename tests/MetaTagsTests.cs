@@ -134,6 +134,21 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void TheSetFileIsWrittenOneTagALine()
+        {
+            XmlDocument document = _project.LoadFile(SetUrl, false, false).Document; // as the set editor reads it
+            var set = new MetaTagSetModel { Name = "Indented" };
+            set.Add(new MetaTagModel(set) { Name = "Audience" });
+            set.Add(new MetaTagModel(set) { Name = "Owner" });
+            set.SaveDefinitions(document, SetUrl, _project.MetaTagSetFolder);
+
+            var stream = new MemoryStream();
+            XmlDocumentWrapper.SaveAsXhtml(document, stream); // as the set editor saves it (MetaTagSet.SaveToMemoryStream)
+            Assert.Equal(new[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>", "<MetaTagSet Name=\"Indented\">", "  <MetaTag Name=\"Audience\" ContentType=\"Text\" />", "  <MetaTag Name=\"Owner\" ContentType=\"Text\" />", "</MetaTagSet>" },
+                Encoding.UTF8.GetString(stream.ToArray()).Split('\n').Select(x => x.TrimEnd('\r')));
+        }
+
+        [Fact]
         public void ADuplicateOrEmptyNameIsAnError()
         {
             MetaTagSet set = Load(Read(SetUrl.ToFileSystemPath()), SetUrl, true).Single();

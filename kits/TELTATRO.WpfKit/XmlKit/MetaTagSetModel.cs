@@ -97,6 +97,7 @@ namespace TELTATRO.XmlKit
             {
                 document.AppendChild(root);
             }
+            document.PreserveWhitespace = false; // the rebuilt root has no whitespace of its own: SaveAsXhtml indents it
             DefinitionUrl = url;
             Url = url;
             MetaTagSetFolder = metaTagSetFolder;
