@@ -1068,6 +1068,11 @@ namespace TELTATRO.CatapultWpfKit
                 (@"/LiveSkinPreview/" + templateName + ".htm")
                 :
                 @"/SkinPreview/" + templateName + ".htm";
+            // A name no page ships for is previewed in the shipped Default page (Fluid.htm for a live one).
+            if (!System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources" + relativeFilePath)))
+            {
+                relativeFilePath = this.isLivePreview ? @"/LiveSkinPreview/Fluid.htm" : @"/SkinPreview/Default.htm";
+            }
 
             return new Url("resources:" + relativeFilePath);
         }
