@@ -88,14 +88,16 @@ namespace TELTATRO.WpfKit
 
             /// <summary>
             /// Shows the page as for the medium: "print" turns off the style sheets that are only for
-            /// other media and turns on those for print; an empty medium restores the page's own setting.
+            /// other media and turns on those for print, made to apply on the screen; an empty medium
+            /// restores the page's own setting. The own media are kept on the sheet's element, which
+            /// outlives the sheet a rewritten &lt;style&gt; gets.
             /// </summary>
             public void SetMedium(string medium)
             {
                 string script =
-                    "(function(m){var s=document.styleSheets;for(var i=0;i<s.length;i++){var x=s[i];" +
-                    "if(x.origMedia===undefined){var md=x.media;x.origMedia=(typeof md==='string'?md:(md?md.mediaText:''))||'all';}" +
-                    "var o=x.origMedia.toLowerCase();" +
+                    "(function(m){var s=document.styleSheets;for(var i=0;i<s.length;i++){var x=s[i],n=x.ownerNode||x;" +
+                    "if(n.origMedia===undefined){var md=x.media;n.origMedia=(typeof md==='string'?md:(md?md.mediaText:''))||'all';}" +
+                    "var o=n.origMedia.toLowerCase();n.media=m&&o.indexOf(m)>=0?'all':n.origMedia;" +
                     "x.disabled=m?(o.indexOf(m)<0&&o.indexOf('all')<0):(o.indexOf('screen')<0&&o.indexOf('all')<0);}})('" +
                     (medium ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'") + "');";
                 ExecuteScriptAsync(script);

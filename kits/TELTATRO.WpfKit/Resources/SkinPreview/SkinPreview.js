@@ -139,6 +139,8 @@ document.onclick = function (e) {
 
 window.onload = function () {
     TorbeTra.Default.UpdatePreviewLayout();
+    // The print sheet is there before its first rule, so the editor's medium (SetMedium) reaches it.
+    TorbeTra.StylesMap.write('Print');
     if (window.external) {
         window.external.OnInitialized();
     }
