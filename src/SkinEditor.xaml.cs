@@ -794,7 +794,7 @@ namespace TELTATRO.CatapultWpfKit
                 {
                     // Each entry is a two-element array holding the selector and the body. The
                     // comma left after the last entry is valid in a JavaScript array literal.
-                    jsArray.Append("['" + strSelector + "','" + strBody + "'],");
+                    jsArray.Append("['" + strSelector.Replace("\\", "\\\\").Replace("'", "\\'") + "','" + strBody.Replace("\\", "\\\\").Replace("'", "\\'") + "'],");
                 }
             }
 
@@ -1068,6 +1068,11 @@ namespace TELTATRO.CatapultWpfKit
                 (@"/LiveSkinPreview/" + templateName + ".htm")
                 :
                 @"/SkinPreview/" + templateName + ".htm";
+            // A name no page ships for is previewed in the shipped Default page (Fluid.htm for a live one).
+            if (!System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources" + relativeFilePath)))
+            {
+                relativeFilePath = this.isLivePreview ? @"/LiveSkinPreview/Fluid.htm" : @"/SkinPreview/Default.htm";
+            }
 
             return new Url("resources:" + relativeFilePath);
         }
