@@ -794,7 +794,7 @@ namespace TELTATRO.CatapultWpfKit
                 {
                     // Each entry is a two-element array holding the selector and the body. The
                     // comma left after the last entry is valid in a JavaScript array literal.
-                    jsArray.Append("['" + strSelector.Replace("\\", "\\\\").Replace("'", "\\'") + "','" + strBody.Replace("\\", "\\\\").Replace("'", "\\'") + "'],");
+                    jsArray.Append("['" + System.Web.HttpUtility.JavaScriptStringEncode(strSelector) + "','" + System.Web.HttpUtility.JavaScriptStringEncode(strBody) + "'],");
                 }
             }
 

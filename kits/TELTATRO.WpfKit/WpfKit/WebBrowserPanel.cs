@@ -99,7 +99,7 @@ namespace TELTATRO.WpfKit
                     "if(n.origMedia===undefined){var md=x.media;n.origMedia=(typeof md==='string'?md:(md?md.mediaText:''))||'all';}" +
                     "var o=n.origMedia.toLowerCase();n.media=m&&o.indexOf(m)>=0?'all':n.origMedia;" +
                     "x.disabled=m?(o.indexOf(m)<0&&o.indexOf('all')<0):(o.indexOf('screen')<0&&o.indexOf('all')<0);}})('" +
-                    (medium ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'") + "');";
+                    System.Web.HttpUtility.JavaScriptStringEncode(medium) + "');";
                 ExecuteScriptAsync(script);
             }
 
