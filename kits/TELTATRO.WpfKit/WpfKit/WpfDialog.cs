@@ -43,6 +43,11 @@ namespace TELTATRO.WpfKit
         {
             WpfKitResources.AddTo(Resources);
             ShowInTaskbar = false;
+            if (System.Windows.Application.Current?.MainWindow == this)
+            {
+                // the first window made becomes the main window; a dialog never stays it (its Owner is set to the main window)
+                System.Windows.Application.Current.MainWindow = null;
+            }
             System.Windows.Forms.Form activeForm = System.Windows.Forms.Form.ActiveForm;
             if (activeForm != null && System.Windows.Application.Current?.MainWindow == null)
             {
