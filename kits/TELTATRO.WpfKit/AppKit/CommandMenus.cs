@@ -185,6 +185,7 @@ namespace TELTATRO.AppKit
 
         public void Run()
         {
+            WpfKit.WpfIntegration.UpdateFocusedSource();
             CommandRouter.TryInvokeWithArgument(Responder, _item, Command, null, Argument);
             CommandRouter.UpdateUI(Responder);
         }

@@ -247,6 +247,7 @@ namespace TELTATRO.AppKit
             Button cancel = new Button { Text = SharedStrings.DialogCancel, Size = new Size(80, 26), DialogResult = DialogResult.Cancel };
             ok.Click += (sender, e) =>
             {
+                WpfKit.WpfIntegration.UpdateFocusedSource();
                 if (ValidateDialog())
                 {
                     DialogResult = DialogResult.OK;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -40,6 +42,34 @@ namespace TELTATRO.WpfKit
             };
             UpdateAndFill(menu, contextMenuStrip);
             return menu;
+        }
+
+        /// <summary>
+        /// Writes to their sources the bindings that wait for the focused element to lose the focus (a value still being
+        /// typed), on it and the elements above it, as the focus leaving would; a WinForms menu, close box or dialog button
+        /// takes no focus. With <paramref name="scope"/>, the element with the logical focus in its focus scope (the
+        /// keyboard focus went to another ElementHost).
+        /// </summary>
+        public static void UpdateFocusedSource(DependencyObject scope = null)
+        {
+            DependencyObject element = (scope != null ? FocusManager.GetFocusedElement(FocusManager.GetFocusScope(scope)) : Keyboard.FocusedElement) as DependencyObject;
+            for (; element != null; element = (element is Visual ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element))
+            {
+                LocalValueEnumerator values = element.GetLocalValueEnumerator();
+                while (values.MoveNext())
+                {
+                    BindingExpression binding = BindingOperations.GetBindingExpression(element, values.Current.Property);
+                    UpdateSourceTrigger trigger = binding?.ParentBinding.UpdateSourceTrigger ?? UpdateSourceTrigger.Explicit;
+                    if (trigger == UpdateSourceTrigger.Default)
+                    {
+                        trigger = (values.Current.Property.GetMetadata(element) as FrameworkPropertyMetadata)?.DefaultUpdateSourceTrigger ?? UpdateSourceTrigger.PropertyChanged;
+                    }
+                    if (trigger == UpdateSourceTrigger.LostFocus)
+                    {
+                        binding.UpdateSource();
+                    }
+                }
+            }
         }
 
         /// <summary>
