@@ -37,6 +37,17 @@ namespace TELTATRO.App
             _application.EditorActivated += (sender, e) => SelectEditorTab(e.Editor);
             _application.EditorClosed += (sender, e) => RemoveEditorTab(e.Editor);
             _editorTabs.SelectedIndexChanged += (sender, e) => (_editorTabs.SelectedTab?.Tag as Editor)?.BringEditorToFront(false);
+            // a right-click on a pane's tab reaches the tab control: it shows that pane's menu
+            _paneTabs.MouseUp += (sender, e) =>
+            {
+                for (int i = 0; i < _paneTabs.TabCount; i++)
+                {
+                    if (e.Button == MouseButtons.Right && _paneTabs.GetTabRect(i).Contains(e.Location))
+                    {
+                        _paneTabs.TabPages[i].ContextMenuStrip?.Show(_paneTabs, e.Location);
+                    }
+                }
+            };
             System.Windows.Forms.Application.Idle += OnIdle;
         }
 
@@ -230,6 +241,7 @@ namespace TELTATRO.App
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            WpfIntegration.UpdateFocusedSource();
             foreach (var editor in _application.Editors.Skip(1).Where(editor => editor.HasChangesToSave()).ToList())
             {
                 var answer = MessageBox.Show(this, $"Save the changes to {editor.CurrentUrl?.GetFileNameAndExtension() ?? editor.TypeLabel}?", Text,
