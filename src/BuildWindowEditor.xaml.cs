@@ -213,6 +213,9 @@ namespace TELTATRO.CatapultWpfKit
             else {
                 row.ContextMenu = WpfIntegration.NewContextMenu(CreateQueuedMenuStrip());
             }
+            // WPF opens only the menu the row had when the event was raised: the new one is opened here
+            row.ContextMenu.IsOpen = true;
+            e.Handled = true;
          }
 
         private void Header_ContextMenuOpening(object sender, ContextMenuEventArgs e) 
@@ -223,6 +226,8 @@ namespace TELTATRO.CatapultWpfKit
                 return;
             }
             header.ContextMenu = WpfIntegration.NewContextMenu(CreateHeaderContextMenu());
+            header.ContextMenu.IsOpen = true;
+            e.Handled = true;
         }
 
         private ContextMenuStrip CreateHeaderContextMenu() 
