@@ -166,9 +166,28 @@ namespace TELTATRO.AppKit
 
         /// <summary>
         /// Refreshes the state of every command item shown for <paramref name="responder"/>
-        /// (every item when null) and asks WPF to query its commands again.
+        /// (every item when null) and asks WPF to query its commands again (after a command).
         /// </summary>
         public static void UpdateUI(IResponder responder)
+        {
+            UpdateRegisteredItems(responder);
+            InvalidateWpfCommands();
+        }
+
+        /// <summary>
+        /// Refreshes every registered command item (the idle update); WPF queries its commands again only when
+        /// one of them changed (each query posts a message, which would bring the next idle at once).
+        /// </summary>
+        public static void UpdateUI()
+        {
+            UpdateRegisteredItems(null);
+            if (WpfKit.WpfCommandContext.AnswersChanged())
+            {
+                InvalidateWpfCommands();
+            }
+        }
+
+        private static void UpdateRegisteredItems(IResponder responder)
         {
             List<ICommandItem> items;
             lock (_items)
@@ -177,15 +196,6 @@ namespace TELTATRO.AppKit
                 items = _items.Where(item => responder == null || item.Responder == responder).ToList();
             }
             UpdateItems(items);
-            InvalidateWpfCommands();
-        }
-
-        /// <summary>
-        /// Refreshes every registered command item (the idle update).
-        /// </summary>
-        public static void UpdateUI()
-        {
-            UpdateUI(null);
         }
 
         /// <summary>

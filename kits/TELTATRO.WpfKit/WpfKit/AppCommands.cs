@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,13 +18,20 @@ namespace TELTATRO.WpfKit
     /// </summary>
     public class WpfCommandContext : ICommand, ICommandItem
     {
+        // every command made, kept weakly; each with the state it last gave WPF (see AnswersChanged)
+        private static readonly List<WeakReference<WpfCommandContext>> _made = new List<WeakReference<WpfCommandContext>>();
         private readonly WeakReference<DependencyObject> _source;
         private CommandContext _lastUpdate;
+        private (bool, bool, bool)? _answer;
 
         public WpfCommandContext(TELTATRO.AppKit.Command command, DependencyObject source)
         {
             Command = command;
             _source = new WeakReference<DependencyObject>(source);
+            lock (_made)
+            {
+                _made.Add(new WeakReference<WpfCommandContext>(this));
+            }
         }
 
         public TELTATRO.AppKit.Command Command { get; }
@@ -75,24 +83,49 @@ namespace TELTATRO.WpfKit
             }
             Argument = parameter;
             CommandRouter.TryInvokeWithArgument(CommandRouter.FindResponder(source), source, Command, null, parameter);
-            CommandRouter.UpdateUI();
+            CommandRouter.UpdateUI(null);
         }
 
         /// <summary>
         /// Runs the update pass of the command on the element's route; null when the element is gone
-        /// or not loaded yet (a view still being built; the idle requery asks again).
+        /// or not loaded yet (a view still being built; the idle update asks again once it has loaded).
         /// </summary>
         public CommandContext Update(object parameter)
         {
             DependencyObject source;
             if (!_source.TryGetTarget(out source) || source is FrameworkElement element && !element.IsLoaded)
             {
+                _answer = null;
                 return null;
             }
             Argument = parameter;
             _lastUpdate = null;
             CommandRouter.UpdateItems(new ICommandItem[] { this });
+            _answer = _lastUpdate == null ? null : (_lastUpdate.Enabled, _lastUpdate.Visible, _lastUpdate.Checked);
             return _lastUpdate;
+        }
+
+        /// <summary>
+        /// The idle update: runs the update pass of each command again; true when one of them now gives another
+        /// state than WPF last had (a command, an edit or a build changed it, or its element has loaded since),
+        /// so that WPF asks its commands again only then.
+        /// </summary>
+        public static bool AnswersChanged()
+        {
+            List<WpfCommandContext> made;
+            lock (_made)
+            {
+                _made.RemoveAll(reference => !reference.TryGetTarget(out WpfCommandContext context) || !context.IsAlive);
+                made = _made.Select(reference => reference.TryGetTarget(out WpfCommandContext context) ? context : null).Where(context => context != null).ToList();
+            }
+            bool changed = false;
+            foreach (WpfCommandContext context in made)
+            {
+                (bool, bool, bool)? before = context._answer;
+                context.Update(context.Argument);
+                changed |= !Equals(before, context._answer);
+            }
+            return changed;
         }
 
         void ICommandItem.Apply(CommandContext cc)
