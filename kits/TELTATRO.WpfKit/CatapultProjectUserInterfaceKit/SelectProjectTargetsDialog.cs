@@ -69,6 +69,12 @@ namespace TELTATRO.CatapultProjectUserInterfaceKit
         protected override void OnValidateInput(CancelEventArgs e)
         {
             base.OnValidateInput(e);
+            if (_projectUrl == null)
+            {
+                // a selection always has its project
+                e.Cancel = true;
+                return;
+            }
             Selection = new ProjectTargetBuildSelection { ProjectPath = _projectUrl };
             Selection.Selection.AddRange(_targets.CheckedItems.Cast<TargetItem>()
                 .Select(t => new ProjectTargetBuildItem { TargetPath = t.Url, Build = _build.Checked, Publish = _publish.Checked }));
