@@ -360,7 +360,7 @@ namespace TELTATRO.CatapultWpfKit
       StyleProperty.PropertyChanged += StyleProperty_PropertyChanged;
       if (variableValueControl != null)
       {
-        variableValueControl.DataContext = StyleProperty;
+        variableValueControl.Content = StyleProperty;
       }
     }
 
