@@ -275,10 +275,7 @@ namespace TELTATRO.CatapultWpfKit
 			pboard.Clear();
 			pboard.Declare(this, "text");
 			pboard.Declare(this, ClipboardFormat);
-			if (ViewModel.SelectionType == CssEditorSelectionType.Property)
-			{
-				pboard.SetData(string.Empty, GetCopiedProperties());
-			}
+			pboard.SetData(string.Empty, GetCopiedProperties());
 		}
 
 		public virtual string GetCopiedProperties()
