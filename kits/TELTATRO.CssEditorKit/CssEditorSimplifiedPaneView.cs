@@ -180,9 +180,13 @@ namespace TELTATRO.CssEditorKit
             {
                 return;
             }
-            Operation op = Editor.StartOperation("Set " + item.Name);
-            op.AddChange(new SetPropertyCssEditorChange(SelectedMedium, rule.Selectors, item.Name, string.IsNullOrWhiteSpace(item.Value) ? null : item.Value, rule, null));
-            op.Run();
+            // the operation rebuilds the grid, which must wait until the grid's cell event has ended
+            BeginInvoke(new Action(() =>
+            {
+                Operation op = Editor.StartOperation("Set " + item.Name);
+                op.AddChange(new SetPropertyCssEditorChange(SelectedMedium, rule.Selectors, item.Name, string.IsNullOrWhiteSpace(item.Value) ? null : item.Value, rule, null));
+                op.Run();
+            }));
         }
 
         public bool TryToSelect(string sel, bool checkStyleFilter = false)
