@@ -157,6 +157,12 @@ namespace TELTATRO.CatapultWpfKit
             }
         }
 
+        /// <summary>
+        /// The items of the pseudo class and pseudo element combos: lower case, without the colon.
+        /// </summary>
+        public string[] PseudoClasses { get; } = { "active", "checked", "disabled", "empty", "enabled", "first-child", "first-of-type", "focus", "hover", "lang", "last-child", "last-of-type", "link", "not", "nth-child", "nth-last-child", "nth-last-of-type", "nth-of-type", "only-child", "only-of-type", "root", "target", "visited" };
+        public string[] PseudoElements { get; } = { "after", "before", "first-letter", "first-line", "marker", "placeholder", "selection" };
+
         public string SelectorString
         {
             get
