@@ -94,6 +94,12 @@ namespace TELTATRO.CatapultWpfKit
                 return string.Empty;
             }
 
+            if (urlString.TrimStart().StartsWith("url(", StringComparison.OrdinalIgnoreCase))
+            {
+                // already a CSS url (a value as the theme has it)
+                return urlString;
+            }
+
             var urlObject = new Url(urlString);
 
             if (urlObject == null)

@@ -28,6 +28,9 @@ namespace TELTATRO.CatapultWpfKit
             {
                 var template = TemplateSelectionCombo.SelectedItem as BrandingTemplate;
 
+                // the rows are rebuilt: a value still being typed in one (the focus is here, in another host) is written first
+                WpfIntegration.UpdateFocusedSource(ViewModel.BrandingEditor.BrandingEditorView);
+
                 ViewModel.SetCurrentTemplate(template);
             }
         }

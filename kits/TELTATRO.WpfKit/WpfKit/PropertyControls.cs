@@ -174,6 +174,8 @@ namespace TELTATRO.WpfKit
                 if (RunDialog(dialog) == System.Windows.Forms.DialogResult.OK)
                 {
                     Value = string.Format(CultureInfo.InvariantCulture, "#{0:x2}{1:x2}{2:x2}", dialog.Color.R, dialog.Color.G, dialog.Color.B);
+                    // written at once: the "..." button keeps the focus, so the binding's LostFocus does not come
+                    GetBindingExpression(ValueProperty)?.UpdateSource();
                 }
             }
         }
