@@ -612,7 +612,7 @@ namespace TELTATRO.CatapultWpfKit
 
                 // The iframe src is replaced only when its decoded URL does not already contain
                 // the path, so selecting another node on the same page does not reload it.
-                string script = $"if(!decodeURIComponent(document.getElementById('iframeid').src).includes('{pagePath}')) document.getElementById('iframeid').src= '{pagePath}'";
+                string script = $"if(!decodeURIComponent(document.getElementById('iframeid').src).includes('{System.Web.HttpUtility.JavaScriptStringEncode(pagePath)}')) document.getElementById('iframeid').src= '{System.Web.HttpUtility.JavaScriptStringEncode(pagePath)}'";
                 this.WebBrowser.ExecuteScriptAsync(script);
             }
         }
@@ -855,7 +855,7 @@ namespace TELTATRO.CatapultWpfKit
                 "SkinType: \"WebHelp2\", " +
                 "WebHelpOptions: " +
                 "{ " +
-                    $"{ property }" + ": " + "\"" + $"{value}" + "\" " +
+                    $"{ property }" + ": " + "\"" + System.Web.HttpUtility.JavaScriptStringEncode(value) + "\" " +
                 "} " +
             "}";
             string script = $"TorbeTra.SkinHelper.ApplySkin({skinSetting})";
@@ -871,7 +871,7 @@ namespace TELTATRO.CatapultWpfKit
             "{ " +
                 "SkinOptions: " +
                 "{ " +
-                    $"{ property }" + ": " + "\"" + $"{value}" + "\" " +
+                    $"{ property }" + ": " + "\"" + System.Web.HttpUtility.JavaScriptStringEncode(value) + "\" " +
                 "} " +
             "}";
 
@@ -1087,13 +1087,13 @@ namespace TELTATRO.CatapultWpfKit
         private void HighlightElement(XmlStyleNode node)
         {
             // Requires a node, a loaded page and highlighting switched on; the node's
-            // TargetElement is passed quoted as the script argument.
+            // TargetElement is passed encoded and quoted as the script argument.
             if (node is null || !this.documentLoaded || !this.ShouldHighlightElement)
             {
                 return;
             }
 
-            string jsMethodParameter = node.TargetElement;
+            string jsMethodParameter = System.Web.HttpUtility.JavaScriptStringEncode(node.TargetElement);
             string strScript = $"TorbeTra.StylesMap.HighlightSelectedElement('{jsMethodParameter}')";
 
             this.ExecuteScriptAsync(strScript);

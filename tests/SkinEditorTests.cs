@@ -131,6 +131,13 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public async Task ATargetElementHoldingQuotesReachesThePreviewEncoded()
+        {
+            StylesViewModel viewModel = await LoadStyles(Load(Skin.Replace("div.toolbar button", "div.search-bar input[type='text']"), "flskn"));
+            Assert.Equal(@"[['div.toolbar','Toolbar'],['div.search-bar input[type=\u0027text\u0027]','Button'],['#navigation','Navigation']]", viewModel.CollectTargetElementAttributes());
+        }
+
+        [Fact]
         public void TheStringsOfALanguageSkinAreReadChangedAndWrittenBack()
         {
             CatapultSkinFile file = Load(

@@ -304,7 +304,7 @@ namespace TELTATRO.XmlStylesEditorKit
             IEnumerable<string> pairs = (ComputedStylesDoc?.AllNodes ?? Enumerable.Empty<XmlStyleNode>())
                 .OfType<XmlStyleContainerNode>()
                 .Where(x => !string.IsNullOrEmpty(x.TargetElement) && x.LookupTag != null)
-                .Select(x => "['" + x.TargetElement + "','" + x.LookupTag + "']");
+                .Select(x => "['" + System.Web.HttpUtility.JavaScriptStringEncode(x.TargetElement) + "','" + System.Web.HttpUtility.JavaScriptStringEncode(x.LookupTag) + "']");
             return "[" + string.Join(",", pairs) + "]";
         }
 
