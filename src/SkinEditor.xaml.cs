@@ -560,10 +560,16 @@ namespace TELTATRO.CatapultWpfKit
                 return;
             }
 
-            // Updates the view model's node state before the tree item is looked up, and
-            // FindTreeViewItem expands every ancestor on the way to it.
-            this.viewModel.ChangeSelectedNodeState(selectedNode);
+            // FindTreeViewItem expands every ancestor on the way to the node's row. A style with no
+            // row (under a group the styles filter hides) is not selected; else the view model's
+            // node state is updated.
             var treeViewItem = this.FindTreeViewItem(selectedNode);
+            if (treeViewItem == null)
+            {
+                return;
+            }
+
+            this.viewModel.ChangeSelectedNodeState(selectedNode);
 
             // SelectedNodeOnVisibleChanged will Select view model selected node first time if it is visible, otherwise it will find one of its first visible ancestors
             treeViewItem.IsVisibleChanged += this.SelectNodeOnVisibleChanged;
@@ -592,11 +598,11 @@ namespace TELTATRO.CatapultWpfKit
         /// </summary>
         private void OnStylesTreeSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            if (e.NewValue is XmlStyleContainerNode xmlStyleContainerNode)
+            if (e.NewValue is XmlStyleContainerNode xmlStyleContainerNode && this.FindTreeViewItem(xmlStyleContainerNode) is TreeViewItem treeViewItem)
             {
                 // If filtering later hides this item, SelectNodeOnVisibleChanged moves the
                 // selection to a visible relative. That handler removes itself after it runs once.
-                this.FindTreeViewItem(xmlStyleContainerNode).IsVisibleChanged += this.SelectNodeOnVisibleChanged;
+                treeViewItem.IsVisibleChanged += this.SelectNodeOnVisibleChanged;
 
                 this.viewModel.SelectedStyle = xmlStyleContainerNode;
                 LoadPageByPath(xmlStyleContainerNode.PagePath);
@@ -968,13 +974,13 @@ namespace TELTATRO.CatapultWpfKit
                 // IsExpanded exist; without it ContainerFromItem finds no child container yet.
                 this.stylesTree.UpdateLayout();
 
-                var container = (TreeViewItem)treeItemContainerGenerator.ContainerFromItem(parent);
+                var container = (TreeViewItem)treeItemContainerGenerator?.ContainerFromItem(parent);
 
                 if (parents.Count > 0)
                 {
                     // Every ancestor on the path is expanded, and only the last popped container,
                     // the node itself, is returned.
-                    container.IsExpanded = true;
+                    container?.IsExpanded = true;
                 }
                 else
                 {
