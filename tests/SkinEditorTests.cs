@@ -138,6 +138,21 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void EditsOfALanguageSkinAreStepsOfTheEditorsUndoHistory()
+        {
+            CatapultSkinFile file = Load("<CatapultSkin Language=\"de\"><Styles><Style Name=\"Search\"><Properties><Property Name=\"Label\">Suchen</Property></Properties></Style></Styles></CatapultSkin>", "fllng");
+            OperationManager operations = new OperationManager(null);
+            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file, operations);
+            viewModel.Styles[0].Value = "Finden";
+            viewModel.Language = TELTATRO.XmlKit.XmlLanguageManager.Shared.Find("fr");
+            Assert.Equal(2, operations.UndoableOperations.Count);
+
+            operations.Undo(2);
+            Assert.Equal("Suchen", viewModel.Styles[0].Value);
+            Assert.Equal("de", viewModel.Language.Name);
+        }
+
+        [Fact]
         public void TheStringsOfALanguageSkinAreReadChangedAndWrittenBack()
         {
             CatapultSkinFile file = Load(
@@ -146,7 +161,7 @@ namespace TELTATRO.Tests
                 "<Style Name=\"Search\"><Properties><Property Name=\"Label\">Suchen</Property></Properties></Style>" +
                 "</Styles></CatapultSkin>", "fllng");
             Assert.True(file.IsLanguageSkin);
-            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file);
+            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file, new OperationManager(null));
             Assert.Equal(new[] { "Toolbar/PrintTooltip=Drucken", "Search/Label=Suchen" }, viewModel.Styles.Select(x => x.Name + "/" + x.Property + "=" + x.Value));
 
             viewModel.Styles[1].Value = "Finden";

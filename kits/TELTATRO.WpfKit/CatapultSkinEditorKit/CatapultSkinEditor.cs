@@ -49,7 +49,7 @@ namespace TELTATRO.CatapultSkinEditorKit
                 sheet.Load(new Url(url.ToFolder(), stylesheet), false);
                 CssComputedStyle = new CssComputedStylesheet(sheet);
             }
-            object viewModel = SkinFile.IsLanguageSkin ? new LanguageSkinViewModel(SkinFile) : new StylesViewModel(SkinFile);
+            object viewModel = SkinFile.IsLanguageSkin ? new LanguageSkinViewModel(SkinFile, OperationManager) : new StylesViewModel(SkinFile);
             _view = _createView(this, viewModel);
         }
 
