@@ -131,6 +131,28 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public async Task ATargetElementHoldingQuotesReachesThePreviewEncoded()
+        {
+            StylesViewModel viewModel = await LoadStyles(Load(Skin.Replace("div.toolbar button", "div.search-bar input[type='text']"), "flskn"));
+            Assert.Equal(@"[['div.toolbar','Toolbar'],['div.search-bar input[type=\u0027text\u0027]','Button'],['#navigation','Navigation']]", viewModel.CollectTargetElementAttributes());
+        }
+
+        [Fact]
+        public void EditsOfALanguageSkinAreStepsOfTheEditorsUndoHistory()
+        {
+            CatapultSkinFile file = Load("<CatapultSkin Language=\"de\"><Styles><Style Name=\"Search\"><Properties><Property Name=\"Label\">Suchen</Property></Properties></Style></Styles></CatapultSkin>", "fllng");
+            OperationManager operations = new OperationManager(null);
+            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file, operations);
+            viewModel.Styles[0].Value = "Finden";
+            viewModel.Language = TELTATRO.XmlKit.XmlLanguageManager.Shared.Find("fr");
+            Assert.Equal(2, operations.UndoableOperations.Count);
+
+            operations.Undo(2);
+            Assert.Equal("Suchen", viewModel.Styles[0].Value);
+            Assert.Equal("de", viewModel.Language.Name);
+        }
+
+        [Fact]
         public void TheStringsOfALanguageSkinAreReadChangedAndWrittenBack()
         {
             CatapultSkinFile file = Load(
@@ -139,7 +161,7 @@ namespace TELTATRO.Tests
                 "<Style Name=\"Search\"><Properties><Property Name=\"Label\">Suchen</Property></Properties></Style>" +
                 "</Styles></CatapultSkin>", "fllng");
             Assert.True(file.IsLanguageSkin);
-            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file);
+            LanguageSkinViewModel viewModel = new LanguageSkinViewModel(file, new OperationManager(null));
             Assert.Equal(new[] { "Toolbar/PrintTooltip=Drucken", "Search/Label=Suchen" }, viewModel.Styles.Select(x => x.Name + "/" + x.Property + "=" + x.Value));
 
             viewModel.Styles[1].Value = "Finden";
