@@ -1198,6 +1198,7 @@ namespace TELTATRO.CatapultWpfKit
 
 				if (txt != null && textSelection != null)
 				{
+					txt.Focus();
 					if (textSelection.Length < 0)
 					{
 						txt.SelectAll();
