@@ -1409,6 +1409,8 @@ namespace TELTATRO.CatapultWpfKit
 			var result = WpfIntegration.NewContextMenu(cm);
 
 			control.ContextMenu = result;
+			result.PlacementTarget = control;
+			result.IsOpen = true;
 		}
 
 		void OnRenderCompleted(Action action)
@@ -1840,7 +1842,10 @@ namespace TELTATRO.CatapultWpfKit
 			var element = sender as FrameworkElement;
 
 			if (element != null)
+			{
 				BuildContextMenu(element);
+				e.Handled = true;
+			}
 		}
 
 		private void _microContentTree_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
