@@ -113,6 +113,18 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void AFilesBookmarksAreItsAnchorNamesAndElementIds()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Content/Topics/Steps.htm"), "<html xmlns=\"http://www.w3.org/1999/xhtml\"><body>"
+                + "<h1 id=\"top\">Steps</h1><p><a name=\"step1\"></a>One</p><a href=\"Next.htm\">next</a></body></html>");
+            using (CatapultProject project = SampleProject.Open(_folder))
+            {
+                CatapultFile steps = project.TryLoadFile(SampleProject.UrlOf(_folder, "Content/Topics/Steps.htm"), true);
+                Assert.Equal(new[] { "top", "step1" }, steps.CollectBookmarks());
+            }
+        }
+
+        [Fact]
         public void LoadFileSharesOneFileUntilEachCallerReleasedIt()
         {
             using (CatapultProject project = SampleProject.Open(_folder))

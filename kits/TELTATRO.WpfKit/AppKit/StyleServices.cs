@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using TELTATRO.CatapultProjectKit;
 using TELTATRO.CoreKit;
 
 namespace TELTATRO.AppKit
@@ -113,12 +114,38 @@ namespace TELTATRO.AppKit
         public object Stylesheet { get; set; }
     }
 
+    /// <summary>The dialog that lists the bookmarks of a file, to pick one.</summary>
+    public class SelectBookmarkDialog : Dialog
+    {
+        private readonly ListBox _list = new ListBox { Dock = DockStyle.Fill };
+
+        public SelectBookmarkDialog()
+        {
+            Text = "Select Bookmark";
+            Size = new Size(320, 400);
+            Controls.Add(_list);
+        }
+
+        /// <summary>Shows <paramref name="bookmarks"/>, <paramref name="selected"/> selected when it is one of them.</summary>
+        public void SetBookmarks(IEnumerable<string> bookmarks, string selected)
+        {
+            _list.Items.Clear();
+            _list.Items.AddRange(bookmarks.ToArray());
+            _list.SelectedItem = selected;
+        }
+
+        public string SelectedBookmark
+        {
+            get { return _list.SelectedItem as string; }
+        }
+    }
+
     /// <summary>The editor of table stylesheets (kept in a TableStyles folder).</summary>
     public partial class PropertiesEditor : Editor
     {
     }
 
-    public partial class ProjectEditor : IConditionTagProvider, IImageProvider
+    public partial class ProjectEditor : IConditionTagProvider, IImageProvider, IHyperlinkProvider
     {
         public StringList SelectConditionTags(StringList selected, object owner, out bool dialogOk)
         {
@@ -161,6 +188,21 @@ namespace TELTATRO.AppKit
                     dialog.InitialDirectory = Project.BaseUrl.ToFileSystemPath();
                 }
                 return dialog.ShowDialog(owner) == DialogResult.OK ? new Url(dialog.FileName) : null;
+            }
+        }
+
+        public string PickBookmark(object selectedFile, string bookmark, TELTATRO.WpfKit.WpfDialog owner)
+        {
+            CatapultFile file = Project == null ? null : Project.TryLoadFile(selectedFile as IUrl, true);
+            string[] bookmarks = file == null ? new string[0] : file.CollectBookmarks();
+            if (file != null)
+            {
+                Project.ReleaseFile(file);
+            }
+            using (SelectBookmarkDialog dialog = new SelectBookmarkDialog())
+            {
+                dialog.SetBookmarks(bookmarks, bookmark);
+                return dialog.Run(TELTATRO.WpfKit.WpfIntegration.GetWin32Window(owner)) == DialogResult.OK ? dialog.SelectedBookmark : null;
             }
         }
     }

@@ -120,6 +120,15 @@ namespace TELTATRO.CatapultProjectKit
                 .ToArray();
         }
 
+        /// <summary>
+        /// The bookmarks a link to the file may name after '#': the names of its a elements and the ids of its
+        /// elements, in document order.
+        /// </summary>
+        public string[] CollectBookmarks()
+        {
+            return Document.SelectNodes("//*[local-name()='a']/@name | //@id").Cast<XmlAttribute>().Select(a => a.Value).ToArray();
+        }
+
         internal static XmlDocument ReadXml(string path)
         {
             XmlDocument document = new XmlDocument { PreserveWhitespace = true };
