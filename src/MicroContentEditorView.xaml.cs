@@ -1198,6 +1198,7 @@ namespace TELTATRO.CatapultWpfKit
 
 				if (txt != null && textSelection != null)
 				{
+					txt.Focus();
 					if (textSelection.Length < 0)
 					{
 						txt.SelectAll();
@@ -1408,6 +1409,8 @@ namespace TELTATRO.CatapultWpfKit
 			var result = WpfIntegration.NewContextMenu(cm);
 
 			control.ContextMenu = result;
+			result.PlacementTarget = control;
+			result.IsOpen = true;
 		}
 
 		void OnRenderCompleted(Action action)
@@ -1839,7 +1842,10 @@ namespace TELTATRO.CatapultWpfKit
 			var element = sender as FrameworkElement;
 
 			if (element != null)
+			{
 				BuildContextMenu(element);
+				e.Handled = true;
+			}
 		}
 
 		private void _microContentTree_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
