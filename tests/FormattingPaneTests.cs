@@ -92,6 +92,32 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ATopicLinkingNoStylesheetHasAnEmptyInheritanceStack()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                string topic = Path.Combine(folder, "bare.htm");
+                File.WriteAllText(topic, "<html><head/><body><p>Text</p></body></html>");
+                XmlDocument document = new XmlDocument();
+                document.Load(topic);
+                BoxDocument boxDocument = new BoxDocument(BoxDocument.Mode.Topic) { SourceUrl = new Url(topic) };
+                boxDocument.Load(document);
+                BoxView view = new BoxView();
+                view.Load(boxDocument, new LayoutSettings(), false);
+                view.Select((XmlElement)document.GetElementsByTagName("p")[0]);
+
+                LocalFormattingViewModel pane = new LocalFormattingViewModel { ComputedStylesheet = view.CurrentLayout.Stylesheet };
+                pane.LastBoxes = view.BoxSelection.BlockBoxes;
+                Assert.Empty(pane.InheritanceStack);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AValueSetIntoTheStylesheetChangesTheRuleOfTheOpenEditor()
         {
             string folder = Directory.CreateTempSubdirectory("formatting").FullName;

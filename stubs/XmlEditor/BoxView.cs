@@ -65,7 +65,7 @@ namespace TELTATRO.XmlTextKit
 
         public CssStyle GetStyle()
         {
-            return (_layout.Stylesheet ?? BoxLayout.NoStylesheet).GetStyle(SourceElement);
+            return _layout.Stylesheet.GetStyle(SourceElement);
         }
     }
 
@@ -201,8 +201,6 @@ namespace TELTATRO.XmlTextKit
             Settings = settings;
         }
 
-        internal static CssComputedStylesheet NoStylesheet { get; } = new CssComputedStylesheet(new CssStylesheet());
-
         public BoxDocument Document { get; }
 
         public LayoutSettings Settings { get; }
@@ -211,7 +209,7 @@ namespace TELTATRO.XmlTextKit
         public int ChangeCount { get; private set; }
 
         /// <summary>
-        /// The cascade of the stylesheets the document links, for the layout's medium; null when it links none. Made again
+        /// The cascade of the stylesheets the document links, for the layout's medium; empty when it links none. Made again
         /// when a linked file changes.
         /// </summary>
         public CssComputedStylesheet Stylesheet
@@ -223,7 +221,7 @@ namespace TELTATRO.XmlTextKit
                 if (key != _stylesheetKey)
                 {
                     _stylesheetKey = key;
-                    _stylesheet = links.Count == 0 ? null : new CssComputedStylesheet(LoadStylesheets(links), Settings.Medium);
+                    _stylesheet = new CssComputedStylesheet(links.Count == 0 ? new CssStylesheet() : LoadStylesheets(links), Settings.Medium);
                 }
                 return _stylesheet;
             }
