@@ -240,7 +240,8 @@ namespace TELTATRO.CatapultWpfKit
 
         public IUrl SourceUrl
         {
-            get { return StyleSheet == null ? null : StyleSheet.SourceUrl; }
+            // The formatting pane's set writes to the element, through the topic editor (AcquireEditor(null)).
+            get { return StyleSheet == null || _viewModel is LocalFormattingViewModel ? null : StyleSheet.SourceUrl; }
         }
 
         public System.Xml.XmlNode Node

@@ -118,6 +118,23 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ThePanesGridDeletesAndPastesThroughTheTopicEditor()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                XmlElement note;
+                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
+                // Delete and Paste write through AcquireEditor(SourceUrl): null is the topic editor, not the stylesheet's.
+                Assert.Null(pane.MasterPropertySet.SourceUrl);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AValueSetIntoTheStylesheetChangesTheRuleOfTheOpenEditor()
         {
             string folder = Directory.CreateTempSubdirectory("formatting").FullName;
