@@ -159,5 +159,30 @@ namespace TELTATRO.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void AValueSetIntoAStackRowsRuleChangesThatRuleWhateverTheSelectedSelector()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                XmlElement note;
+                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
+                CssRulesetItem rule = pane.ComputedStylesheet.GetInheritanceStack(note, false).Select(x => x.Ruleset).Single(x => x != null && x.SelectorString == "p.note");
+                ExpandedStylesheet editorDocument = new ExpandedStylesheet();
+                editorDocument.Load(new Url(Path.Combine(folder, "styles.css")));
+
+                // Insert var() on the p.note row passes the pane's selected selector, p.
+                Operation op = editorDocument.Stylesheet.OperationManager.StartOperation("Set color");
+                op.AddChange(new SetPropertyCssEditorChange("", new CssSelectorItem("p"), "color", "var(--brand)", rule, rule.Declarations.Single()));
+                op.Run();
+                Assert.Equal("var(--brand)", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
+                Assert.Null(editorDocument.Stylesheet.FindRule(new CssSelectorItem("p")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -135,15 +135,16 @@ namespace TELTATRO.CssEditorKit
         {
             CssStylesheet stylesheet = Stylesheet;
             _addRule = null;
-            // A rule of another copy of the stylesheet (the one a topic's layout read) stands for the rule of this one.
-            _rule = (_ruleset != null && _ruleset.Stylesheet == stylesheet ? _ruleset : null) ?? stylesheet.FindRule(_selectors, _medium);
+            // A rule of another copy of the stylesheet (the one a topic's layout read) stands for the rule of this one of its own selectors.
+            List<CssSelectorItem> selectors = _ruleset != null ? _ruleset.Selectors : _selectors;
+            _rule = (_ruleset != null && _ruleset.Stylesheet == stylesheet ? _ruleset : null) ?? stylesheet.FindRule(selectors, _medium);
             if (_rule == null)
             {
                 if (_value == null)
                 {
                     return;
                 }
-                _rule = new CssRulesetItem(_selectors.ToList());
+                _rule = new CssRulesetItem(selectors.ToList());
                 _addRule = new AddRuleCssEditorChange(_medium, _rule);
                 _addRule.AddTo(stylesheet);
             }
