@@ -93,6 +93,8 @@ namespace TELTATRO.CatapultWpfKit
 				popupContentControl.DataContext = _tempProperty;
 				popupContentControl.ValueResolver = _tempProperty;
 				popupComboBox.DataContext = _tempProperty;
+				popupComboBox.ItemsSource = prop.Type == "enum" ? prop.EnumItems : null;
+				popupComboBox.SelectedValue = prop.Value;
 				if (prop.Type == "enum")
 				{
 					ViewModel.OneClickPropertySetMode = true;
