@@ -42,7 +42,7 @@ namespace TELTATRO.CatapultWpfKit
 		public StyleRulesetControl()
 		{
 			InitializeComponent();
-	
+			KeyDown += This_KeyDown;
 		}
 
 		private void DialogCancelClick(object sender, RoutedEventArgs e)
