@@ -42,7 +42,7 @@ namespace TELTATRO.CatapultWpfKit
 		public StyleRulesetControl()
 		{
 			InitializeComponent();
-	
+			KeyDown += This_KeyDown;
 		}
 
 		private void DialogCancelClick(object sender, RoutedEventArgs e)
@@ -93,6 +93,8 @@ namespace TELTATRO.CatapultWpfKit
 				popupContentControl.DataContext = _tempProperty;
 				popupContentControl.ValueResolver = _tempProperty;
 				popupComboBox.DataContext = _tempProperty;
+				popupComboBox.ItemsSource = prop.Type == "enum" ? prop.EnumItems : null;
+				popupComboBox.SelectedValue = prop.Value;
 				if (prop.Type == "enum")
 				{
 					ViewModel.OneClickPropertySetMode = true;

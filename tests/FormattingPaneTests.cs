@@ -92,6 +92,49 @@ namespace TELTATRO.Tests
         }
 
         [Fact]
+        public void ATopicLinkingNoStylesheetHasAnEmptyInheritanceStack()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                string topic = Path.Combine(folder, "bare.htm");
+                File.WriteAllText(topic, "<html><head/><body><p>Text</p></body></html>");
+                XmlDocument document = new XmlDocument();
+                document.Load(topic);
+                BoxDocument boxDocument = new BoxDocument(BoxDocument.Mode.Topic) { SourceUrl = new Url(topic) };
+                boxDocument.Load(document);
+                BoxView view = new BoxView();
+                view.Load(boxDocument, new LayoutSettings(), false);
+                view.Select((XmlElement)document.GetElementsByTagName("p")[0]);
+
+                LocalFormattingViewModel pane = new LocalFormattingViewModel { ComputedStylesheet = view.CurrentLayout.Stylesheet };
+                pane.LastBoxes = view.BoxSelection.BlockBoxes;
+                Assert.Empty(pane.InheritanceStack);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ThePanesGridDeletesAndPastesThroughTheTopicEditor()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                XmlElement note;
+                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
+                // Delete and Paste write through AcquireEditor(SourceUrl): null is the topic editor, not the stylesheet's.
+                Assert.Null(pane.MasterPropertySet.SourceUrl);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void AValueSetIntoTheStylesheetChangesTheRuleOfTheOpenEditor()
         {
             string folder = Directory.CreateTempSubdirectory("formatting").FullName;
@@ -110,6 +153,31 @@ namespace TELTATRO.Tests
 
                 editorDocument.Stylesheet.OperationManager.Undo(1);
                 Assert.Equal("blue", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void AValueSetIntoAStackRowsRuleChangesThatRuleWhateverTheSelectedSelector()
+        {
+            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
+            try
+            {
+                XmlElement note;
+                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
+                CssRulesetItem rule = pane.ComputedStylesheet.GetInheritanceStack(note, false).Select(x => x.Ruleset).Single(x => x != null && x.SelectorString == "p.note");
+                ExpandedStylesheet editorDocument = new ExpandedStylesheet();
+                editorDocument.Load(new Url(Path.Combine(folder, "styles.css")));
+
+                // Insert var() on the p.note row passes the pane's selected selector, p.
+                Operation op = editorDocument.Stylesheet.OperationManager.StartOperation("Set color");
+                op.AddChange(new SetPropertyCssEditorChange("", new CssSelectorItem("p"), "color", "var(--brand)", rule, rule.Declarations.Single()));
+                op.Run();
+                Assert.Equal("var(--brand)", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
+                Assert.Null(editorDocument.Stylesheet.FindRule(new CssSelectorItem("p")));
             }
             finally
             {
