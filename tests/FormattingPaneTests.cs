@@ -84,6 +84,8 @@ namespace TELTATRO.Tests
                 CssProperty color = pane.MasterPropertySet.GetProperty("color", null);
                 Assert.True(color.Visible);
                 Assert.Equal("blue", color.Value);
+                // its Delete, Cut and Paste write through AcquireEditor(SourceUrl): null is the topic editor, not the stylesheet's
+                Assert.Null(pane.MasterPropertySet.SourceUrl);
             }
             finally
             {
@@ -110,23 +112,6 @@ namespace TELTATRO.Tests
                 LocalFormattingViewModel pane = new LocalFormattingViewModel { ComputedStylesheet = view.CurrentLayout.Stylesheet };
                 pane.LastBoxes = view.BoxSelection.BlockBoxes;
                 Assert.Empty(pane.InheritanceStack);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void ThePanesGridDeletesAndPastesThroughTheTopicEditor()
-        {
-            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
-            try
-            {
-                XmlElement note;
-                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
-                // Delete and Paste write through AcquireEditor(SourceUrl): null is the topic editor, not the stylesheet's.
-                Assert.Null(pane.MasterPropertySet.SourceUrl);
             }
             finally
             {
