@@ -131,38 +131,15 @@ namespace TELTATRO.Tests
                 ExpandedStylesheet editorDocument = new ExpandedStylesheet();
                 editorDocument.Load(new Url(Path.Combine(folder, "styles.css")));
 
+                // the rule's own selectors count, not the one passed (Insert var() on the p.note row passes the selected p)
                 Operation op = editorDocument.Stylesheet.OperationManager.StartOperation("Set color");
-                op.AddChange(new SetPropertyCssEditorChange("", new CssSelectorItem(rule.SelectorString), "color", "green", rule, rule.Declarations.Single()));
+                op.AddChange(new SetPropertyCssEditorChange("", new CssSelectorItem("p"), "color", "green", rule, rule.Declarations.Single()));
                 op.Run();
                 Assert.Equal("green", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
+                Assert.Null(editorDocument.Stylesheet.FindRule(new CssSelectorItem("p")));
 
                 editorDocument.Stylesheet.OperationManager.Undo(1);
                 Assert.Equal("blue", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void AValueSetIntoAStackRowsRuleChangesThatRuleWhateverTheSelectedSelector()
-        {
-            string folder = Directory.CreateTempSubdirectory("formatting").FullName;
-            try
-            {
-                XmlElement note;
-                LocalFormattingViewModel pane = Pane(OpenTopic(folder, out note));
-                CssRulesetItem rule = pane.ComputedStylesheet.GetInheritanceStack(note, false).Select(x => x.Ruleset).Single(x => x != null && x.SelectorString == "p.note");
-                ExpandedStylesheet editorDocument = new ExpandedStylesheet();
-                editorDocument.Load(new Url(Path.Combine(folder, "styles.css")));
-
-                // Insert var() on the p.note row passes the pane's selected selector, p.
-                Operation op = editorDocument.Stylesheet.OperationManager.StartOperation("Set color");
-                op.AddChange(new SetPropertyCssEditorChange("", new CssSelectorItem("p"), "color", "var(--brand)", rule, rule.Declarations.Single()));
-                op.Run();
-                Assert.Equal("var(--brand)", editorDocument.Stylesheet.FindRule(new CssSelectorItem("p.note")).LookupNakedString("color"));
-                Assert.Null(editorDocument.Stylesheet.FindRule(new CssSelectorItem("p")));
             }
             finally
             {
