@@ -343,6 +343,7 @@ namespace TELTATRO.CatapultWpfKit
     {
       if (e.Key == Key.Return && !propertyComboBox.IsDropDownOpen)
       {
+        WpfIntegration.UpdateFocusedSource();  // the value editors write on LostFocus, and Enter moves no focus
         TryToAdd();
         e.Handled = true;
       }

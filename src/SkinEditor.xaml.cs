@@ -329,8 +329,8 @@ namespace TELTATRO.CatapultWpfKit
                 }
 
                 // An operation is recorded only when none is running as the value changes (read
-                // before the send's await, which outlasts an undo or redo), so a value change
-                // that happens inside a running operation does not start a nested one.
+                // before the send), so a value change that happens inside a running operation
+                // does not start a nested one.
                 bool isInOperation = this.Editor.OperationManager.RunningOperation is not null;
 
                 // Only this node's ruleset generator is sent, children included, rather than the

@@ -146,6 +146,7 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				if (popup.IsOpen)
 				{
+					WpfIntegration.UpdateFocusedSource();  // The popup's editor writes its value on LostFocus, and Enter moves no focus
 					AcceptValueFromPopup();
 				}
 

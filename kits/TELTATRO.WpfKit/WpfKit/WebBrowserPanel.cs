@@ -79,11 +79,12 @@ namespace TELTATRO.WpfKit
             }
 
             /// <summary>
-            /// Runs the script in the page; the task ends with its result.
+            /// Runs the script in the page, at once on the control's own thread (so a caller that awaits it goes on before
+            /// it returns); the task ends with its result.
             /// </summary>
             public Task<object> EvaluateScriptAsync(string script)
             {
-                return _control.Dispatcher.InvokeAsync(() => Eval(script)).Task;
+                return _control.Dispatcher.CheckAccess() ? Task.FromResult(Eval(script)) : _control.Dispatcher.InvokeAsync(() => Eval(script)).Task;
             }
 
             /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -55,14 +56,27 @@ namespace TELTATRO.WpfKit
             DependencyObject element = (scope != null ? FocusManager.GetFocusedElement(FocusManager.GetFocusScope(scope)) : Keyboard.FocusedElement) as DependencyObject;
             for (; element != null; element = (element is Visual ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element))
             {
+                List<DependencyProperty> properties = new List<DependencyProperty>();
                 LocalValueEnumerator values = element.GetLocalValueEnumerator();
                 while (values.MoveNext())
                 {
-                    BindingExpression binding = BindingOperations.GetBindingExpression(element, values.Current.Property);
+                    properties.Add(values.Current.Property);
+                }
+                // a binding that a template set (a TextBox's Text in a DataTemplate) is no local value: the element's own properties are asked too
+                foreach (FieldInfo field in element.GetType().GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy))
+                {
+                    if (field.GetValue(null) is DependencyProperty property && !properties.Contains(property))
+                    {
+                        properties.Add(property);
+                    }
+                }
+                foreach (DependencyProperty property in properties)
+                {
+                    BindingExpression binding = BindingOperations.GetBindingExpression(element, property);
                     UpdateSourceTrigger trigger = binding?.ParentBinding.UpdateSourceTrigger ?? UpdateSourceTrigger.Explicit;
                     if (trigger == UpdateSourceTrigger.Default)
                     {
-                        trigger = (values.Current.Property.GetMetadata(element) as FrameworkPropertyMetadata)?.DefaultUpdateSourceTrigger ?? UpdateSourceTrigger.PropertyChanged;
+                        trigger = (property.GetMetadata(element) as FrameworkPropertyMetadata)?.DefaultUpdateSourceTrigger ?? UpdateSourceTrigger.PropertyChanged;
                     }
                     if (trigger == UpdateSourceTrigger.LostFocus)
                     {
