@@ -1540,7 +1540,8 @@ namespace TELTATRO.CatapultWpfKit
 			object sender,
 			KeyboardFocusChangedEventArgs e)
 		{
-			if (e.NewFocus == _insertVariableButton)
+			// Focus leaving WPF for another window (NewFocus null) keeps the edit; the ElementHost's Leave ends it through LostFocus
+			if (e.NewFocus == _insertVariableButton || e.NewFocus == null)
 				return;
 
 			var button = e.NewFocus as Button;
