@@ -135,7 +135,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			_viewModel.PropertyEditorWidth = rightColumnArea.ActualWidth;
 
-			var sel = Editor.Registry.GetString("Selector", null);
+			var sel = Editor.Registry.GetString("Selector", _viewModel.SelectedSelector);
 			_isLoaded = true;
 			var s = _viewModel.SelectedMedium;
 

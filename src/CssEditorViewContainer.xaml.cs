@@ -299,6 +299,7 @@ namespace TELTATRO.CatapultWpfKit
                 if (s != null)
                     newSelectorString = s;
                 medium = "";
+                _viewModel.SelectionType = prevSelectionType;
             }
 
             string comment = null;
@@ -328,7 +329,7 @@ namespace TELTATRO.CatapultWpfKit
 
             if (!comment.IsNullOrWhiteSpace())
             {
-                var chc = new SetPropertyCssEditorChange(_viewModel.SelectedMedium, sel, "Comment", comment, null, null);
+                var chc = new SetPropertyCssEditorChange(medium, sel, "Comment", comment, null, null);
                 op.AddChange(chc);
             }
 
@@ -387,6 +388,7 @@ namespace TELTATRO.CatapultWpfKit
                 bool? isOk = dlg.ShowDialog();
                 if (isOk == false)
                 {
+                    _viewModel.SelectionType = prevSelectionType;
                     cc.Aborted = true;
                     return true;
                 }
@@ -437,8 +439,8 @@ namespace TELTATRO.CatapultWpfKit
                 CommandRouter.TryInvoke(CssEditor, this, new FileSaveCommand(), null);
             }
 
-            // Restored only on the success path; the aborted branch above returns with
-            // StylesheetRule still set.
+            // Restored here on the success path; the aborted branch above restores it before it
+            // returns.
             _viewModel.SelectionType = prevSelectionType;
 
             return true;
@@ -487,6 +489,7 @@ namespace TELTATRO.CatapultWpfKit
             bool? isOk = dlg.ShowDialog();
             if (isOk == false)
             {
+                _viewModel.SelectionType = prevSelectionType;
                 cc.Aborted = true;
                 return true;
             }
@@ -754,12 +757,13 @@ namespace TELTATRO.CatapultWpfKit
                 var reg2 = CatapultCssFile.GetFileRegistry(project.Project, _viewModel.Stylesheet.SourceUrl);
                 reg2.Set("SelectedMedium", _viewModel.SelectedMedium);
                 // The reverse of the mapping in LoadSettings: the first empty medium name is
-                // written as "(default)", directly in the view model's list, before the list is
+                // written as "(default)" in a copy of the view model's list, and the copy is
                 // stored.
-                int idx = _viewModel.SelectedMediums.IndexOf(string.Empty);
+                var mediums = _viewModel.SelectedMediums;
+                int idx = mediums.IndexOf(string.Empty);
                 if (idx >= 0)
-                    _viewModel.SelectedMediums[idx] = "(default)";
-                reg2.SetList("SelectedMediums", _viewModel.SelectedMediums);
+                    mediums[idx] = "(default)";
+                reg2.SetList("SelectedMediums", mediums);
             }
 
             reg.Set("PropertyFilter", _viewModel.PropertyFilter.ToString());

@@ -154,12 +154,12 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			get
 			{
-				if (ViewModel != null)
+				if (ViewModel != null && mStylesheetUrl == null)
 				{
 					return ViewModel.Stylesheet.SourceUrl.ToFileSystemPath();
 				}
 
-				if (mEditor != null)
+				if (mEditor != null && mStylesheetUrl == null)
 				{
 					return mEditor.ViewModel.Stylesheet.SourceUrl.ToFileSystemPath();
 				}
@@ -179,12 +179,12 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			get
 			{
-				if (ViewModel != null)
+				if (ViewModel != null && mStylesheetName == null)
 				{
 					return ViewModel.Stylesheet.SourceUrl.GetFileNameAndExtension();
 				}
 
-				if (mEditor != null)
+				if (mEditor != null && mStylesheetName == null)
 				{
 					return mEditor.ViewModel.Stylesheet.SourceUrl.GetFileNameAndExtension();
 				}
@@ -400,7 +400,7 @@ namespace TELTATRO.CatapultWpfKit
 				MediaString = string.Empty;
 			}
 
-			_okButton.IsEnabled = true;
+			_okButton.IsEnabled = !MediaString.IsNullOrWhiteSpace();
 
 			this.medium.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(RadioChanged);
 			this.mediaQuery.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(RadioChanged);

@@ -320,13 +320,13 @@ namespace TELTATRO.CatapultWpfKit
                 // Html Element
                 if (selector.PrimarySelector.Name.IsNullOrWhiteSpace() == false)
                 {
-                    // The match ignores case, but SelectedItem is then set to the parsed spelling,
-                    // so "DIV" matches the list yet may select nothing if the list holds "div".
+                    // The match ignores case, and SelectedItem is then set to the list's spelling,
+                    // so "DIV" selects the list's "div".
                     if (Editor.HtmlElements.Contains(selector.PrimarySelector.Name, StringComparer.OrdinalIgnoreCase))
                     {
                         if (updateFields == true)
                         {
-                            htmlElementCombo.SelectedItem = selector.PrimarySelector.Name;
+                            htmlElementCombo.SelectedItem = Editor.HtmlElements.First(x => string.Equals(x, selector.PrimarySelector.Name, StringComparison.OrdinalIgnoreCase));
                         }
                     }
                     else
@@ -347,7 +347,7 @@ namespace TELTATRO.CatapultWpfKit
                     }
                 }
                 // Identifier (ID)
-                else if (selector.PrimarySelector.PrimaryId.IsNullOrWhiteSpace() == false)
+                if (selector.PrimarySelector.PrimaryId.IsNullOrWhiteSpace() == false)
                 {
                     if (updateFields == true)
                     {
