@@ -73,6 +73,9 @@ namespace TELTATRO.CatapultWpfKit {
                 var gatheredRenames = MetaTagsPaneView.GatherRenamedTags();
                 var gatheredRenamesForEnums = MetaTagsPaneView.GatherRenamedTagEnumValues();
                 savedSuccessfully = SaveTo(CurrentUrl);
+                if (!savedSuccessfully) {
+                    return false;
+                }
                 MetaTagsPaneView.FixOriginalValues();
 
                 if (gatheredRenames.Count > 0) {
