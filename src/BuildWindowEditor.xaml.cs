@@ -602,7 +602,7 @@ namespace TELTATRO.CatapultWpfKit
                         return true;
                     }
 
-                    foreach (Url gen_file in outputFile.Files)
+                    foreach (Url gen_file in outputFile?.Files ?? Enumerable.Empty<Url>())
                     {
                         if (gen_file.Extension == "fm" || gen_file.Extension == "book")
                         {
@@ -819,7 +819,8 @@ namespace TELTATRO.CatapultWpfKit
                                 continue;
                             }
 
-                            foreach (Url gen_file in outputFile.Files)
+                            bool locked = false;
+                            foreach (Url gen_file in outputFile?.Files ?? Enumerable.Empty<Url>())
                             {
                                 if (gen_file.Extension == "fm" || gen_file.Extension == "book")
                                 {
@@ -828,8 +829,14 @@ namespace TELTATRO.CatapultWpfKit
                                     {
                                         UA.Format(S.Get(57, "One or more previously generated files are currently open in Adobe FrameMaker.\n\nClose them and try again."));
                                         UA.ConfirmOK();
+                                        locked = true;
+                                        break;
                                     }
                                 }
+                            }
+                            if (locked)
+                            {
+                                continue;
                             }
                         }
                         if (!mController.IsBuildRunning(selection.ProjectPath, target.TargetPath))
