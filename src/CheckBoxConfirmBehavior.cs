@@ -95,7 +95,9 @@ namespace TELTATRO.CatapultWpfKit
             }
             else
             {
+                _withinCheckedChanged = true;
                 checkBox.IsChecked = false;
+                _withinCheckedChanged = false;
             }
         }
 
@@ -114,7 +116,9 @@ namespace TELTATRO.CatapultWpfKit
             }
             else
             {
+                _withinCheckedChanged = true;
                 checkBox.IsChecked = true;
+                _withinCheckedChanged = false;
             }
         }
 
