@@ -482,6 +482,7 @@ namespace TELTATRO.CatapultWpfKit
 
                         if (this.ActiveProperty.Type == BrandingPropertyType.Font)
                         {
+                            _fontFamily = prop;
                             SetFontFamily();
                         }
 
