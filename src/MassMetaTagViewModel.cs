@@ -171,7 +171,6 @@ namespace TELTATRO.CatapultWpfKit
             }
             set
             {
-                _isExpandedEnum = value;
                 SetProperty( ref _isExpandedEnum, value, "IsExpandedEnum" );
             }
         }

@@ -455,7 +455,7 @@ namespace TELTATRO.CatapultWpfKit
 				Content = enumValue;
 			}
 
-			return true;
+			return noErrors;
 		}
 
 		/// <summary>

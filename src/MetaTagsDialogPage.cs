@@ -113,6 +113,11 @@ namespace TELTATRO.CatapultWpfKit
 				components.Dispose();
 			}
 
+			if (disposing)
+			{
+				_editor.OnSavingEvent -= editor_OnSavingEvent;
+			}
+
 			base.Dispose(disposing);
 		}
 

@@ -967,7 +967,7 @@ namespace TELTATRO.CatapultWpfKit {
                                     !this._url.Equals(Project.SourceUrl);
 
             if (this.DirectValuesMode) {
-                this.EvaluateVariables = false;
+                SetProperty(ref _evaluateVariables, false, nameof(EvaluateVariables));
             }
 
             if (this.SupportMeta) {
