@@ -142,7 +142,7 @@ namespace TELTATRO.CatapultWpfKit
                 }
             }
 
-            return true;
+            return saved;
         }
 
 

@@ -672,7 +672,7 @@ namespace TELTATRO.CatapultWpfKit
 			Operation op = StartOperation(cc.Command.OperationName);
 			op.Originator = OperationManager.Owner as IOperationOriginator;
 			op.AddChange(new UnlinkMicroContentsChange(pairs));
-			if (pairs.ContainsKey(ActiveContentNode))
+			if (ActiveContentNode != null && pairs.ContainsKey(ActiveContentNode))
 			{
 				op.Tag = true;
 			}
@@ -717,7 +717,7 @@ namespace TELTATRO.CatapultWpfKit
 
 					index = nodeIndex;
 				}
-				else if (index == nodeIndex - 1)
+				else if (index > nodeIndex)
 				{
 					index--;
 				}

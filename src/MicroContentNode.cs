@@ -332,7 +332,7 @@ namespace TELTATRO.CatapultWpfKit
                     var v = ovrs.Lookup(name);
 
                     if (v == null)
-                        v = GetRootVariableSource().LookupVariable(name);
+                        v = GetRootVariableSource()?.LookupVariable(name);
 
                     if (v != null)
                         return v.Definition;

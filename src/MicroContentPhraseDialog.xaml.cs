@@ -194,7 +194,7 @@ namespace TELTATRO.CatapultWpfKit
         {
             WindowHeight = Registry.GetInt(_heightKey, WindowMinHeight);
 
-            SelectedFile = Files != null && Files.Length == 1 ? Files[0] : null;
+            SelectedFile = Files != null && Files.Length == 1 ? Files[0] : Files?.FirstOrDefault(file => file.SourceUrl.ToString() == Registry.GetString(_lastFilesKey, null));
             // leave this here, because the files have to be loaded first (which happens inside the Files property)
         }
 

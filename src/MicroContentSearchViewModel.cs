@@ -73,7 +73,7 @@ namespace TELTATRO.CatapultWpfKit
 
             foreach (KeyValuePair<CatapultFile, Dictionary<string, MicroContentPhraseBaseModel>> pair in _all)
             {
-                if (pair.Value.ContainsKey(phrase))
+                if (pair.Value.TryGetValue(phrase, out var model) && model == phraseModel)
                 {
                     return pair.Key;
                 }
