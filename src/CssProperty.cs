@@ -1152,7 +1152,7 @@ namespace TELTATRO.CatapultWpfKit
                 }
                 if (splitExpression.Length < 2)
                 {
-                    _top = null;
+                    _top = splitExpression[0];
                     _right = null;
                 }
                 else

@@ -223,6 +223,8 @@ namespace TELTATRO.CatapultWpfKit
                 prop.StyleSheet = this.StyleSheet;
                 prop.CssPropertySet = this;
                 this.Add(prop);
+                if (value != null && setValue)
+                    prop.Value = value;
             }
         }
 

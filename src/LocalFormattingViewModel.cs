@@ -30,8 +30,8 @@ namespace TELTATRO.CatapultWpfKit
 		private CssStylesheet _stylesheet;
 		/// <summary>
 		/// Boxes the panel reflects. ComputeProperties and GetInheritanceStack read this field
-		/// directly instead of through the lazy LastBoxes getter, and GetInheritanceStack treats
-		/// null or empty as having no stack.
+		/// directly instead of through the lazy LastBoxes getter. GetInheritanceStack treats
+		/// null or empty as having no stack, ComputeProperties null (a cleared selection) as no boxes.
 		/// </summary>
 		private
 		List<IBox> _lastBoxes;
@@ -415,7 +415,7 @@ namespace TELTATRO.CatapultWpfKit
 			// color appears once. Only declarations from each box's local style count, not
 			// inherited rules.
 			Dictionary<string, string> propDict = new Dictionary<string, string>();
-			foreach (IBox box in _lastBoxes)
+			foreach (IBox box in _lastBoxes ?? new List<IBox>())
 			{
 				CssStyle localStyle = box.GetStyle().GetLocalStyle();
 				foreach (CssDeclarationItem declaration in localStyle.Declarations)

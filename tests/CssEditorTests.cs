@@ -213,6 +213,9 @@ namespace TELTATRO.Tests
             set.UpdateProperties();
             Assert.Same(margin, set.GetProperty("margin", null));
             Assert.Equal("2px", margin.Value);
+
+            // a single value is the top side, which the edit of another side keeps (that write reaches the editor's type)
+            Assert.Equal("2px", ((CssCompositeLengthProperty)margin).Top);
         }
 
         [Fact]

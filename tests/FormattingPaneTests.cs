@@ -112,6 +112,10 @@ namespace TELTATRO.Tests
                 LocalFormattingViewModel pane = new LocalFormattingViewModel { ComputedStylesheet = view.CurrentLayout.Stylesheet };
                 pane.LastBoxes = view.BoxSelection.BlockBoxes;
                 Assert.Empty(pane.InheritanceStack);
+
+                // the selection cleared
+                pane.LastBoxes = null;
+                Assert.Null(pane.InheritanceStack);
             }
             finally
             {
