@@ -73,7 +73,7 @@ namespace TELTATRO.CatapultWpfKit
                     properySetEditorControl.SetScrollPosition(ViewModel.ScrollPosition);
             }
 
-            if (this.WebBrowser != null)
+            if (this.WebBrowser != null && ViewModel != null)
                 this.WebBrowser.DocumentStream = ViewModel.CssEditor.GetStylePreviewMemoryStream(this.ViewModel.SelectedSelector, true, this.PropertySet.Medium);
         }
 
@@ -95,7 +95,8 @@ namespace TELTATRO.CatapultWpfKit
         {
             var vm = this.DataContext as CssPropertySet;
 
-            ViewModel.SelectionType = CssEditorSelectionType.Content;
+            if (ViewModel != null)
+                ViewModel.SelectionType = CssEditorSelectionType.Content;
 
             if (vm != null)
             {
@@ -120,7 +121,7 @@ namespace TELTATRO.CatapultWpfKit
                 RowDefinition controlRow = mainGrid.RowDefinitions[1];
                 RowDefinition previewRow = mainGrid.RowDefinitions[3];
 
-                if (controlRow.Height.Value != newTopRowHeight)
+                if (controlRow.ActualHeight != newTopRowHeight)
                 {
                     // The pixel request becomes star ratios of the space the two rows share: with
                     // 300 and 200 actual pixels and a request of 350, the total is 500 and the

@@ -229,6 +229,8 @@ namespace TELTATRO.CatapultWpfKit
 		protected override void Delete()
 		{
 			Editor editor = ViewModel.AcquireEditor(PropertySet.SourceUrl);
+			if (editor == null)
+				return;
 			Operation operation = editor.StartOperation(new EditDeleteCommand().OperationName);
 			operation.FullReload = false;
 			foreach (CssProperty item in PropertiesView.SelectedItems)
@@ -489,6 +491,7 @@ namespace TELTATRO.CatapultWpfKit
 					
 					if (dialog.ShowDialog() == false || dialog.VariableName == null)
 					{
+						ViewModel.SelectionType = selectionType;
 						cc.Aborted = true;
 						return true;
 					}

@@ -553,7 +553,7 @@ namespace TELTATRO.CatapultWpfKit
 			if (prop != null)
 			{
 				string value = prop.Value;
-				EditFormatDialog dialog = new EditFormatDialog
+				using EditFormatDialog dialog = new EditFormatDialog
 				{
 					XmlFormat = value
 				};

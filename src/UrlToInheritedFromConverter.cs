@@ -21,7 +21,7 @@ namespace TELTATRO.CatapultWpfKit {
                 return null;
             }
             var fileTypes = list.Select(x => UrlToFileTypeConverter.Convert(x) as string);
-            return S.Get(238, "Value is taken from " + String.Join(", ", fileTypes));
+            return String.Format(S.Get(238, "Value is taken from {0}"), String.Join(", ", fileTypes));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {

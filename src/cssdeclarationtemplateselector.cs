@@ -62,7 +62,7 @@ namespace TELTATRO.CatapultWpfKit
             }
             else if (propVar.PropertyType == "font-dropdown")
             {
-                return CssBorderTemplate;
+                return CssFontTemplate;
             }
             else if (propVar.PropertyType == "font")
             {

@@ -370,7 +370,11 @@ namespace TELTATRO.CatapultWpfKit
                         if (group != null)
                         {
                             container = matchPane.PropertyEditor.CategoriesTreeView.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
-                            targetPane.SetCategoryExpandedState(group.Name, container.IsExpanded);
+                            // No container yet (the rows not made): the category keeps its state.
+                            if (container != null)
+                            {
+                                targetPane.SetCategoryExpandedState(group.Name, container.IsExpanded);
+                            }
                         }
                     }
 
