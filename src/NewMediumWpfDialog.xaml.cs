@@ -365,7 +365,7 @@ namespace TELTATRO.CatapultWpfKit
 				_okButton.IsEnabled = true;
 				this.mediaQuery.IsChecked = true;
 
-				var fontSizeType = "";
+				var fontSizeType = Registry.GetString("Unit", "em");
 				
 				if (UsesRulerUnits)
 				{
