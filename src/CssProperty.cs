@@ -938,7 +938,7 @@ namespace TELTATRO.CatapultWpfKit
         {
             StringBuilder stringBuilder = new StringBuilder();
             string value = _value == null ? string.Empty : _value.ToLower().Trim();
-            if (_value != null && (value == "inherit" || value == "initial"))
+            if (_value != null && (value == "inherit" || value == "initial") && !(HasColor || HasPositionX || HasPositionY || HasSize || HasRepeat || HasOrigin || HasClip || HasAttachment || HasImage))
             {
                 stringBuilder.Append(value);
                 return stringBuilder.ToString().Trim();
