@@ -33,6 +33,9 @@ namespace TELTATRO.CatapultWpfKit
             get { return PropertySet?.ViewModel as CssEditorViewModel; }
         }
 
+        // The view model the panel listens to, so that unloading unhooks it even once the set is no longer bound.
+        private CssEditorViewModel _listenedViewModel;
+
         public AppKit.WebBrowser.IWebBrowser WebBrowser
         {
             get { return this.BrowserPanel?.WebBrowser; }
@@ -47,6 +50,10 @@ namespace TELTATRO.CatapultWpfKit
 
         private void CssPropertyEditorPanel_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (_listenedViewModel != null)
+                _listenedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            _listenedViewModel = null;
+
             // Disposal only runs when no CssPropertySet is bound; while one is bound, the browser
             // is left alive for reuse.
             if (this.DataContext is CssPropertySet) // Shared instance
@@ -63,6 +70,7 @@ namespace TELTATRO.CatapultWpfKit
                 // duplicate subscriptions.
                 ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 ViewModel.PropertyChanged += ViewModel_PropertyChanged;
+                _listenedViewModel = ViewModel;
 
                 // A zero height or offset means nothing has been saved yet, so the XAML layout is
                 // kept.
