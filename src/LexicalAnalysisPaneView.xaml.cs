@@ -124,24 +124,28 @@ namespace TELTATRO.CatapultWpfKit
 			this.cbSentenceLength.IsChecked = Registry.SharedTorbeTra.GetBool("LexicalAnalysis/SentenceLength", false);
 
 			if(cbCompareIn.SelectedIndex == -1) {
-				Url compareUrl = new Url(cbCompareIn.Text);
+				string comparePath = Registry.SharedTorbeTra.GetString("LexicalAnalysis/CompareInPath", "");
+				Url compareUrl = new Url(comparePath);
 
 				if(!compareUrl.IsFolderPath) {
 					this.cbCompareIn.SelectedIndex = 0;
 				} else {
 					this.cbCompareIn.IsEditable = true;
 					this.cbCompareIn.IsReadOnly = true;
+					this.cbCompareIn.Text = comparePath;
 				}
 			}
 
 			if(cbAnalyzeIn.SelectedIndex == -1) {
-				Url analyzeUrl = new Url(cbAnalyzeIn.Text);
+				string analyzePath = Registry.SharedTorbeTra.GetString("LexicalAnalysis/AnalyzeInPath", "");
+				Url analyzeUrl = new Url(analyzePath);
 
 				if(!analyzeUrl.IsFolderPath) {
 					this.cbAnalyzeIn.SelectedIndex = 0;
 				} else {
 					this.cbAnalyzeIn.IsEditable = true;
 					this.cbAnalyzeIn.IsReadOnly = true;
+					this.cbAnalyzeIn.Text = analyzePath;
 				}
 			}
 
@@ -152,6 +156,8 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			Registry.SharedTorbeTra.Set("LexicalAnalysis/AnalyzeIn", this.cbAnalyzeIn.SelectedIndex);
 			Registry.SharedTorbeTra.Set("LexicalAnalysis/CompareIn", this.cbCompareIn.SelectedIndex);
+			Registry.SharedTorbeTra.Set("LexicalAnalysis/AnalyzeInPath", this.cbAnalyzeIn.Text);
+			Registry.SharedTorbeTra.Set("LexicalAnalysis/CompareInPath", this.cbCompareIn.Text);
 			Registry.SharedTorbeTra.Set("LexicalAnalysis/Lexemes", this.cbLexemes.IsChecked.GetValueOrDefault());
 			Registry.SharedTorbeTra.Set("LexicalAnalysis/Punctuation", this.cbPunctuation.IsChecked.GetValueOrDefault());
 			Registry.SharedTorbeTra.Set("LexicalAnalysis/Reading", this.cbReadingStats.IsChecked.GetValueOrDefault(true));
