@@ -461,7 +461,7 @@ namespace TELTATRO.CatapultWpfKit
 			DirectValuesMode = directValues;
 
 			if (DirectValuesMode)
-				EvaluateVariables = false;
+				SetProperty(ref _evaluateVariables, false, nameof(EvaluateVariables));
 
 			var isSingleMeta = metaUI.Count <= 2;
 
@@ -576,7 +576,7 @@ namespace TELTATRO.CatapultWpfKit
 
 					DirectValuesMode = _target == null && !startWithPrimaryTarget;
 					if (DirectValuesMode)
-						EvaluateVariables = false;
+						SetProperty(ref _evaluateVariables, false, nameof(EvaluateVariables));
 
 					var isSingleMeta = xml2Normalized.Count + (normalized != null ? 1 : 0) <= 2;
 
