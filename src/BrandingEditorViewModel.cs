@@ -417,7 +417,7 @@ namespace TELTATRO.CatapultWpfKit
 
         private void AddPropertyToCollection(string propName, string value, BrandingPropertyCollection coll)
         {
-            BrandingProperty prop = null;
+            BrandingProperty prop;
             BrandingProperty branding = this.BrandingDictionary.Lookup(this.CurrentTemplate, propName);
             if (branding != null)
             {

@@ -79,7 +79,7 @@ namespace TELTATRO.CatapultWpfKit
             }
             if (originalSource == null)
             {
-                return; ;
+                return;
             }
             // Process the click only if the source was a cell
             if (originalSource is DataGridCell)
@@ -503,7 +503,7 @@ namespace TELTATRO.CatapultWpfKit
             BuildDefinition def = mGrid.SelectedItem as BuildDefinition;
 
             // Rebuild should be disabled if auto-syncing is true
-            bool autoSync = false;
+            bool autoSync;
             IAutoSyncController autoSyncCtrl = RootEditor as IAutoSyncController;
             if (autoSyncCtrl != null)
             {
@@ -1066,7 +1066,7 @@ namespace TELTATRO.CatapultWpfKit
             }
             foreach (DataGridColumn col in mGrid.Columns) 
             {
-                DataGridColumnSettings settings = null;
+                DataGridColumnSettings settings;
                 if (mFactorySettings.TryGetValue(col, out settings)) 
                 {
                     col.DisplayIndex = settings.Index;

@@ -84,7 +84,6 @@ namespace TELTATRO.CatapultWpfKit
 
         private void This_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            var key = e.Key;
         }
 
         private void InitializePropertyControl()

@@ -391,7 +391,7 @@ namespace TELTATRO.CatapultWpfKit
 		/// </summary>
 		public void SetFileType()
 		{
-			bool content = false;
+			bool content;
 
 			if(Branding.Name == Brand.FeaturePresetsGentics || Branding.Name == Brand.None) {
 				content = Application.Shared.PrimaryEditor.FileArchive != null;
@@ -568,7 +568,7 @@ namespace TELTATRO.CatapultWpfKit
 		/// <returns></returns>
 		private UrlList CollectFilesCustomFolder(Url customFolder)
 		{
-			UrlList files = null;
+			UrlList files;
 
 			if(_serviceProvider != null) {
 				files = _serviceProvider.CollectSearchFiles(_fileSearchPatterns, new Url(customFolder), FileTreeOperation.Everything, HiddenAttributeOperation.None);
