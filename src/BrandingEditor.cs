@@ -139,9 +139,9 @@ namespace TELTATRO.CatapultWpfKit
 
         private void MakeUrlsRelative()
         {
-            var cssItemUlrList = BrandingEditorHelper.CollectImageDeclarations(Stylesheet);
+            var cssItemUrlList = BrandingEditorHelper.CollectImageDeclarations(Stylesheet);
 
-            foreach (var item in cssItemUlrList)
+            foreach (var item in cssItemUrlList)
             {
                 var valueExpressionItem = item.Key.Expression as CssValueExpressionItem;
 

@@ -54,14 +54,14 @@ namespace TELTATRO.CatapultWpfKit
         }
       }
 
-      bool OpenAs = url.OpenAs == CatapultMicroContentFile.Extension;
-      bool NotOpenAsOrOpenAs = String.IsNullOrEmpty(url.OpenAs) && url.HasExtensionIn(CatapultMicroContentFile.ExtensionList);
+      bool openAsMicroContent = url.OpenAs == CatapultMicroContentFile.Extension;
+      bool openByMicroContentExtension = String.IsNullOrEmpty(url.OpenAs) && url.HasExtensionIn(CatapultMicroContentFile.ExtensionList);
 
       switch (true)
       {
         // Reached also when DebugNewEditors skipped the stylesheet branch. This case needs an
         // explicit micro-content OpenAs, or an empty OpenAs with a listed extension.
-        case true when OpenAs || NotOpenAsOrOpenAs:
+        case true when openAsMicroContent || openByMicroContentExtension:
           return new MicroContentEditor();
       }
       return null;

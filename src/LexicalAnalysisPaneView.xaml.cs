@@ -40,7 +40,7 @@ namespace TELTATRO.CatapultWpfKit
 			InitializeComponent();
 			InitializeStrings();
 
-			this.qhbComparision.HelpSystemCSHID = "Text_Analysis_Comparison";
+			this.qhbComparison.HelpSystemCSHID = "Text_Analysis_Comparison";
 			this.HelpSystemCSHID = "Text_Analysis_Window_Pane";
 
 			this.grdResults.LayoutUpdated += GrdResults_LayoutUpdated;
@@ -203,7 +203,7 @@ namespace TELTATRO.CatapultWpfKit
 			this.tbInsignificant.Text = S.Get(126, "Results are not statistically significant");
 			this.lblNone.Content = S.Get(127, "(none)");
 			this.tbCompare.Text = S.Get(128, "Comparison:");
-			this.qhbComparision.HelpText = S.Get(138, "When the selected analysis option is part of the group being compared (e.g., whole project, documents in same folder), results are not included for those files. Results are included only for the other documents being compared. Click the Help icon for more information.");
+			this.qhbComparison.HelpText = S.Get(138, "When the selected analysis option is part of the group being compared (e.g., whole project, documents in same folder), results are not included for those files. Results are included only for the other documents being compared. Click the Help icon for more information.");
 		}
 
 		#endregion Utils

@@ -483,12 +483,12 @@ namespace TELTATRO.CatapultWpfKit
 
         #region Callbacks
         // Horizontal Mode
-        private static void TreeWindowHorizontalModeWidthChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+        private static void TreeWindowHorizontalModeWidthChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             // The static callback recovers the instance from the sender and stores the value
             // rounded to two decimals; other DependencyObject types are ignored. The sibling
             // callbacks below follow the same pattern with their own keys.
-            SkinEditor instance = dependecyObject as SkinEditor;
+            SkinEditor instance = dependencyObject as SkinEditor;
             if (instance != null)
             {
                 instance.Editor.Registry.Set("TreeWindowHorizontalModeWidth", Math.Round((double)e.NewValue, decimalsInEditorSizes));
@@ -496,36 +496,36 @@ namespace TELTATRO.CatapultWpfKit
         }
 
         // Vertical Mode
-        private static void TreeWindowVerticalModeWidthChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+        private static void TreeWindowVerticalModeWidthChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            SkinEditor instance = dependecyObject as SkinEditor;
+            SkinEditor instance = dependencyObject as SkinEditor;
             if (instance != null)
             {
                 instance.Editor.Registry.Set("TreeWindowVerticalModeWidth", Math.Round((double)e.NewValue, decimalsInEditorSizes));
             }
         }
 
-        private static void StylesWindowHeightChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+        private static void StylesWindowHeightChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            SkinEditor instance = dependecyObject as SkinEditor;
+            SkinEditor instance = dependencyObject as SkinEditor;
             if (instance != null)
             {
                 instance.Editor.Registry.Set("StylesWindowHeight", Math.Round((double)e.NewValue, decimalsInEditorSizes));
             }
         }
 
-        private static void StylesWindowWidthChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+        private static void StylesWindowWidthChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            SkinEditor instance = dependecyObject as SkinEditor;
+            SkinEditor instance = dependencyObject as SkinEditor;
             if (instance != null)
             {
                 instance.Editor.Registry.Set("StylesWindowWidth", Math.Round((double)e.NewValue, decimalsInEditorSizes));
             }
         }
 
-        private static void TreeDockOrientationChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+        private static void TreeDockOrientationChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            SkinEditor instance = dependecyObject as SkinEditor;
+            SkinEditor instance = dependencyObject as SkinEditor;
             if (instance != null)
             {
                 // The orientation is stored as text through GetLiteral and read back with
