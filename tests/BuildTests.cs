@@ -11,7 +11,7 @@ namespace TELTATRO.Tests
 {
     public class BuildTests
     {
-        // The UI thread's context as the controller sees it: what the builds post runs when Pump runs it.
+        // The UI thread's context as the controller sees it: what the builds post runs when PumpUntil runs it.
         private class QueueContext : SynchronizationContext
         {
             private readonly BlockingCollection<Action> _posted = new BlockingCollection<Action>();
