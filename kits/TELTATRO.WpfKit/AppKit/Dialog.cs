@@ -275,7 +275,7 @@ namespace TELTATRO.AppKit
             if (control != null)
             {
                 Form form = control.IsHandleCreated ? control.FindForm() : null;
-                return form ?? (IWin32Window)Form.ActiveForm;
+                return form ?? Form.ActiveForm;
             }
             return owner ?? Form.ActiveForm;
         }

@@ -140,7 +140,7 @@ namespace TELTATRO.AppKit
         }
     }
 
-    /// <summary>The editor of table stylesheets (kept in a TableStyles folder).</summary>
+    /// <summary>Also the editor of table stylesheets (kept in a TableStyles folder), as XmlTableStyleEditor.</summary>
     public partial class PropertiesEditor : Editor
     {
     }

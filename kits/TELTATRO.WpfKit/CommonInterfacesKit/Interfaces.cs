@@ -26,12 +26,9 @@ namespace TELTATRO.CommonInterfacesKit
     /// </summary>
     public interface IProjectClosedEventSink
     {
-        void OnProjectClosed(Editor e);
+        void OnProjectClosed(Editor editor);
     }
 
-    /// <summary>
-    /// Copies files an editor refers to into the project.
-    /// </summary>
     /// <summary>
     /// Offers the stylesheets of the documents; the text analysis is handed one and calls nothing on it.
     /// </summary>
@@ -39,6 +36,9 @@ namespace TELTATRO.CommonInterfacesKit
     {
     }
 
+    /// <summary>
+    /// Copies files an editor refers to into the project.
+    /// </summary>
     public interface ICopyController
     {
     }

@@ -57,8 +57,7 @@ namespace TELTATRO.WpfKit
         {
             get
             {
-                DependencyObject source;
-                return _source.TryGetTarget(out source);
+                return _source.TryGetTarget(out _);
             }
         }
 

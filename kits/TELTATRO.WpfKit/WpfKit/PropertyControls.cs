@@ -130,7 +130,7 @@ namespace TELTATRO.WpfKit
             _combo = new ComboBox { IsEditable = true, ItemsSource = choices.ToList() };
             BindToValue(_combo, ComboBox.TextProperty, this, "Value");
             BindToValue(_combo, ComboBox.IsDropDownOpenProperty, this, "IsDropDownOpen");
-            SetContent(_combo, withButton ? OnButtonClick : (Action)null);
+            SetContent(_combo, withButton ? OnButtonClick : null);
         }
 
         public ComboBox Combo

@@ -98,7 +98,7 @@ namespace TELTATRO.WpfKit
                 return container;
             }
             Editor primary = application.PrimaryMdiEditor;
-            return primary != null ? primary.FindActiveEditor() : (IResponder)application;
+            return primary != null ? primary.FindActiveEditor() : application;
         }
 
         public virtual IResponder GetFirstResponder()

@@ -95,8 +95,7 @@ namespace TELTATRO.WpfKit
             IntPtr handle = source != null ? source.Handle : IntPtr.Zero;
             if (handle == IntPtr.Zero)
             {
-                System.Windows.Forms.Form active = System.Windows.Forms.Form.ActiveForm;
-                return active;
+                return System.Windows.Forms.Form.ActiveForm;
             }
             return new Win32Window(handle);
         }
