@@ -17,7 +17,7 @@ namespace TELTATRO.CatapultWpfKit
 			var conditionsList = new StringList((string)value, ',');
 			var conditionTagProvider = Application.Shared.PrimaryEditor.ServiceProvider as IConditionTagProvider;
 			var image = GraphicsHelper.GetIndicatorImageCheckered(conditionsList, conditionTagProvider);
-			var imageBrush = new ImageBrush(Application.Shared.WpfIntegrationController.ConvertBitmapToBitmapSource(image as Bitmap) as BitmapSource);
+			var imageBrush = new ImageBrush(Application.Shared.WpfIntegrationController.ConvertBitmapToBitmapSource(image));
 			imageBrush.TileMode = TileMode.Tile;
 			imageBrush.ViewportUnits = BrushMappingMode.Absolute;
 			imageBrush.Viewport = new System.Windows.Rect(0, 0, imageBrush.ImageSource.Width, imageBrush.ImageSource.Height);

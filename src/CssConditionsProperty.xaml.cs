@@ -28,7 +28,6 @@ namespace TELTATRO.CatapultWpfKit
 				if (cssProperty != null)
 				{
 					var orgValue = cssProperty.InheritedValue;
-					var dialog = new SelectConditionTagsDialog();
 
 					var tagProvider = TELTATRO.AppKit.Application.Shared.PrimaryEditor.ServiceProvider as IConditionTagProvider;
 					if (tagProvider != null)

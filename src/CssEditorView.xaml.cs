@@ -330,8 +330,6 @@ namespace TELTATRO.CatapultWpfKit
 
 			if (e.RightButton == MouseButtonState.Pressed)
 			{
-				var source = e.OriginalSource;
-
 				var item = VisualUpwardSearch(e.OriginalSource as DependencyObject);
 
 				if (item != null)
@@ -547,7 +545,6 @@ namespace TELTATRO.CatapultWpfKit
 
 		void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
-			var key = e.Key;
 		}
 
 		void rightColumnArea_SizeChanged(object sender, SizeChangedEventArgs e)

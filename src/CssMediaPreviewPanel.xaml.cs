@@ -32,7 +32,7 @@ namespace TELTATRO.CatapultWpfKit
 
         private double GetScrollViewerHeight()
         {
-            var host = _host.Host as WpfKit.ScrollableWindowsFormsHost;
+            var host = _host.Host;
             if (host != null && host.ScrollViewer != null)
             {
                 return host.ScrollViewer.ViewportHeight;

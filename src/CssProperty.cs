@@ -187,7 +187,7 @@ namespace TELTATRO.CatapultWpfKit
             {
                 if (_description == null && Name != null)
                 {
-                    CssPropertyInfo info = null;
+                    CssPropertyInfo info;
                     if (CssSchemaWrapper.Shared.TryGetValue(Name, out info))
                     {
                         _description = info.Description;
@@ -203,7 +203,7 @@ namespace TELTATRO.CatapultWpfKit
             {
                 if (_syntax == null && Name != null)
                 {
-                    CssPropertyInfo info = null;
+                    CssPropertyInfo info;
                     if (CssSchemaWrapper.Shared.TryGetValue(Name, out info))
                     {
                         _syntax = info.Syntax;
@@ -510,7 +510,7 @@ namespace TELTATRO.CatapultWpfKit
 
         public static string GetType(string propertyName)
         {
-            CssPropertyInfo info = null;
+            CssPropertyInfo info;
             if (CssSchemaWrapper.Shared.TryGetValue(propertyName, out info))
             {
                 return info.CssType;

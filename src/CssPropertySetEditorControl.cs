@@ -374,7 +374,7 @@ namespace TELTATRO.CatapultWpfKit
 				// Another medium is now selected, so this panel asks to drop its own selection.
 				if (CssMedium.KeyEquals(ViewModel.SelectedMedium, PropertySet.Medium) == false)
 				{
-					this.SelectProperty((string)null, activateControl: false, category: ViewModel.ActivePropertyCategory);
+					this.SelectProperty(null, activateControl: false, category: ViewModel.ActivePropertyCategory);
 				}
 				return;
 			}
@@ -399,7 +399,6 @@ namespace TELTATRO.CatapultWpfKit
 
 		private void CategoriesView_KeyDown(object sender, KeyEventArgs e)
 		{
-			var selItem = CategoriesView.SelectedItem;
 			var group = CategoriesView.SelectedItem as CssPropertyGroup;
 
 			// Return toggles a group's expansion; on a property row it does nothing.

@@ -122,7 +122,7 @@ namespace TELTATRO.CatapultWpfKit
         /// </summary>
         public void InitiateUpdate()
         {
-            bool enabled = false;
+            bool enabled;
             bool styleInspectorVisible = true;
             bool currentDocumentSupportsStyle = false;
 
@@ -411,7 +411,7 @@ namespace TELTATRO.CatapultWpfKit
 
             // The dialog is built without a box view and receives the current view only through
             // Run. ClassOrID holds the attribute name the dialog will set.
-            using (CreateStyleDialog dialog = new CreateStyleDialog((BoxView)null))
+            using (CreateStyleDialog dialog = new CreateStyleDialog(null))
             {
                 dialog.HideCssEditor = true;
                 if (cc.Command is FormatCreateStyleClassCommand)
@@ -475,10 +475,10 @@ namespace TELTATRO.CatapultWpfKit
                     return false;
                 }
 
-                bool result = CommandRouter.TryInvoke((IResponder)e, this, cc.Command);
+                bool result = CommandRouter.TryInvoke(e, this, cc.Command);
                 if(result && e is CssEditor)
                 {
-                    CommandRouter.TryInvoke((IResponder)e, this, new FileSaveCommand());
+                    CommandRouter.TryInvoke(e, this, new FileSaveCommand());
                 }
 
                 if(e is CssEditor)
@@ -508,7 +508,7 @@ namespace TELTATRO.CatapultWpfKit
                 Editor e = _viewModel.FindEditor(_viewModel.ActiveUrl);
                 if(e != null)
                 {
-                    bool result = CommandRouter.TryInvoke((IResponder)e, this, cc.Command);
+                    bool result = CommandRouter.TryInvoke(e, this, cc.Command);
                     if (e is CssEditor)
                     {
                         _viewModel.SaveEditor(e);

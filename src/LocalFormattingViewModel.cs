@@ -144,7 +144,7 @@ namespace TELTATRO.CatapultWpfKit
 					// Both this view model and the master set are notified, then the set rebuilds
 					// its properties and column widths for the new grouping.
 					this.OnPropertyChanged("GroupProperties");
-					((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("GroupProperties");
+					MasterPropertySet.OnPropertyChanged("GroupProperties");
 					MasterPropertySet.UpdateProperties();
 					MasterPropertySet.SetPanelColumnWidths();
 				}
@@ -299,7 +299,7 @@ namespace TELTATRO.CatapultWpfKit
 					// refreshes and IsPropertyActive is consulted.
 					SetActiveProperties();
 					MasterPropertySet.UpdateProperties();
-					((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("CanAddNewProperty");
+					MasterPropertySet.OnPropertyChanged("CanAddNewProperty");
 				}
 			}
 		}
@@ -349,10 +349,10 @@ namespace TELTATRO.CatapultWpfKit
 					// them is notified.
 					if (MasterPropertySet != null)
 					{
-						((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("SelectedProperty");
-						((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("SelectedPropertyName");
-						((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("SelectedPropertyDescription");
-						((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("SelectedPropertySyntax");
+						MasterPropertySet.OnPropertyChanged("SelectedProperty");
+						MasterPropertySet.OnPropertyChanged("SelectedPropertyName");
+						MasterPropertySet.OnPropertyChanged("SelectedPropertyDescription");
+						MasterPropertySet.OnPropertyChanged("SelectedPropertySyntax");
 					}
 				}
 			}
@@ -656,7 +656,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			//  Okay, we've changed an application value!
 			ActiveUrl = GetUrlFrom(ruleset, node);
-			Editor cssEditor = this.FindEditor(_activeUrl);
+			this.FindEditor(_activeUrl);
 
 			// Only CSS and branding editors take the file path. Every other editor, including
 			// null, edits the document through the box view and then recomputes the computed
@@ -884,7 +884,7 @@ namespace TELTATRO.CatapultWpfKit
 			_needsActivePropertiesReset = (selector == null) || (this.PropertyFilter != CssPropertyFilter.All);
 
 			CalculateAvailableProperties();
-			((ViewModelCollection<CssProperty>)MasterPropertySet).OnPropertyChanged("AvailableProperties");
+			MasterPropertySet.OnPropertyChanged("AvailableProperties");
 		}
 
 		protected override void AddPropertyToStructures(string propertyName, string value, string medium, Editor e)

@@ -921,7 +921,7 @@ namespace TELTATRO.CatapultWpfKit
 				}
 				else
 				{
-					relativeUrl = stylesheetUrl.ToRelative(((StyleEditorViewModel) ViewModel).Editor.ProjectRootUrl);
+					relativeUrl = stylesheetUrl.ToRelative(ViewModel.Editor.ProjectRootUrl);
 				}
 
 				StylesheetUrls[relativeUrl.ToString()] = stylesheetUrl;

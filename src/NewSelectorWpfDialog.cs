@@ -453,7 +453,7 @@ namespace TELTATRO.CatapultWpfKit
             // Raised before SelectorString is written, so the TextChanged handler on the selector
             // box does not parse the composed text back into the fields.
             _selectorStringChanging = true;
-            string newSelector = string.Empty;
+            string newSelector;
 
             // Tag Name
             string tagName = string.Empty;

@@ -32,7 +32,7 @@ namespace TELTATRO.CatapultWpfKit
 			bool enabled = element == null ? !(value is bool) || (bool)value : element.IsEnabled;
 			if (element != null)
 				element.Opacity = enabled ? 1.0 : 0.5;
-			return targetType == typeof(bool) ? (object)enabled : (enabled ? 1.0 : 0.5);
+			return targetType == typeof(bool) ? enabled : (enabled ? 1.0 : 0.5);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -296,7 +296,6 @@ namespace TELTATRO.CatapultWpfKit
 					element.ContextMenu.Items.Add(commentCommand);
 				}
 
-				BoxView cbv = BoxView.CurrentBoxView;
 				FormatCreateStyleClassCommand formatCreateStyleClassCommand = new FormatCreateStyleClassCommand();
 
 
@@ -410,7 +409,7 @@ namespace TELTATRO.CatapultWpfKit
 			}
 			
 
-			XmlNode srcNode = ((ITextApiBox)box).SourceElement;
+			XmlNode srcNode = box.SourceElement;
 			using (CreateStyleDialog dlg = new CreateStyleDialog(null))
 			{
 				if (cc.Command is FormatCreateStyleClassCommand)
@@ -441,7 +440,7 @@ namespace TELTATRO.CatapultWpfKit
 
 					Operation op = cbv.StartOperation(S.Get(213, "Set Class"), true);
 					op.SelectionAfterDo = cbv.GenericSelection;
-					TELTATRO.XmlTextKit.TextChange change = (TELTATRO.XmlTextKit.TextChange)cbv.ChangeTracker.AddReplaceNodeAttributesChange(op, cbv.TrackChanges, srcNode, newNode, false);
+					TELTATRO.XmlTextKit.TextChange change = cbv.ChangeTracker.AddReplaceNodeAttributesChange(op, cbv.TrackChanges, srcNode, newNode, false);
 					change.ResetStylesheets = false; // style sheet removal always slow - rebuild it once at the end
 					op.Run();
 				}
@@ -498,7 +497,6 @@ namespace TELTATRO.CatapultWpfKit
 
 					var varReferenceName = "var(" + dialog.VariableName + ")";
 
-					string selector = ViewModel.SelectedSelectorItem;
 					ViewModel.SaveValue(ViewModel.SelectedProperty,
 								varReferenceName,
 								ViewModel.SelectedSelector,

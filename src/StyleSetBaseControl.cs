@@ -390,7 +390,6 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				dialog.CloseDialog(DialogResult.Cancel);
 				dialog.Dispose();
-				dialog = null;
 			}
 		}
 
@@ -651,12 +650,12 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected void ColorControl_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return && sender is ColorProperty colorProperty && ((FrameworkElement)colorProperty).DataContext is CssProperty cssProperty)
+			if (e.Key == Key.Return && sender is ColorProperty colorProperty && colorProperty.DataContext is CssProperty cssProperty)
 			{
 				cssProperty.Value = colorProperty.Value;
-				((UIElement)colorProperty).Focusable = false;
-				((UIElement)colorProperty).Focusable = true;
-				((UIElement)colorProperty).Focus();
+				colorProperty.Focusable = false;
+				colorProperty.Focusable = true;
+				colorProperty.Focus();
 			}
 		}
 
@@ -675,7 +674,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected void Property_GotKeyboardFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
 		{
-			if (sender is System.Windows.Controls.TextBox { DataContext: CssProperty dataContext } textBox)
+			if (sender is System.Windows.Controls.TextBox { DataContext: CssProperty dataContext })
 			{
 				dataContext.IsActive = true;
 			}
@@ -683,7 +682,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected void Property_LostKeyboardFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
 		{
-			if (sender is System.Windows.Controls.TextBox { DataContext: CssProperty dataContext } textBox)
+			if (sender is System.Windows.Controls.TextBox { DataContext: CssProperty dataContext })
 			{
 				dataContext.IsActive = false;
 			}

@@ -111,7 +111,7 @@ a[href^=""http""]:hover::after { content: ""\2192"" }
         {
             object result = kind == "selector" ? CssReader.TryParseSelector(text)
                 : kind == "rule" ? CssReader.TryParseRule(text)
-                : (object)CssReader.TryParseMedia(text);
+                : CssReader.TryParseMedia(text);
             Assert.Null(result);
         }
 

@@ -28,8 +28,7 @@ namespace TELTATRO.CssKit
             set
             {
                 _mediaString = CssMediaQueryParser.StripMediaKeyword(value);
-                string error;
-                MediaQueryList = CssMediaQueryParser.Parse(_mediaString, out error) ?? new List<CssMediaQuery>();
+                MediaQueryList = CssMediaQueryParser.Parse(_mediaString, out _) ?? new List<CssMediaQuery>();
             }
         }
 

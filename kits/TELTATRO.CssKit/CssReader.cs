@@ -67,8 +67,7 @@ namespace TELTATRO.CssKit
         /// <summary>A medium or media query list, e.g. "print" or "only screen and (max-width: 48em)" ("@media" may lead); null if it is not valid.</summary>
         public static CssMedia TryParseMedia(string oldMediaString)
         {
-            string error;
-            if (oldMediaString == null || CssMediaQueryParser.Parse(oldMediaString, out error) == null)
+            if (oldMediaString == null || CssMediaQueryParser.Parse(oldMediaString, out _) == null)
             {
                 return null;
             }
@@ -169,8 +168,7 @@ namespace TELTATRO.CssKit
                 if (brace >= 0 && _text[brace] == '{')
                 {
                     string prelude = StripComments(_text.Substring(_pos, brace - _pos), null).Trim();
-                    string error;
-                    if (CssMediaQueryParser.Parse(prelude, out error) == null && _strict)
+                    if (CssMediaQueryParser.Parse(prelude, out _) == null && _strict)
                     {
                         return false;
                     }
