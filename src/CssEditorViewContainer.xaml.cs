@@ -267,10 +267,10 @@ namespace TELTATRO.CatapultWpfKit
 
                 // Prefills the dialog with the selected selector, or with its parent when the
                 // selected one is blank.
-                string selctorString = _viewModel.SelectedSelector;
-                if (selctorString.IsNullOrWhiteSpace())
-                    selctorString = _viewModel.SelectedSelectorParent;
-                dlg.SelectorString = selctorString;
+                string selectorString = _viewModel.SelectedSelector;
+                if (selectorString.IsNullOrWhiteSpace())
+                    selectorString = _viewModel.SelectedSelectorParent;
+                dlg.SelectorString = selectorString;
 
                 CssEditorNode node = _viewModel.SelectedTagTreeNode;
                 if (node != null)

@@ -77,8 +77,8 @@ namespace TELTATRO.CatapultWpfKit
                 if (ViewModel.PropertyEditorHeight != 0)
                     this.SetRowHeights(ViewModel.PropertyEditorHeight);
 
-                if (ViewModel.ScrollPosition != 0 && properySetEditorControl != null)
-                    properySetEditorControl.SetScrollPosition(ViewModel.ScrollPosition);
+                if (ViewModel.ScrollPosition != 0 && propertySetEditorControl != null)
+                    propertySetEditorControl.SetScrollPosition(ViewModel.ScrollPosition);
             }
 
             if (this.WebBrowser != null && ViewModel != null)
@@ -139,17 +139,17 @@ namespace TELTATRO.CatapultWpfKit
                     if (newTopRowHeight > totalHeight)
                         newTopRowHeight = totalHeight;
 
-                    double previewHeigth = totalHeight - newTopRowHeight;
+                    double previewHeight = totalHeight - newTopRowHeight;
 
                     System.Windows.GridLengthConverter glc = new System.Windows.GridLengthConverter();
                     double newPartRatio = newTopRowHeight / totalHeight;
-                    double previewPartRatio = previewHeigth / totalHeight;
+                    double previewPartRatio = previewHeight / totalHeight;
 
                     string newTopHeight = newPartRatio.ToString() + "*";
-                    string newPreviewHeigth = previewPartRatio.ToString() + "*";
+                    string newPreviewHeight = previewPartRatio.ToString() + "*";
 
                     controlRow.Height = (GridLength)glc.ConvertFromString(newTopHeight);
-                    previewRow.Height = (GridLength)glc.ConvertFromString(newPreviewHeigth);
+                    previewRow.Height = (GridLength)glc.ConvertFromString(newPreviewHeight);
                 }
             }
         }
@@ -212,12 +212,12 @@ namespace TELTATRO.CatapultWpfKit
 
         private void controlGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (this.ViewModel != null && this.properySetEditorControl != null)
+            if (this.ViewModel != null && this.propertySetEditorControl != null)
             {
                 // Writing the editor's height raises PropertyEditorHeight, which calls
                 // SetRowHeights again. That call leaves the rows alone when the height already
                 // matches.
-                this.ViewModel.PropertyEditorHeight = this.properySetEditorControl.ActualHeight;
+                this.ViewModel.PropertyEditorHeight = this.propertySetEditorControl.ActualHeight;
             }
         }
     }

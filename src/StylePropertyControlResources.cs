@@ -10,7 +10,7 @@ using System.Windows.Markup;
 
 namespace TELTATRO.CatapultWpfKit
 {
-	public static class StyleProperyEditorResourceKeys
+	public static class StylePropertyEditorResourceKeys
 	{
 		public const string BrushDropDownDataTemplateKey = "ValueEditorDataTemplate";
 		public const string CssConditionDropDownDataTemplateKey = "CssConditionDataTemplate";
@@ -47,7 +47,7 @@ namespace TELTATRO.CatapultWpfKit
 	}
 
 	/// <summary>Bound to the StylePropertyControl: the value editor takes the control's width (automatic until it is laid out).</summary>
-	public class StyleProperyControlWidthConverter : MarkupExtension, IValueConverter
+	public class StylePropertyControlWidthConverter : MarkupExtension, IValueConverter
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
