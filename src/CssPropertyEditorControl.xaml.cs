@@ -284,7 +284,6 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				dialog.CloseDialog(System.Windows.Forms.DialogResult.Cancel);
 				dialog.Dispose();
-				dialog = null;
 			}
 		}
 
