@@ -469,21 +469,21 @@ namespace TELTATRO.CatapultWpfKit
 
             if (_viewModel != null)
             {
-                Editor e = _viewModel.FindEditor(_viewModel.ActiveUrl);
-                if (null == e)
+                Editor editor = _viewModel.FindEditor(_viewModel.ActiveUrl);
+                if (null == editor)
                 {
                     return false;
                 }
 
-                bool result = CommandRouter.TryInvoke(e, this, cc.Command);
-                if(result && e is CssEditor)
+                bool result = CommandRouter.TryInvoke(editor, this, cc.Command);
+                if(result && editor is CssEditor)
                 {
-                    CommandRouter.TryInvoke(e, this, new FileSaveCommand());
+                    CommandRouter.TryInvoke(editor, this, new FileSaveCommand());
                 }
 
-                if(e is CssEditor)
+                if(editor is CssEditor)
                 {
-                    _viewModel.SaveEditor(e);
+                    _viewModel.SaveEditor(editor);
                 }
 
                 return result;
@@ -505,13 +505,13 @@ namespace TELTATRO.CatapultWpfKit
 
             if(_viewModel != null)
             {
-                Editor e = _viewModel.FindEditor(_viewModel.ActiveUrl);
-                if(e != null)
+                Editor editor = _viewModel.FindEditor(_viewModel.ActiveUrl);
+                if(editor != null)
                 {
-                    bool result = CommandRouter.TryInvoke(e, this, cc.Command);
-                    if (e is CssEditor)
+                    bool result = CommandRouter.TryInvoke(editor, this, cc.Command);
+                    if (editor is CssEditor)
                     {
-                        _viewModel.SaveEditor(e);
+                        _viewModel.SaveEditor(editor);
                     }
 
                     return result;

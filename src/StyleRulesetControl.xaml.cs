@@ -278,7 +278,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected override bool BuildContextMenu(FrameworkElement element)
 		{
-			bool flag = base.BuildContextMenu(element);
+			bool result = base.BuildContextMenu(element);
 			if (element.ContextMenu == null)
 			{
 				return false;
@@ -303,7 +303,7 @@ namespace TELTATRO.CatapultWpfKit
 				element.ContextMenu.Items.Add(formatCreateStyleClassCommand);
 				
 			}
-			return flag;
+			return result;
 		}
 
 		public override bool OnCommand(CommandContext cc)
@@ -333,12 +333,12 @@ namespace TELTATRO.CatapultWpfKit
 				Editor editor = ViewModel.AcquireEditor(Ruleset.SourceUrl);
 				if (editor != null)
 				{
-					bool flag = CommandRouter.TryInvoke(editor, this, cc.Command, null);
+					bool result = CommandRouter.TryInvoke(editor, this, cc.Command, null);
 					if (editor is CssEditor)
 					{
 						ViewModel.SaveEditor(editor);
 					}
-					return flag;
+					return result;
 				}
 			}
 
@@ -358,12 +358,12 @@ namespace TELTATRO.CatapultWpfKit
 				Editor editor = ViewModel.AcquireEditor(Ruleset.SourceUrl);
 				if (editor != null)
 				{
-					bool flag = CommandRouter.TryInvoke(editor, this, cc.Command, null);
+					bool result = CommandRouter.TryInvoke(editor, this, cc.Command, null);
 					if (editor is CssEditor)
 					{
 						ViewModel.SaveEditor(editor);
 					}
-					return flag;
+					return result;
 				}
 			}
 

@@ -10,11 +10,11 @@ namespace TELTATRO.CatapultWpfKit {
     public class UrlToInheritedFromConverter : IValueConverter {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             if (value is Maybe<List<IUrl>>) {
-                var maybe1 = (Maybe<List<IUrl>>)value;
-                if (!maybe1.IsDefined) {
+                var maybeUrls = (Maybe<List<IUrl>>)value;
+                if (!maybeUrls.IsDefined) {
                     return S.Get(239, "Files take their values from different places");
                 }
-                value = maybe1.Value;
+                value = maybeUrls.Value;
             }
             var list = value as List<IUrl>;
             if (list == null || list.Count == 0) {
