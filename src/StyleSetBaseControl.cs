@@ -52,7 +52,7 @@ namespace TELTATRO.CatapultWpfKit
 				if (_fontFamilyItemEditor == null)
 				{
 					PropertiesControl propertiesControl = new PropertiesControl();
-					FontFamilyItem.Parent = (Control)(object)propertiesControl;
+					FontFamilyItem.Parent = propertiesControl;
 					FontFamilyItem.Name = "font-family";
 					FontFamilyItem.Text = "font-family";
 					FontFamilyItem.AllowEdit = true;
@@ -396,11 +396,11 @@ namespace TELTATRO.CatapultWpfKit
 		protected void DialogEndEdit(Dialog dialog, CssProperty prop)
 		{
 			string text = null;
-			if (dialog is EditFormatDialog && dialog is EditFormatDialog editFormatDialog)
+			if (dialog is EditFormatDialog editFormatDialog)
 			{
 				text = editFormatDialog.XmlFormat;
 			}
-			if (dialog is EditAutoNumberFormatDialog && dialog is EditAutoNumberFormatDialog editAutoNumberFormatDialog)
+			if (dialog is EditAutoNumberFormatDialog editAutoNumberFormatDialog)
 			{
 				text = editAutoNumberFormatDialog.XmlFormat;
 			}
