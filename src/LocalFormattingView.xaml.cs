@@ -122,7 +122,7 @@ namespace TELTATRO.CatapultWpfKit
         /// </summary>
         public void InitiateUpdate()
         {
-            bool enabled = false;
+            bool enabled;
             bool styleInspectorVisible = true;
             bool currentDocumentSupportsStyle = false;
 
@@ -411,7 +411,7 @@ namespace TELTATRO.CatapultWpfKit
 
             // The dialog is built without a box view and receives the current view only through
             // Run. ClassOrID holds the attribute name the dialog will set.
-            using (CreateStyleDialog dialog = new CreateStyleDialog((BoxView)null))
+            using (CreateStyleDialog dialog = new CreateStyleDialog(null))
             {
                 dialog.HideCssEditor = true;
                 if (cc.Command is FormatCreateStyleClassCommand)
@@ -469,21 +469,21 @@ namespace TELTATRO.CatapultWpfKit
 
             if (_viewModel != null)
             {
-                Editor e = _viewModel.FindEditor(_viewModel.ActiveUrl);
-                if (null == e)
+                Editor editor = _viewModel.FindEditor(_viewModel.ActiveUrl);
+                if (null == editor)
                 {
                     return false;
                 }
 
-                bool result = CommandRouter.TryInvoke((IResponder)e, this, cc.Command);
-                if(result && e is CssEditor)
+                bool result = CommandRouter.TryInvoke(editor, this, cc.Command);
+                if(result && editor is CssEditor)
                 {
-                    CommandRouter.TryInvoke((IResponder)e, this, new FileSaveCommand());
+                    CommandRouter.TryInvoke(editor, this, new FileSaveCommand());
                 }
 
-                if(e is CssEditor)
+                if(editor is CssEditor)
                 {
-                    _viewModel.SaveEditor(e);
+                    _viewModel.SaveEditor(editor);
                 }
 
                 return result;
@@ -505,13 +505,13 @@ namespace TELTATRO.CatapultWpfKit
 
             if(_viewModel != null)
             {
-                Editor e = _viewModel.FindEditor(_viewModel.ActiveUrl);
-                if(e != null)
+                Editor editor = _viewModel.FindEditor(_viewModel.ActiveUrl);
+                if(editor != null)
                 {
-                    bool result = CommandRouter.TryInvoke((IResponder)e, this, cc.Command);
-                    if (e is CssEditor)
+                    bool result = CommandRouter.TryInvoke(editor, this, cc.Command);
+                    if (editor is CssEditor)
                     {
-                        _viewModel.SaveEditor(e);
+                        _viewModel.SaveEditor(editor);
                     }
 
                     return result;

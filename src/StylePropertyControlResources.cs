@@ -10,7 +10,7 @@ using System.Windows.Markup;
 
 namespace TELTATRO.CatapultWpfKit
 {
-	public static class StyleProperyEditorResourceKeys
+	public static class StylePropertyEditorResourceKeys
 	{
 		public const string BrushDropDownDataTemplateKey = "ValueEditorDataTemplate";
 		public const string CssConditionDropDownDataTemplateKey = "CssConditionDataTemplate";
@@ -32,7 +32,7 @@ namespace TELTATRO.CatapultWpfKit
 			bool enabled = element == null ? !(value is bool) || (bool)value : element.IsEnabled;
 			if (element != null)
 				element.Opacity = enabled ? 1.0 : 0.5;
-			return targetType == typeof(bool) ? (object)enabled : (enabled ? 1.0 : 0.5);
+			return targetType == typeof(bool) ? enabled : (enabled ? 1.0 : 0.5);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -47,7 +47,7 @@ namespace TELTATRO.CatapultWpfKit
 	}
 
 	/// <summary>Bound to the StylePropertyControl: the value editor takes the control's width (automatic until it is laid out).</summary>
-	public class StyleProperyControlWidthConverter : MarkupExtension, IValueConverter
+	public class StylePropertyControlWidthConverter : MarkupExtension, IValueConverter
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{

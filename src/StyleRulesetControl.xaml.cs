@@ -278,7 +278,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		protected override bool BuildContextMenu(FrameworkElement element)
 		{
-			bool flag = base.BuildContextMenu(element);
+			bool result = base.BuildContextMenu(element);
 			if (element.ContextMenu == null)
 			{
 				return false;
@@ -296,7 +296,6 @@ namespace TELTATRO.CatapultWpfKit
 					element.ContextMenu.Items.Add(commentCommand);
 				}
 
-				BoxView cbv = BoxView.CurrentBoxView;
 				FormatCreateStyleClassCommand formatCreateStyleClassCommand = new FormatCreateStyleClassCommand();
 
 
@@ -304,7 +303,7 @@ namespace TELTATRO.CatapultWpfKit
 				element.ContextMenu.Items.Add(formatCreateStyleClassCommand);
 				
 			}
-			return flag;
+			return result;
 		}
 
 		public override bool OnCommand(CommandContext cc)
@@ -334,12 +333,12 @@ namespace TELTATRO.CatapultWpfKit
 				Editor editor = ViewModel.AcquireEditor(Ruleset.SourceUrl);
 				if (editor != null)
 				{
-					bool flag = CommandRouter.TryInvoke(editor, this, cc.Command, null);
+					bool result = CommandRouter.TryInvoke(editor, this, cc.Command, null);
 					if (editor is CssEditor)
 					{
 						ViewModel.SaveEditor(editor);
 					}
-					return flag;
+					return result;
 				}
 			}
 
@@ -359,12 +358,12 @@ namespace TELTATRO.CatapultWpfKit
 				Editor editor = ViewModel.AcquireEditor(Ruleset.SourceUrl);
 				if (editor != null)
 				{
-					bool flag = CommandRouter.TryInvoke(editor, this, cc.Command, null);
+					bool result = CommandRouter.TryInvoke(editor, this, cc.Command, null);
 					if (editor is CssEditor)
 					{
 						ViewModel.SaveEditor(editor);
 					}
-					return flag;
+					return result;
 				}
 			}
 
@@ -410,7 +409,7 @@ namespace TELTATRO.CatapultWpfKit
 			}
 			
 
-			XmlNode srcNode = ((ITextApiBox)box).SourceElement;
+			XmlNode srcNode = box.SourceElement;
 			using (CreateStyleDialog dlg = new CreateStyleDialog(null))
 			{
 				if (cc.Command is FormatCreateStyleClassCommand)
@@ -441,7 +440,7 @@ namespace TELTATRO.CatapultWpfKit
 
 					Operation op = cbv.StartOperation(S.Get(213, "Set Class"), true);
 					op.SelectionAfterDo = cbv.GenericSelection;
-					TELTATRO.XmlTextKit.TextChange change = (TELTATRO.XmlTextKit.TextChange)cbv.ChangeTracker.AddReplaceNodeAttributesChange(op, cbv.TrackChanges, srcNode, newNode, false);
+					TELTATRO.XmlTextKit.TextChange change = cbv.ChangeTracker.AddReplaceNodeAttributesChange(op, cbv.TrackChanges, srcNode, newNode, false);
 					change.ResetStylesheets = false; // style sheet removal always slow - rebuild it once at the end
 					op.Run();
 				}
@@ -498,7 +497,6 @@ namespace TELTATRO.CatapultWpfKit
 
 					var varReferenceName = "var(" + dialog.VariableName + ")";
 
-					string selector = ViewModel.SelectedSelectorItem;
 					ViewModel.SaveValue(ViewModel.SelectedProperty,
 								varReferenceName,
 								ViewModel.SelectedSelector,
