@@ -134,9 +134,9 @@ namespace TELTATRO.CatapultWpfKit {
             // 
             // _wpfHost
             // 
-            this._wpfHost.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this._wpfHost.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right;
             this._wpfHost.Location = new System.Drawing.Point(12, 12);
             this._wpfHost.Name = "_wpfHost";
             this._wpfHost.Size = new System.Drawing.Size(498, 355);

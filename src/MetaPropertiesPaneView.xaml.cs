@@ -654,8 +654,7 @@ namespace TELTATRO.CatapultWpfKit
 				doc = Project.Document.CloneNode(true) as XmlDocument;
 			else if (url.HasExtensionIn(CatapultPictureFile.ExtensionList) || url.HasExtensionIn(CatapultMultimediaFile.ExtensionList))
 			{
-				var isTarget = false;
-				doc = FilePropertyWrapper.GetFilePropertyDocument(url, out containerUrl, out isTarget);
+				doc = FilePropertyWrapper.GetFilePropertyDocument(url, out containerUrl, out _);
 			}
 			else
 			{
@@ -761,7 +760,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			using (var dlg = new SelectVariableDialog())
 			{
-				dlg.Project = RootEditor.GetCurrentProject() as CatapultProject;
+				dlg.Project = RootEditor.GetCurrentProject();
 				var tbox = cc.Argument as TextBox;
 				var result = dlg.Run(this);
 				tbox.Focus();

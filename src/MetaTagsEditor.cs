@@ -64,7 +64,7 @@ namespace TELTATRO.CatapultWpfKit {
 
                 var project = MainRootEditor?.GetCurrentProject() as ISynchronizeProject;
                 if (project != null) {
-                    var url = (CurrentOriginalUrl ?? CurrentUrl) as IUrl;
+                    var url = CurrentOriginalUrl ?? CurrentUrl;
                     if (project.IsMappedFile(url)) {
                         project.FileSyncProvider?.SaveBaseFile(url);
                     }

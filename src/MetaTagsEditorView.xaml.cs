@@ -314,7 +314,7 @@ namespace TELTATRO.CatapultWpfKit {
             }
 
             using (var dlg = new SelectVariableDialog()) {
-                dlg.Project = this.RootEditor.GetCurrentProject() as CatapultProject;
+                dlg.Project = this.RootEditor.GetCurrentProject();
                 
                 TextBox textBox = cc.Argument as TextBox;
                 DialogResult result = dlg.Run(this.Editor);

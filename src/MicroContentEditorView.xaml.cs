@@ -150,7 +150,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			get
 			{
-				return (CatapultProject)RootEditor.GetCurrentProject();
+				return RootEditor.GetCurrentProject();
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		public void Load(IUrl url)
 		{
-			var file = ((CatapultProject)RootEditor.GetCurrentProject()).LoadFile(url, false, true);
+			var file = RootEditor.GetCurrentProject().LoadFile(url, false, true);
 			_viewModel.Load(file.Document, url);
 
 			if (_viewModel.Nodes.Count > 0)
@@ -774,7 +774,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			node.TrySendResponseToDataModel();
 
-			var project = RootEditor.GetCurrentProject() as CatapultProject;
+			var project = RootEditor.GetCurrentProject();
 
 			var dialog = new PropertiesDialog();
 			dialog.PropertyBag = new LazyPropertyBag(_viewModel.ActiveContentNode);
@@ -787,7 +787,7 @@ namespace TELTATRO.CatapultWpfKit
 			dialog.AddPage(page);
 			dialog.HelpSystemCSHID = "Properties_Dialog_MicroContent";
 
-			var element = (_viewModel.MicroContentSet.AcquireXmlElement(node.MicroContent) as XmlElement).CloneNode(true) as XmlElement;
+			var element = _viewModel.MicroContentSet.AcquireXmlElement(node.MicroContent).CloneNode(true) as XmlElement;
 			metaTagsPage = new MetaPropertiesDialogPage(project, _viewModel.SourceUrl, element);
 			dialog.AddPage(metaTagsPage);
 
@@ -874,7 +874,7 @@ namespace TELTATRO.CatapultWpfKit
 			else //unlink micro contents linked to the given selProject or a certain micro content
 			{
 				string selProject = null;
-				MicroContentNode mc = null;
+				MicroContentNode mc;
 				var toUnlink = cc.Value as Tuple<IUrl, string, MicroContentNode>;
 
 				if (toUnlink != null && toUnlink.Item1 != null)
@@ -1046,7 +1046,7 @@ namespace TELTATRO.CatapultWpfKit
 			using (var varSel = new SelectVariableDialog())
 			{
 				varSel.ShowPrintRelatedVariables = false;
-				varSel.Project = RootEditor.GetCurrentProject() as CatapultProject;
+				varSel.Project = RootEditor.GetCurrentProject();
 				TextBox txt = FindChild<TextBox>(ContainerFromItemRecursive(_microContentTree.ItemContainerGenerator, _microContentTree.SelectedItem), "txtPhrase");
 
 				if (varSel.Run(Editor) == System.Windows.Forms.DialogResult.OK)
@@ -1156,7 +1156,6 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			if (cc.InUpdate)
 			{
-				var nodes = _viewModel?.Nodes;
 				var node = _viewModel?.GetMicroContentNode(cc) as MicroContentNode;
 				cc.Enabled = (_viewModel.IsNodesSorted == false)
 					&& (node != null)
@@ -1292,7 +1291,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		private string ShowMicroContentPhraseDialog(MicroContentPhraseDialog.DialogMode mode, string phrase)
 		{
-			var e = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject() as CatapultProject);
+			var e = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject());
 			e.Owner = System.Windows.Application.Current.MainWindow;
 			e.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 			e.MicroContentPhrase = phrase;
@@ -1484,7 +1483,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			using (MicroContentLinkDialog dialog = new())
 			{
-				dialog.Project = RootEditor.GetCurrentProject() as CatapultProject;
+				dialog.Project = RootEditor.GetCurrentProject();
 				dialog.Owner = System.Windows.Application.Current.MainWindow;
 				dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 				dialog.HyperlinkProvider = Editor.ServiceProvider as IHyperlinkProvider;
@@ -2416,7 +2415,6 @@ namespace TELTATRO.CatapultWpfKit
 				}
 				else
 				{
-					var parent = start.IParentNode as MicroContentNode;
 					altNodeId--;
 					if (altNodeId < -1)
 					{

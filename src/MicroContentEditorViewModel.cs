@@ -494,7 +494,7 @@ namespace TELTATRO.CatapultWpfKit
 			}
 			else if (op.OperationSelection != null)
 			{
-				SelectedPath = (Tuple<int, int>)op.OperationSelection;
+				SelectedPath = op.OperationSelection;
 			}
 			this.Sync();
 		}
@@ -503,7 +503,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			if (op.OperationSelection != null)
 			{
-				SelectedPath = (Tuple<int, int>)op.OperationSelection;
+				SelectedPath = op.OperationSelection;
 			}
 			this.Sync();
 		}
@@ -569,7 +569,7 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				return;
 			}
-			if (!(OperationManager is OperationManager operationManager))
+			if (!(OperationManager is OperationManager))
 			{
 				return;
 			}
@@ -985,7 +985,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		private void EditPhrase(MicroContentNode node, String phrase)
 		{
-			var operationManager = this.OperationManager as OperationManager;
+			var operationManager = this.OperationManager;
 			if (operationManager == null)
 			{
 				return;
@@ -1029,7 +1029,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		private void EditAlternativePhrase(MicroContentNode parent, MicroContentPhraseNode node, String phrase)
 		{
-			var operationManager = this.OperationManager as OperationManager;
+			var operationManager = this.OperationManager;
 			if (operationManager == null)
 			{
 				return;

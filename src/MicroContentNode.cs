@@ -461,7 +461,7 @@ namespace TELTATRO.CatapultWpfKit
 
         private IVariableSource GetRootVariableSource()
         {
-            return Application.Shared?.PrimaryEditor?.GetCurrentProject() as IVariableSource;
+            return Application.Shared?.PrimaryEditor?.GetCurrentProject();
         }
 
         private void Phrase_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -106,7 +106,7 @@ namespace TELTATRO.CatapultWpfKit
                     Stylesheets = node.Stylesheets,
                     OnlyLocalStylesheets = node.OnlyLocalStylesheets,
                 },
-                new ChangeTracker((XmlDocument)null),
+                new ChangeTracker(null),
                 EditorHelper.XmlDocumentLoader);
 
             return result.Document.OuterXml;

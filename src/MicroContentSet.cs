@@ -60,7 +60,7 @@ namespace TELTATRO.CatapultWpfKit
                     VariablesOverride = mc.VariablesOverride,
                     Stylesheets = mc.SetModel.Stylesheets,
                     OnlyLocalStylesheets = mc.SetModel.OnlyLocalStylesheets
-                }, new ChangeTracker((XmlDocument)null), EditorHelper.XmlDocumentLoader);
+                }, new ChangeTracker(null), EditorHelper.XmlDocumentLoader);
 
                 mc.LinkTo = null;
                 mc.Response = MicroContentHelper.DocumentToResponse(result.Document);
