@@ -36,8 +36,8 @@ namespace TELTATRO.CatapultWpfKit
 
         private bool _isSorting;
 
-        public SortMicroContentNodeChange(MicroContentNodeCollection mutableCollectiion, string[] unsortedOrder, bool isSorting) {
-            _collection = mutableCollectiion;
+        public SortMicroContentNodeChange(MicroContentNodeCollection mutableCollection, string[] unsortedOrder, bool isSorting) {
+            _collection = mutableCollection;
             _unsortedOrder = unsortedOrder;
             _isSorting = isSorting;
         }

@@ -1219,9 +1219,9 @@ namespace TELTATRO.CatapultWpfKit
 			return FindChild<TextBox>(ContainerFromItemRecursive(_microContentTree.ItemContainerGenerator, _microContentTree.SelectedItem), "txtPhrase");
 		}
 
-		static void EvaluateVariablesChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+		static void EvaluateVariablesChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
 		{
-			var host = dependecyObject as MicroContentEditorView;
+			var host = dependencyObject as MicroContentEditorView;
 			if (host != null)
 				host.Editor.Registry.Set("EvaluateVariables", (bool)e.NewValue);
 		}
@@ -1233,9 +1233,9 @@ namespace TELTATRO.CatapultWpfKit
 				host.Editor.Registry.Set("ShowConditions", (bool)e.NewValue);
 		}
 
-		private static void VerticalModeChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+		private static void VerticalModeChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
 		{
-			var host = dependecyObject as MicroContentEditorView;
+			var host = dependencyObject as MicroContentEditorView;
 			if (host != null)
 			{
 				bool isVertical = (bool)e.NewValue;
@@ -1291,15 +1291,15 @@ namespace TELTATRO.CatapultWpfKit
 
 		private string ShowMicroContentPhraseDialog(MicroContentPhraseDialog.DialogMode mode, string phrase)
 		{
-			var e = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject());
-			e.Owner = System.Windows.Application.Current.MainWindow;
-			e.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-			e.MicroContentPhrase = phrase;
-			e.ParentWindow = Editor;
-			if (e.ShowDialog() != true)
+			var dialog = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject());
+			dialog.Owner = System.Windows.Application.Current.MainWindow;
+			dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			dialog.MicroContentPhrase = phrase;
+			dialog.ParentWindow = Editor;
+			if (dialog.ShowDialog() != true)
 				return null;
 
-			return e.MicroContentPhrase;
+			return dialog.MicroContentPhrase;
 		}
 
 		private void InitializeStrings()
@@ -2092,10 +2092,10 @@ namespace TELTATRO.CatapultWpfKit
 
 						if (metaTagsDocumentToModify != null)
 						{
-							var replaced = FindReplaceXmlDocument.ReplaceAll(metaTagsDocumentToModify, fc, fileMetaTagsSelections, out var updatesMetaTagsDocument).Count(x => x.HasChanges);
+							var replaced = FindReplaceXmlDocument.ReplaceAll(metaTagsDocumentToModify, fc, fileMetaTagsSelections, out var updatedMetaTagsDocument).Count(x => x.HasChanges);
 							if (replaced > 0)
 							{
-								_viewModel.MetaTagsProps = updatesMetaTagsDocument.DocumentElement.InnerXml;
+								_viewModel.MetaTagsProps = updatedMetaTagsDocument.DocumentElement.InnerXml;
 								totalOccurrences += replaced;
 							}
 						}
@@ -2130,7 +2130,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			foreach (var pair in responseOccurrences)
 			{
-				var rsponseSelections = pair.Value;
+				var responseSelections = pair.Value;
 				var node = responsesToReplace[pair.Key];
 				if (string.IsNullOrWhiteSpace(node.LinkTo))
 				{
@@ -2143,7 +2143,7 @@ namespace TELTATRO.CatapultWpfKit
 							try
 							{
 								node.AssociatedResponseEditor.OperationManager = opManager;
-								totalOccurrences += findAndReplaceable.ReplaceAll(fc, rsponseSelections);
+								totalOccurrences += findAndReplaceable.ReplaceAll(fc, responseSelections);
 							}
 							finally
 							{
@@ -2159,7 +2159,7 @@ namespace TELTATRO.CatapultWpfKit
 						{
 							if (fc.Type == FindAndReplaceType.RegularExpression)
 							{
-								var list = FindReplaceXmlDocument.ReplaceAll(doc, fc, rsponseSelections, out var updatedDocument);
+								var list = FindReplaceXmlDocument.ReplaceAll(doc, fc, responseSelections, out var updatedDocument);
 								if (updatedDocument != null)
 								{
 									var replaced = list.Count(x => x.HasChanges);
@@ -2172,7 +2172,7 @@ namespace TELTATRO.CatapultWpfKit
 							}
 							else
 							{
-								var replaced = FindReplaceAllText.ReplaceAllInXml(fc, doc, rsponseSelections, null);
+								var replaced = FindReplaceAllText.ReplaceAllInXml(fc, doc, responseSelections, null);
 								if (replaced != 0)
 								{
 									node.UpdateTopic(doc);
@@ -2215,10 +2215,10 @@ namespace TELTATRO.CatapultWpfKit
 				var rootNode = SelectedRootNode;
 				if (string.IsNullOrWhiteSpace(rootNode?.LinkTo))
 				{
-					var findAndReplaceAble = rootNode.AssociatedResponseEditor?.GetFindAndReplaceable();
-					if (findAndReplaceAble != null)
+					var findAndReplaceable = rootNode.AssociatedResponseEditor?.GetFindAndReplaceable();
+					if (findAndReplaceable != null)
 					{
-						return findAndReplaceAble.Matches(fc, sel);
+						return findAndReplaceable.Matches(fc, sel);
 					}
 				}
 			}
@@ -2514,10 +2514,10 @@ namespace TELTATRO.CatapultWpfKit
 
 			if (root.AssociatedResponseEditor != null)
 			{
-				var findAndReplaceAble = root.AssociatedResponseEditor.GetFindAndReplaceable();
-				if (findAndReplaceAble != null)
+				var findAndReplaceable = root.AssociatedResponseEditor.GetFindAndReplaceable();
+				if (findAndReplaceable != null)
 				{
-					occurrences += findAndReplaceAble.FindAll(fc);
+					occurrences += findAndReplaceable.FindAll(fc);
 				}
 			}
 			else
@@ -2615,10 +2615,10 @@ namespace TELTATRO.CatapultWpfKit
 			else
 			{
 				initialNode = _viewModel.Nodes[_viewModel.Nodes.Count - 1];
-				var cc = initialNode as MicroContentNode;
-				if (cc.Alternatives.Count > 0)
+				var lastNode = initialNode as MicroContentNode;
+				if (lastNode.Alternatives.Count > 0)
 				{
-					initialNode = cc.Alternatives[cc.Alternatives.Count - 1];
+					initialNode = lastNode.Alternatives[lastNode.Alternatives.Count - 1];
 				}
 			}
 

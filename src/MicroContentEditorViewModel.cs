@@ -157,8 +157,8 @@ namespace TELTATRO.CatapultWpfKit
 			var microContentPhraseNode = node as MicroContentPhraseNode;
 			if (microContentPhraseNode != null)
 			{
-				var microContentNode2 = GetRootMicroContentNode(microContentPhraseNode);
-				return new Tuple<int, int>(Nodes.IndexOf(microContentNode2), microContentNode2.Alternatives.IndexOf(microContentPhraseNode));
+				var rootNode = GetRootMicroContentNode(microContentPhraseNode);
+				return new Tuple<int, int>(Nodes.IndexOf(rootNode), rootNode.Alternatives.IndexOf(microContentPhraseNode));
 			}
 			return new Tuple<int, int>(-1, -1);
 		}
@@ -573,15 +573,15 @@ namespace TELTATRO.CatapultWpfKit
 			{
 				return;
 			}
-			if (node is MicroContentNode nodeIAmAbout)
+			if (node is MicroContentNode microContentNode)
 			{
-				EditPhrase(nodeIAmAbout, phrase);
+				EditPhrase(microContentNode, phrase);
 				return;
 			}
-			if (node is MicroContentPhraseNode itsAlternative
+			if (node is MicroContentPhraseNode alternativeNode
 				&& node.IParentNode is MicroContentNode parentNode)
 			{
-				EditAlternativePhrase(parentNode, itsAlternative, phrase);
+				EditAlternativePhrase(parentNode, alternativeNode, phrase);
 			}
 		}
 
@@ -878,9 +878,8 @@ namespace TELTATRO.CatapultWpfKit
 
 			do
 			{
-				id = ++id;
-				var name = template;
-				index = GetModelPhraseIndex(string.Format(name, id));
+				id++;
+				index = GetModelPhraseIndex(string.Format(template, id));
 			} while (index != -1);
 
 			return string.Format(template, id);

@@ -183,10 +183,10 @@ namespace TELTATRO.CatapultWpfKit
 
         public void Reload(XmlDocument doc, IUrl url = null) {
             List<ToolStripItem> list = TextControl.BoxView.UserContextMenuItems;
-            var e = new BoxDocument(BoxDocument.Mode.Concept);
-            e.SourceUrl = url ?? TextControl.BoxDocument.SourceUrl;
-            e.Load(doc);
-            TextControl.LoadDocument(e, false);
+            var document = new BoxDocument(BoxDocument.Mode.Concept);
+            document.SourceUrl = url ?? TextControl.BoxDocument.SourceUrl;
+            document.Load(doc);
+            TextControl.LoadDocument(document, false);
             TextControl.BoxView.UserContextMenuItems.AddRange(list);
         }
 

@@ -56,15 +56,15 @@ namespace TELTATRO.CatapultWpfKit
                     control.TextControl.BoxDocument.ResolveUrl = url;
 
                     var items = control.TextControl.BoxView.UserContextMenuItems;
-                    var e = (MicroContentEditorView)_parentEditor.PaneView;
+                    var view = (MicroContentEditorView)_parentEditor.PaneView;
                     var item = new ToolStripMenuItem();
-                    new MicroContentUnlinkCommand().InitItem(e, item);
+                    new MicroContentUnlinkCommand().InitItem(view, item);
                     items.Add(item);
                     item = new ToolStripMenuItem();
-                    new MicroContentSelectNewLinkCommand().InitItem(e, item);
+                    new MicroContentSelectNewLinkCommand().InitItem(view, item);
                     items.Add(item);
                     item = new ToolStripMenuItem();
-                    new MicroContentOpenLinkCommand().InitItem(e, item);
+                    new MicroContentOpenLinkCommand().InitItem(view, item);
                     items.Add(item);
                 }
 

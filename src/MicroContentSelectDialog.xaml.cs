@@ -33,7 +33,7 @@ namespace TELTATRO.CatapultWpfKit
             }
 
             InitializeComponent();
-            this.Loaded += MicroContentUnlinkDialog_Loaded;
+            this.Loaded += MicroContentSelectDialog_Loaded;
         }
 
         public MicroContentSetNode[] Nodes
@@ -101,7 +101,7 @@ namespace TELTATRO.CatapultWpfKit
             get { return S.Get(193, @"The same phrase is linked from multiple micro content files. Please select the one you want to edit."); }
         }
 
-        private void MicroContentUnlinkDialog_Loaded(object sender, RoutedEventArgs e)
+        private void MicroContentSelectDialog_Loaded(object sender, RoutedEventArgs e)
         {
             _okButton.IsEnabled = ActiveContent != null;
             Activate();
