@@ -235,20 +235,20 @@ namespace TELTATRO.CatapultWpfKit
             if( ContentType != MetaTagContentType.List && ContentType != MetaTagContentType.FileList )
                 return;
 
-            var noTrues = true;
+            var allUndefined = true;
             var list = new List<string>();
             foreach( var item in EnumValues )
             {
                 if( item.IsChecked.IsDefined )
                 {
-                    noTrues = false;
+                    allUndefined = false;
                     if( Maybe.IsTrue( item.IsChecked ) )
                     {
                         list.Add( item.Name );
                     }
                 }
             }
-            if( !noTrues )
+            if( !allUndefined )
             {
                 Content = new Maybe<string>( list.Count == 0 ? null : string.Join(",", list) );
             }

@@ -90,7 +90,7 @@ namespace TELTATRO.CatapultWpfKit
 			get
 			{
 				if (_paneState == MetadataPaneState.ExcludedWarning)
-					return MetaTagsViewStrings.MetaIsExcludedtWarning;
+					return MetaTagsViewStrings.MetaIsExcludedWarning;
 
 				if (_paneState == MetadataPaneState.NotSupportedWarning)
 					return MetaTagsViewStrings.MetaIsNotSupportedWarning;
@@ -309,9 +309,9 @@ namespace TELTATRO.CatapultWpfKit
 
 		public new bool Validate()
 		{
-			foreach (var asset in MetaTagSetViewModels)
+			foreach (var tagSet in MetaTagSetViewModels)
 			{
-				foreach (var tag in asset.MetaTags)
+				foreach (var tag in tagSet.MetaTags)
 				{
 					if (!tag.HasErrors)
 						continue;
@@ -942,8 +942,8 @@ namespace TELTATRO.CatapultWpfKit
 			var listControl =
 				setElement?.FindVisualChild<ItemsControl>(x => x.DataContext == tag.Set &&
 					x.GetBindingExpression(ItemsControl.ItemsSourceProperty)?.ResolvedSourcePropertyName == nameof(tag.Set.MetaTags));
-			var setElement2 = listControl?.ItemContainerGenerator.ContainerFromItem(tag);
-			return setElement2 as FrameworkElement;
+			var tagElement = listControl?.ItemContainerGenerator.ContainerFromItem(tag);
+			return tagElement as FrameworkElement;
 		}
 
 		private XmlNode GetMetaTagsContainerClone(XmlNode parent, IUrl url)

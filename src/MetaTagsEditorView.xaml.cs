@@ -172,7 +172,7 @@ namespace TELTATRO.CatapultWpfKit {
         public string WarningMessage {
             get {
                 if (_metaIsExcluded) {
-                    return MetaTagsViewStrings.MetaIsExcludedtWarning;
+                    return MetaTagsViewStrings.MetaIsExcludedWarning;
                 }
                 if (!_supportMeta) {
                     return MetaTagsViewStrings.MetaIsNotSupportedWarning;
@@ -267,8 +267,8 @@ namespace TELTATRO.CatapultWpfKit {
                         if (notifyDataErrorInfo.HasErrors || metaTag.HasEnumErrors) {
                             if (notifyDataErrorInfo.HasErrors) {
                                 // cancel save
-                                var errotMessage = notifyDataErrorInfo.GetErrors("Name").Cast<string>().ToArray()[0];
-                                UA.ReportException(errotMessage);
+                                var errorMessage = notifyDataErrorInfo.GetErrors("Name").Cast<string>().ToArray()[0];
+                                UA.ReportException(errorMessage);
                                 ActivateMetaTagElement(metaTag);
                                 return false;
                             }
@@ -974,13 +974,13 @@ namespace TELTATRO.CatapultWpfKit {
                 var metaInfo = MetaTagsHelper.GetMetaUI(Project, XmlRootElement, _url, this.DirectValuesMode, new ChangeTracker(null), new SnippetCache(), EditorHelper.XmlDocumentLoader,
                     _target, null, null, _currentTopicTemplatePageUrl, _currentConditionalExpression, _currentVariables, true);
 
-                bool otherPeopleFiles = metaInfo.Count <= 2;
+                bool defaultExpanded = metaInfo.Count <= 2;
 
                 foreach (var metaTagSetModel in metaInfo.OrderBy(x => x)) {
                     var metaTagSetViewModel = new MetaTagSet(this);
                     metaTagSetViewModel.Load(metaTagSetModel);
 
-                    RestoreExpanded(metaTagSetViewModel, otherPeopleFiles);
+                    RestoreExpanded(metaTagSetViewModel, defaultExpanded);
                     MetaTagSetViewModels.Add(metaTagSetViewModel);
 
                     MetaTagSetModels.Add(metaTagSetViewModel.Model);

@@ -13,14 +13,14 @@ namespace TELTATRO.CatapultWpfKit
         public static readonly string MetaTagValueWatermark = S.Get(264, @"Value");
         public static readonly string MetaTagDescriptionWatermark = S.Get(265, @"Comment");
         public static readonly string MetaTagsLabel = S.Get(266, @"Meta tags:");
-        public static readonly string MetaTagDescriptionPLaceholder = S.Get(267, @"Enter internal comment");
+        public static readonly string MetaTagDescriptionPlaceholder = S.Get(267, @"Enter internal comment");
         public static readonly string AmbiguousValueWatermark = S.Get(268, @"(multiple)");
         public static readonly string OverrideContentFilesText = S.Get(269, @"Override values set in content files");
         public static readonly string IncludeInOutputTooltip = S.Get(270, @"Include in output");
         public static readonly string SealedTooltip = S.Get(271, @"Value is overridden in the selected target");
         public static readonly string DirectValues = S.Get(272, @"(direct values)");
         public static readonly string MetaIsNotSupportedWarning = S.Get(273, @"Meta tags are not supported for source files by the current primary target.");
-        public static readonly string MetaIsExcludedtWarning = S.Get(274, @"Meta tags are excluded for source files by the current primary target.");
+        public static readonly string MetaIsExcludedWarning = S.Get(274, @"Meta tags are excluded for source files by the current primary target.");
         public static readonly string Loading = S.Get(275, @"Loading...");
         public static readonly string OverrideContentValuesQuickHelp = S.Get(276, "When \"Override values set in content files\" is enabled:\r\n- If \"Set value to file\" is selected, the explicit value in the target will be used, regardless of what value might be set on content files.\r\n- If \"Not set\" is selected, the explicit value in content files will be used.");
         public static readonly string AbsentValueOption = S.Get(277, @"Not set");
