@@ -340,7 +340,7 @@ namespace TELTATRO.CatapultWpfKit
                 return otherFiles;
             }
 
-            CatapultProject pro = RootEditor.GetCurrentProject() as CatapultProject;
+            CatapultProject pro = RootEditor.GetCurrentProject();
             if (pro == null)
             {
                 return otherFiles;
@@ -380,7 +380,7 @@ namespace TELTATRO.CatapultWpfKit
         {
             int changes         = 0;
             
-            CatapultProject pro = RootEditor.GetCurrentProject() as CatapultProject;
+            CatapultProject pro = RootEditor.GetCurrentProject();
             if (pro == null)
             {
                 return changes;
