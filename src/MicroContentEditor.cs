@@ -1,325 +1,472 @@
-using System.Windows.Controls;
-using System.Windows.Input;
-using TELTATRO.AppKit;
-using TELTATRO.CommonInterfacesKit;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using TELTATRO.CatapultMdiEditorApi;
+using TELTATRO.CatapultProjectKit;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlEditorKit;
-using TELTATRO.XmlKit;
-using WinForms = System.Windows.Forms;
+using TELTATRO.CommonInterfacesKit;
+using TELTATRO.AppKit;
 
 namespace TELTATRO.CatapultWpfKit
 {
-    /// <summary>Provides easy access to Micro Content commands</summary>
-    public static class MicroContentEditorCommands
+    public partial class MicroContentEditor :
+        Editor,
+        IUIUpdateConsumer
     {
-        /// <summary>Gets the Micro Content New Phrase command</summary>
-        public static Command MicroContentNewPhrase
+        private MicroContentEditorView _paneView;
+
+        public override IPaneView PaneView
         {
-            get { return Singleton.FromType<MicroContentNewPhraseCommand>(); }
+            get { return _paneView; }
         }
 
-        /// <summary>Gets the Micro Content Add Phrase command</summary>
-        public static Command MicroContentAddPhrase
+        public override string RegistryRoot
         {
-            get { return Singleton.FromType<MicroContentAddPhraseCommand>(); }
+            get { return "MicroContentEditor"; }
         }
 
-        /// <summary>Gets the Micro Content Edit Phrase command</summary>
-        public static Command MicroContentEditPhrase
+        public MicroContentEditorViewModel ViewModel
         {
-            get { return Singleton.FromType<MicroContentEditPhraseCommand>(); }
+            get { return _paneView.MicroContentEditorViewModel; }
         }
 
-        /// <summary>Gets the Micro Content Remove Phrase command</summary>
-        public static Command MicroContentRemovePhrase
+        public MicroContentEditor()
         {
-            get { return Singleton.FromType<MicroContentRemovePhraseCommand>(); }
+			EnableInfoBar = true;
+		}
+
+
+        public override void Init()
+        {
+            _paneView = new MicroContentEditorView(this);
+            base.Init();
         }
 
-        /// <summary>Gets the Micro Content Link command</summary>
-        public static Command MicroContentLink
-        {
-            get { return Singleton.FromType<MicroContentLinkCommand>(); }
-        }
 
-        /// <summary>Gets the Micro Content Unlink command</summary>
-        public static Command MicroContentUnlink
+        protected override void Open1(IUrl url)
         {
-            get { return Singleton.FromType<MicroContentUnlinkCommand>(); }
-        }
-
-        /// <summary>Gets the Micro Content Remove command</summary>
-        public static Command MicroContentRemove
-        {
-            get { return Singleton.FromType<MicroContentRemoveLinkedCommand>(); }
-        }
-
-        /// <summary>Gets the Micro Content Open Link command</summary>
-        public static Command MicroContentOpenLink
-        {
-            get { return Singleton.FromType<MicroContentOpenLinkCommand>(); }
-        }
-
-        /// <summary>Gets the Micro Content Select New Link command</summary>
-        public static Command MicroContentSelectNewLink
-        {
-            get { return Singleton.FromType<MicroContentSelectNewLinkCommand>(); }
-        }
-
-        /// <summary>Gets the Micro Content Select Toggle Expand command</summary>
-        public static Command MicroContentToggleExpand
-        {
-            get { return Singleton.FromType<MicroContentToggleExpandCommand>(); }
-        }
-
-        public static Command MicroContentEditMoveUp
-        {
-            get { return Singleton.FromType<EditMoveUpCommand>(); }
-        }
-
-        public static Command MicroContentEditMoveDown
-        {
-            get { return Singleton.FromType<EditMoveDownCommand>(); }
-        }
-
-        public static Command MicroContentSortPhrase
-        {
-            get { return Singleton.FromType<MicroContentToggleSortPhraseCommand>(); }
-        }
-    }
-
-    /// <summary>Micro Content Edit Phrase command</summary>
-    public class MicroContentEditPhraseCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(145, @"Edit Phrase"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(146, @"Edit the phrase"); }
-        }
-
-        public override WinForms.Keys ShortcutKeys
-        {
-            get { return WinForms.Keys.F2; }
-        }
-    }
-
-    /// <summary>Micro Content Make Root Phrase command</summary>
-    public class MicroContentMakeRootCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(284, @"Set as Main Phrase"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(285, @"Set as Main Phrase"); }
-        }
-    }
-
-    /// <summary>Micro Content Select Link command</summary>
-    public class MicroContentSelectNewLinkCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(147, @"Select New Link"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(148, @"Replace the existing link with a new one"); }
-        }
-    }
-
-    /// <summary>Micro Content Open Link command</summary>
-    public class MicroContentOpenLinkCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(149, @"Open Link"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(150, @"Open the linked file"); }
-        }
-    }
-
-    /// <summary>Micro Content Link command</summary>
-    public class MicroContentLinkCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(151, @"Add Link"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(152, @"Link the phrase to a file"); }
-        }
-    }
-
-    /// <summary>Micro Content Remove Linked Micro Content command</summary>
-    public class MicroContentRemoveLinkedCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(153, @"Remove linked Micro Content"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(154, @"Remove linked Micro Content"); }
-        }
-    }
-
-    /// <summary>Micro Content Toggle Sort Phrase command</summary>
-    public class MicroContentToggleSortPhraseCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(286, @"Sort Phrases"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(287, @"Use alphabetical sorting"); }
-        }
-
-        public override string CheckedToolTipText
-        {
-            get { return S.Get(288, @"Use custom sorting"); }
-        }
-    }
-
-    /// <summary>Micro Content Toggle Expand command</summary>
-    public class MicroContentToggleExpandCommand : TreeToggleExpandCommand
-    {
-    }
-
-    /// <summary>Micro Content Unlink command</summary>
-    public class MicroContentUnlinkCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(155, @"Remove Link/Convert to Text"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(156, @"Remove the link and convert content to text"); }
-        }
-    }
-
-    /// <summary>Micro Content Remove Phrase command</summary>
-    public class MicroContentRemovePhraseCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(157, @"Delete Phrase"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(158, @"Delete the phrase"); }
-        }
-
-        public override WinForms.Keys ShortcutKeys
-        {
-            get { return WinForms.Keys.Delete; }
-        }
-    }
-
-    /// <summary>Micro Content Add Alternative Phrase command</summary>
-    public class MicroContentAddPhraseCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(159, @"Add Alternate Phrase"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(160, @"Add an alternative phrase"); }
-        }
-    }
-
-    /// <summary>Micro Content New Phrase command</summary>
-    public class MicroContentNewPhraseCommand : Command
-    {
-        public override string MenuTitle
-        {
-            get { return S.Get(161, @"Add Phrase"); }
-        }
-
-        public override string ToolTipText
-        {
-            get { return S.Get(162, @"Add a phrase"); }
-        }
-
-        public override WinForms.Keys ShortcutKeys
-        {
-            get { return WinForms.Keys.N | WinForms.Keys.Shift | WinForms.Keys.Control; }
-        }
-    }
-
-    /// <summary>The content selector in the Micro Content selection dialog</summary>
-    public class MicroContentFileSelector : TELTATRO.CatapultContentExplorerKit.CatapultContentExplorer
-    {
-        /// <summary>Creates a new <see cref="MicroContentFileSelector"/> instance</summary>
-        /// <param name="project">The project to display</param>
-        public MicroContentFileSelector(CatapultProjectKit.CatapultProject project)
-            : base(project)
-        {
-            this.AllowCopy = false;
-            this.AllowDelete = false;
-            this.AllowDrop = false;
-            this.AllowPaste = false;
-            this.AllowRename = false;
-        }
-
-        public override bool AllowOpenSelection
-        {
-            get
+            _paneView.Load(url);
+            foreach (MicroContentNode mc in ViewModel.Nodes)
             {
-                return false;
+                mc.OriginalId = mc.Id;
             }
+            base.Open1(url);
         }
 
-        public WpfKit.WindowsFormsHostWrapper ParentWindowsFormsHost { get; set; }
 
-        protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, System.Windows.Forms.Keys keyData)
+        public override bool Save()
         {
-            if ((keyData & WinForms.Keys.KeyCode) == WinForms.Keys.Tab && ParentWindowsFormsHost != null)
+            bool? handled = StartSaving();
+            if (handled != null)
             {
-                var shift = (WinForms.Control.ModifierKeys & WinForms.Keys.Shift) == WinForms.Keys.Shift;
-                if (ParentWindowsFormsHost.MoveFocus(new System.Windows.Input.TraversalRequest(shift ? System.Windows.Input.FocusNavigationDirection.Previous : System.Windows.Input.FocusNavigationDirection.Next)))
+                return (bool)handled;
+            }
+
+            bool before        = !CurrentUrl.DoesFileExist() && CurrentUrl.Scheme == "file";
+            bool saved         = false;
+
+            try
+            {
+                WithinSaving++;
+
+                // save editors contained in this editor
+                foreach (Editor ed in RootEditor.ContainedEditors)
                 {
-                    return true;
+                    if (ed.OwnerEditor == this && ed.HasChangesToSave())
+                    {
+                        ed.Save();
+                    }
+                }
+
+                bool autoCheckOutOnSave    = Registry.Shared.GetBool("SourceControl/AutoCheckOutOnSave", true);
+                bool autoLockOnSave        = Registry.Shared.GetBool("SourceControl/AutoLockOnSave", false);
+                CheckOutAction action      = autoCheckOutOnSave ? CheckOutAction.CheckOut : CheckOutAction.NoCheckOut;
+
+                Dictionary<Url, HashSet<string>> otherFiles = GetOtherFilesAffectedByIdsRenaming();
+                if (otherFiles == null || otherFiles.Count == 0)
+                {
+                    if (!SaveAllBatch && TryCheckOut(action, autoLockOnSave) == DialogAllResult.Cancel)
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    UrlList urls = new UrlList {CurrentUrl.ToUrl()};
+                    urls.AddRange(otherFiles.Keys);
+                    if (TryCheckOut(urls, action, autoLockOnSave) == DialogAllResult.Cancel)
+                    {
+                        return false;
+                    }
+                }
+
+                // synchronization service integration:
+                ISynchronizeProject syncPro = MainRootEditor?.GetCurrentProject() as ISynchronizeProject;
+                if (syncPro != null)
+                {
+                    IUrl origUrl = CurrentOriginalUrl ?? CurrentUrl;
+                    if (syncPro.IsMappedFile(origUrl))
+                    {
+                        syncPro.FileSyncProvider?.SaveBaseFile(origUrl);
+                    }
+                }
+
+
+                // save ourself
+                saved = SaveTo(CurrentUrl);
+                if (saved)
+                {
+                    if (otherFiles != null)
+                    {
+                        UpdateOtherAffectedFiles(otherFiles);
+                    }
+
+                    foreach (MicroContentNode mc in ViewModel.Nodes)
+                    {
+                        mc.OriginalId = mc.Id;
+                    }
+                }
+            }
+            finally
+            {
+                WithinSaving--;
+            }
+
+            if (saved)
+            {
+                handled        = FinalizeSaving(before);
+                if (handled != null)
+                {
+                    return (bool)handled;
                 }
             }
 
-            return base.ProcessCmdKey(ref msg, keyData);
+            return saved;
         }
 
-        protected override FileBrowserKit.FileBrowserNode CreateFileBrowserNode1(FileBrowserKit.FileBrowserNode parent, IUrl el)
+
+        public override MemoryStream SaveToMemory(IUrl url)
         {
-            if (parent == null)
+            _paneView.FinishEditing();
+            return _paneView.Save();
+        }
+
+        public override void OnAfterDoOperation(Operation op)
+        {
+            base.OnAfterDoOperation(op);
+
+            _paneView.OnAfterDoOperation(op);
+        }
+
+
+        public override void OnAfterUndoOperation(Operation op)
+        {
+            base.OnAfterUndoOperation(op);
+
+            _paneView.OnAfterUndoOperation(op);
+        }
+
+
+        public override void OnBeforeUndoOperation(Operation op)
+        {
+            base.OnBeforeUndoOperation(op);
+
+            _paneView.OnBeforeUndoOperation(op);
+        }
+
+
+        public override void OnBeforeDoOperation(Operation op)
+        {
+            base.OnBeforeDoOperation(op);
+
+            _paneView.OnBeforeDoOperation(op);
+        }
+
+
+        public override void OnFileSystemChangedOutside(FileSystemEventArgs e)
+        {
+            base.OnFileSystemChangedOutside(e);
+            _paneView.OnFileSystemChangedOutside(e);
+        }
+
+
+        public override void OnFileRenamedOutside(RenamedEventArgs e)
+        {
+            base.OnFileRenamedOutside(e);
+            _paneView.OnFileRenamedOutside(e);
+        }
+
+
+        public override void OnMainThreadFileSetEvent(FileSetEventArgs e)
+        {
+            base.OnMainThreadFileSetEvent(e);
+            _paneView.OnMainThreadFileSetEvent(e);
+        }
+
+
+        public override void OnFileSystemEventsReenabled()
+        {
+            base.OnFileSystemEventsReenabled();
+            _paneView.OnFileSystemEventsReenabled();
+        }
+
+
+        public override bool Opens(string openAs)
+        {
+            if (openAs == "find-replace")
             {
-                return new TELTATRO.CatapultContentExplorerKit.ReadOnlyContentFolderFileBrowserNode();
+                return true;
             }
-            else if (Rfs.DoesDirectoryExist(el))
+
+            return base.Opens(openAs);
+        }
+
+
+        public override IResponder GetFirstResponder()
+        {
+            return _paneView.GetFirstResponder();
+        }
+
+
+        public override void SelectPrimary()
+        {
+            _paneView?.SelectPrimary();
+        }
+
+
+        public override Editor GetFindAndReplaceDialogHost()
+        {
+            var activeNode = ViewModel?.ActiveContentNode;
+            if (activeNode != null && activeNode.LinkTo == null)
             {
-                return new TELTATRO.CatapultContentExplorerKit.ReadOnlyFolderFileBrowserNode();
+                return activeNode.AssociatedResponseEditor;
             }
-            else
+            return null;
+        }
+
+        public override IFindAndReplaceable GetFindAndReplaceable()
+        {
+            return _paneView;
+        }
+
+        public override bool Select(IUrl url)
+        {
+            return _paneView.SelectFromUrl(url);
+        }
+
+
+        public override void AddPropertyBagChanges(Operation op, PropertyBag bag)
+        {
+            op.Name             = S.Get(199, "Change Properties");
+            op.OperationSelection = ViewModel.SelectedPath;
+
+            base.AddPropertyBagChanges(op, bag);
+        }
+
+
+        protected override void OnClosed(EventArgs e)
+        {
+            if (ViewModel != null)
             {
-                return new TELTATRO.CatapultContentExplorerKit.ReadOnlyLeafFileBrowserNode();
+                foreach (MicroContentNode mc in ViewModel.Nodes)
+                {
+                    if (mc.AssociatedResponseEditor != null)
+                    {
+                        mc.AssociatedResponseEditor.PerformClose();
+                        mc.AssociatedResponseEditor = null;
+                    }
+                }
             }
+
+            Application.Shared.PrimaryMdiEditor.FindReplaceController.ResetCurrentInFilesController(_paneView);
+            
+            base.OnClosed(e);
+        }
+
+
+        protected override void OnOpened()
+        {
+            base.OnOpened();
+
+            if (CurrentUrl != null)
+            {
+                _paneView.SelectFromUrl(CurrentUrl);
+            }
+        }
+
+
+        protected override void OnReopened(IUrl url)
+        {
+            base.OnReopened(url);
+
+            _paneView.SelectFromUrl(url);
+        }
+
+
+        void IUIUpdateConsumer.InitiateUpdate()
+        {
+            ((IUIUpdateConsumer) _paneView).InitiateUpdate();
+        }
+
+		protected override void RunApplyMicroContentPropertyBagOperation(PropertyBag bag, string pretty)
+		{
+			Operation op = StartOperation(pretty);
+
+			op.AddChange(new PropertyChange(ViewModel.ActiveContentNode, bag));
+
+			op.Run();
+
+			if (op.Originator is IResponder)
+			{
+				CommandRouter.UpdateUI(op.Originator as IResponder);
+			}
+		}
+
+		private Dictionary<Url, HashSet<string>> GetOtherFilesAffectedByIdsRenaming()
+        {
+            Dictionary<Url, HashSet<string>> otherFiles = null;
+
+            HashSet<string> originalIdsChanged          = new HashSet<string>();
+            foreach (MicroContentNode mc in ViewModel.Nodes)
+            {
+                if (mc.OriginalId != mc.Id)
+                {
+                    originalIdsChanged.Add(mc.OriginalId);
+                }
+            }
+            if (originalIdsChanged.Count == 0)
+            {
+                return otherFiles;
+            }
+
+            CatapultProject pro = RootEditor.GetCurrentProject();
+            if (pro == null)
+            {
+                return otherFiles;
+            }
+
+            DataTable linksTable = pro.ContentAnalyzer.LookupIncomingFileLinks(CurrentUrl);
+            foreach (DataRow row in linksTable.Rows)
+            {
+                object targetPath      = row["Path"];
+                object targetFragment  = row["Fragment"];
+                if (targetPath != DBNull.Value && targetFragment != DBNull.Value)
+                {
+                    string filePath = targetPath as string;
+                    string fragment = targetFragment as string;
+                    if (originalIdsChanged.Contains(fragment))
+                    {
+                        if (otherFiles == null)
+                        {
+                            otherFiles = new Dictionary<Url, HashSet<string>>();
+                        }
+                        Url target             = new Url(pro.BaseUrl, filePath);
+                        HashSet<string> ids;
+                        if (!otherFiles.TryGetValue(target, out ids))
+                        {
+                            ids                     = new HashSet<string>();
+                            otherFiles[target]      = ids;
+                        }
+                        ids.Add(fragment);
+                    }
+                }
+            }
+
+            return otherFiles;
+        }
+
+        private int UpdateOtherAffectedFiles(Dictionary<Url, HashSet<string>> otherFiles)
+        {
+            int changes         = 0;
+            
+            CatapultProject pro = RootEditor.GetCurrentProject();
+            if (pro == null)
+            {
+                return changes;
+            }
+
+            Dictionary<string, Url> oldUrls     = new Dictionary<string, Url>();
+            Dictionary<string, Url> newUrls     = new Dictionary<string, Url>();
+            
+            foreach (MicroContentNode mc in ViewModel.Nodes)
+            {
+                if (mc.OriginalId != null && mc.OriginalId != mc.Id)
+                {
+                    Url oldUrl              = CurrentUrl.Clone();
+                    oldUrl.Fragment         = mc.OriginalId;
+                    oldUrls[mc.OriginalId]  = oldUrl;
+
+                    Url newUrl              = CurrentUrl.Clone();
+                    newUrl.Fragment         = mc.Id;
+                    newUrls[mc.OriginalId]  = newUrl;
+                }
+            }
+
+            List<CatapultFile> tempFiles        = new List<CatapultFile>();
+
+            foreach (var kvp in otherFiles)
+            {
+                Url url             = kvp.Key;
+
+                if (url.Equals(CurrentUrl))
+                {
+                    continue;
+                }
+
+                HashSet<string> ids = kvp.Value;
+                if (url.DoesFileExist())
+                {
+                    if (url.Equals(pro.SourceUrl))
+                    {
+                        int originChanges = changes;
+                        foreach (string id in ids)
+                        {
+                            Url originalTarget;
+                            Url newTarget;
+                            if (oldUrls.TryGetValue(id, out originalTarget) && newUrls.TryGetValue(id, out newTarget))
+                            {
+                                changes += pro.RenameLinks(originalTarget, newTarget);
+                            }
+                        }
+                        if (changes > originChanges)
+                        {
+                            pro.Save();
+                        }
+                        continue;
+                    }
+                    Url propertyUrl     = url.Clone();
+                    if (propertyUrl.HasExtensionIn(FileSystem.PropertyFileExtension))
+                    {
+                        propertyUrl     = url.RemoveExtension();
+                    }
+                    CatapultFile file   = pro.TryLoadFile(propertyUrl, false);
+                    if (file != null)
+                    {
+                        int fileChanges = changes;
+                        foreach (string id in ids)
+                        {
+                            Url originalTarget;
+                            Url newTarget;
+                            if (oldUrls.TryGetValue(id, out originalTarget) && newUrls.TryGetValue(id, out newTarget))
+                            {
+                                changes += file.RenameLinks(originalTarget, newTarget);
+                            }
+                        }
+                        if (changes > fileChanges)
+                        {
+                            file.Save();
+                        }
+                    }
+                }
+            }
+
+            foreach (CatapultFile tempFile in tempFiles)
+            {
+                pro.ReleaseFile(tempFile);
+            }
+
+            return changes;
         }
     }
 }

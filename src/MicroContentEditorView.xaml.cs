@@ -150,7 +150,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			get
 			{
-				return (CatapultProject)RootEditor.GetCurrentProject();
+				return RootEditor.GetCurrentProject();
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace TELTATRO.CatapultWpfKit
 
 		public void Load(IUrl url)
 		{
-			var file = ((CatapultProject)RootEditor.GetCurrentProject()).LoadFile(url, false, true);
+			var file = RootEditor.GetCurrentProject().LoadFile(url, false, true);
 			_viewModel.Load(file.Document, url);
 
 			if (_viewModel.Nodes.Count > 0)
@@ -774,7 +774,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			node.TrySendResponseToDataModel();
 
-			var project = RootEditor.GetCurrentProject() as CatapultProject;
+			var project = RootEditor.GetCurrentProject();
 
 			var dialog = new PropertiesDialog();
 			dialog.PropertyBag = new LazyPropertyBag(_viewModel.ActiveContentNode);
@@ -787,7 +787,7 @@ namespace TELTATRO.CatapultWpfKit
 			dialog.AddPage(page);
 			dialog.HelpSystemCSHID = "Properties_Dialog_MicroContent";
 
-			var element = (_viewModel.MicroContentSet.AcquireXmlElement(node.MicroContent) as XmlElement).CloneNode(true) as XmlElement;
+			var element = _viewModel.MicroContentSet.AcquireXmlElement(node.MicroContent).CloneNode(true) as XmlElement;
 			metaTagsPage = new MetaPropertiesDialogPage(project, _viewModel.SourceUrl, element);
 			dialog.AddPage(metaTagsPage);
 
@@ -874,7 +874,7 @@ namespace TELTATRO.CatapultWpfKit
 			else //unlink micro contents linked to the given selProject or a certain micro content
 			{
 				string selProject = null;
-				MicroContentNode mc = null;
+				MicroContentNode mc;
 				var toUnlink = cc.Value as Tuple<IUrl, string, MicroContentNode>;
 
 				if (toUnlink != null && toUnlink.Item1 != null)
@@ -1046,7 +1046,7 @@ namespace TELTATRO.CatapultWpfKit
 			using (var varSel = new SelectVariableDialog())
 			{
 				varSel.ShowPrintRelatedVariables = false;
-				varSel.Project = RootEditor.GetCurrentProject() as CatapultProject;
+				varSel.Project = RootEditor.GetCurrentProject();
 				TextBox txt = FindChild<TextBox>(ContainerFromItemRecursive(_microContentTree.ItemContainerGenerator, _microContentTree.SelectedItem), "txtPhrase");
 
 				if (varSel.Run(Editor) == System.Windows.Forms.DialogResult.OK)
@@ -1156,7 +1156,6 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			if (cc.InUpdate)
 			{
-				var nodes = _viewModel?.Nodes;
 				var node = _viewModel?.GetMicroContentNode(cc) as MicroContentNode;
 				cc.Enabled = (_viewModel.IsNodesSorted == false)
 					&& (node != null)
@@ -1220,9 +1219,9 @@ namespace TELTATRO.CatapultWpfKit
 			return FindChild<TextBox>(ContainerFromItemRecursive(_microContentTree.ItemContainerGenerator, _microContentTree.SelectedItem), "txtPhrase");
 		}
 
-		static void EvaluateVariablesChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+		static void EvaluateVariablesChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
 		{
-			var host = dependecyObject as MicroContentEditorView;
+			var host = dependencyObject as MicroContentEditorView;
 			if (host != null)
 				host.Editor.Registry.Set("EvaluateVariables", (bool)e.NewValue);
 		}
@@ -1234,9 +1233,9 @@ namespace TELTATRO.CatapultWpfKit
 				host.Editor.Registry.Set("ShowConditions", (bool)e.NewValue);
 		}
 
-		private static void VerticalModeChangedHandler(DependencyObject dependecyObject, DependencyPropertyChangedEventArgs e)
+		private static void VerticalModeChangedHandler(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
 		{
-			var host = dependecyObject as MicroContentEditorView;
+			var host = dependencyObject as MicroContentEditorView;
 			if (host != null)
 			{
 				bool isVertical = (bool)e.NewValue;
@@ -1292,15 +1291,15 @@ namespace TELTATRO.CatapultWpfKit
 
 		private string ShowMicroContentPhraseDialog(MicroContentPhraseDialog.DialogMode mode, string phrase)
 		{
-			var e = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject() as CatapultProject);
-			e.Owner = System.Windows.Application.Current.MainWindow;
-			e.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-			e.MicroContentPhrase = phrase;
-			e.ParentWindow = Editor;
-			if (e.ShowDialog() != true)
+			var dialog = new MicroContentPhraseDialog(mode, RootEditor.GetCurrentProject());
+			dialog.Owner = System.Windows.Application.Current.MainWindow;
+			dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			dialog.MicroContentPhrase = phrase;
+			dialog.ParentWindow = Editor;
+			if (dialog.ShowDialog() != true)
 				return null;
 
-			return e.MicroContentPhrase;
+			return dialog.MicroContentPhrase;
 		}
 
 		private void InitializeStrings()
@@ -1484,7 +1483,7 @@ namespace TELTATRO.CatapultWpfKit
 		{
 			using (MicroContentLinkDialog dialog = new())
 			{
-				dialog.Project = RootEditor.GetCurrentProject() as CatapultProject;
+				dialog.Project = RootEditor.GetCurrentProject();
 				dialog.Owner = System.Windows.Application.Current.MainWindow;
 				dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 				dialog.HyperlinkProvider = Editor.ServiceProvider as IHyperlinkProvider;
@@ -2093,10 +2092,10 @@ namespace TELTATRO.CatapultWpfKit
 
 						if (metaTagsDocumentToModify != null)
 						{
-							var replaced = FindReplaceXmlDocument.ReplaceAll(metaTagsDocumentToModify, fc, fileMetaTagsSelections, out var updatesMetaTagsDocument).Count(x => x.HasChanges);
+							var replaced = FindReplaceXmlDocument.ReplaceAll(metaTagsDocumentToModify, fc, fileMetaTagsSelections, out var updatedMetaTagsDocument).Count(x => x.HasChanges);
 							if (replaced > 0)
 							{
-								_viewModel.MetaTagsProps = updatesMetaTagsDocument.DocumentElement.InnerXml;
+								_viewModel.MetaTagsProps = updatedMetaTagsDocument.DocumentElement.InnerXml;
 								totalOccurrences += replaced;
 							}
 						}
@@ -2131,7 +2130,7 @@ namespace TELTATRO.CatapultWpfKit
 
 			foreach (var pair in responseOccurrences)
 			{
-				var rsponseSelections = pair.Value;
+				var responseSelections = pair.Value;
 				var node = responsesToReplace[pair.Key];
 				if (string.IsNullOrWhiteSpace(node.LinkTo))
 				{
@@ -2144,7 +2143,7 @@ namespace TELTATRO.CatapultWpfKit
 							try
 							{
 								node.AssociatedResponseEditor.OperationManager = opManager;
-								totalOccurrences += findAndReplaceable.ReplaceAll(fc, rsponseSelections);
+								totalOccurrences += findAndReplaceable.ReplaceAll(fc, responseSelections);
 							}
 							finally
 							{
@@ -2160,7 +2159,7 @@ namespace TELTATRO.CatapultWpfKit
 						{
 							if (fc.Type == FindAndReplaceType.RegularExpression)
 							{
-								var list = FindReplaceXmlDocument.ReplaceAll(doc, fc, rsponseSelections, out var updatedDocument);
+								var list = FindReplaceXmlDocument.ReplaceAll(doc, fc, responseSelections, out var updatedDocument);
 								if (updatedDocument != null)
 								{
 									var replaced = list.Count(x => x.HasChanges);
@@ -2173,7 +2172,7 @@ namespace TELTATRO.CatapultWpfKit
 							}
 							else
 							{
-								var replaced = FindReplaceAllText.ReplaceAllInXml(fc, doc, rsponseSelections, null);
+								var replaced = FindReplaceAllText.ReplaceAllInXml(fc, doc, responseSelections, null);
 								if (replaced != 0)
 								{
 									node.UpdateTopic(doc);
@@ -2216,10 +2215,10 @@ namespace TELTATRO.CatapultWpfKit
 				var rootNode = SelectedRootNode;
 				if (string.IsNullOrWhiteSpace(rootNode?.LinkTo))
 				{
-					var findAndReplaceAble = rootNode.AssociatedResponseEditor?.GetFindAndReplaceable();
-					if (findAndReplaceAble != null)
+					var findAndReplaceable = rootNode.AssociatedResponseEditor?.GetFindAndReplaceable();
+					if (findAndReplaceable != null)
 					{
-						return findAndReplaceAble.Matches(fc, sel);
+						return findAndReplaceable.Matches(fc, sel);
 					}
 				}
 			}
@@ -2416,7 +2415,6 @@ namespace TELTATRO.CatapultWpfKit
 				}
 				else
 				{
-					var parent = start.IParentNode as MicroContentNode;
 					altNodeId--;
 					if (altNodeId < -1)
 					{
@@ -2516,10 +2514,10 @@ namespace TELTATRO.CatapultWpfKit
 
 			if (root.AssociatedResponseEditor != null)
 			{
-				var findAndReplaceAble = root.AssociatedResponseEditor.GetFindAndReplaceable();
-				if (findAndReplaceAble != null)
+				var findAndReplaceable = root.AssociatedResponseEditor.GetFindAndReplaceable();
+				if (findAndReplaceable != null)
 				{
-					occurrences += findAndReplaceAble.FindAll(fc);
+					occurrences += findAndReplaceable.FindAll(fc);
 				}
 			}
 			else
@@ -2617,10 +2615,10 @@ namespace TELTATRO.CatapultWpfKit
 			else
 			{
 				initialNode = _viewModel.Nodes[_viewModel.Nodes.Count - 1];
-				var cc = initialNode as MicroContentNode;
-				if (cc.Alternatives.Count > 0)
+				var lastNode = initialNode as MicroContentNode;
+				if (lastNode.Alternatives.Count > 0)
 				{
-					initialNode = cc.Alternatives[cc.Alternatives.Count - 1];
+					initialNode = lastNode.Alternatives[lastNode.Alternatives.Count - 1];
 				}
 			}
 
